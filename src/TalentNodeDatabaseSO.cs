@@ -1,0 +1,12 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Editor-created asset listing talent node configs.
+/// </summary>
+[CreateAssetMenu(fileName = "New Talent Node Database", menuName = "ProjectRichDB/TalentNodeDatabase")]
+public class TalentNodeDatabaseSO : ScriptableObject
+{
+    [SerializeField]
+    public List<TalentNodeConfigSO> Nodes = new List<TalentNodeConfigSO>();
+}
