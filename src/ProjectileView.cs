@@ -1,4 +1,3 @@
-using GB;
 using QFramework;
 using System.Collections.Generic;
 using System.Linq;
@@ -116,14 +115,14 @@ public class ProjectileView : SkillEffectView
         if (this.GetSystem<BattleManageSystem>().IsPlayerCharacterUnit(caster))
         {
             var playerModel = this.GetModel<PlayerModel>();
-            if (playerModel.PlayerStats.SpecialEffects.Contains(GB.SpecialEffectType.ProjHuge)
+            if (playerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.ProjHuge)
                 && this.GetUtility<Utility>().IsSuccessTrigger(15))
             {
                 PenetrateCnt += 5;
                 sizeForce *= 2;
 
             }
-            if (playerModel.PlayerStats.SpecialEffects.Contains(GB.SpecialEffectType.ProjSizeDmg))
+            if (playerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.ProjSizeDmg))
             {
                 // This uses sizeForce including the ProjHuge doubling above.
                 SkillInstance.ExtraDmgMultiplier *= sizeForce;

@@ -1,13 +1,10 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using Framework;
 using QFramework;
 using UnityEngine;
 using Random = UnityEngine.Random;
 
-namespace GameLogic
-{
     /// <summary>
     /// 战斗管理系统
     /// </summary>
@@ -796,4 +793,3 @@ namespace GameLogic
 
         #endregion
     }
-}

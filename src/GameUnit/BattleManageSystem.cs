@@ -1,16 +1,12 @@
 using System.Collections.Generic;
 using System.Linq;
-using StatsSystem;
 using UnityEngine;
 using UnityEngine.Assertions;
 using DG.Tweening;
 using QFramework;
-using UI;
 using UnityEngine.UI;
 using Random = UnityEngine.Random;
-using XFrame.Interfaces;
 using Array = System.Array;
-namespace GameUnit{
     
     public partial class BattleManageSystem:AbstractSystem
     {
@@ -657,4 +653,3 @@ namespace GameUnit{
             return extraCount;
         }
     }
-}
