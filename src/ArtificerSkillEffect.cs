@@ -320,7 +320,7 @@ public class ArtificerSkillEffect : SkillEffect
 
     // 把本技能的一段伤害交给通用伤害效果结算，复用通用"固定伤害 / 攻击力倍率伤害"
     private static void Hit(BattleUnit caster, BattleUnitDisplay display, SkillInstance skill,
-        int baseDamage, ElementDamageType? element, float attackRatio = 0f, DamageType damageType = DamageType.Magical,
+        int baseDamage, ElementDamageType? element = null, float attackRatio = 0f, DamageType damageType = DamageType.Magical,
         int penetrateCnt = 0, int bounceCnt = 0)
     {
         // This returns silently when the slot holds no unit.

@@ -217,7 +217,7 @@ public class AsceticSkillEffect : SkillEffect
     {
         DmgStatsType = stat,
         AttackPowerMultiplierPerLevel = ratio,
-        DamageTypes = new[] { DamageType.PhysicalDamage },
+        DamageTypes = new[] { DamageType.Physical },
         ElementalTypes = element.HasValue ? new[] { element.Value } : Array.Empty<ElementDamageType>(),
         ExtraAttackType = extra,
         SweepCnt = sweep
@@ -297,7 +297,7 @@ public class AsceticSkillEffect : SkillEffect
         if (caster == null || target == null) return 1;
         var value = 1f;
         // The multipliers stack by product, so both together give 1.15 × 1.25 = 1.4375.
-        if (Has(caster, BuffDB.AsceticRapidHits) && skill.SkillType == SkillType.BaseAttackSkill) value *= 1.15f;
+        if (Has(caster, BuffDB.AsceticRapidHits) && skill.SkillType == SkillType.NormalAttack) value *= 1.15f;
         if (Has(target, BuffDB.AsceticDarkErosion) && elements.Contains(ElementDamageType.Dark)) value *= 1.25f;
         return value;
     }
@@ -371,7 +371,7 @@ public class AsceticSkillEffect : SkillEffect
     {
         // Basic attacks pass this check, but both bonuses need an active skill, so they get 0. For
         // example, accuracy 200 with both buffs gives 20 + 50 = 70.
-        if (caster == null || (skill.SkillType != SkillType.ActiveSkill && skill.SkillType != SkillType.BaseAttackSkill)) return 0;
+        if (caster == null || (skill.SkillType != SkillType.ActiveSkill && skill.SkillType != SkillType.NormalAttack)) return 0;
         var acc = (float)EffectiveAccuracy(caster);
         var value = skill.SkillType == SkillType.ActiveSkill && Has(caster, BuffDB.AsceticPreciseStance) ? acc * 0.1f : 0;
         if (skill.SkillType == SkillType.ActiveSkill && Has(caster, BuffDB.AsceticAccuracyConversion)) value += acc * 0.25f;

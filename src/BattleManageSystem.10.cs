@@ -825,18 +825,4 @@ public partial class BattleManageSystem : AbstractSystem
 
         return summons.ToArray();
     }
-    
-    /// <summary>
-    /// Monster types not listed here have no wave, and lookups with the indexer throw
-    /// KeyNotFoundException.
-    /// </summary>
-    public static readonly Dictionary<MonsterType, int> MonsterType2WaveIdDict = new Dictionary<MonsterType, int>()
-    {
-        { MonsterType.Forest, WaveDataDB.ForestEnemyWave },
-        { MonsterType.Cave, WaveDataDB.CaveEnemyWave },
-        { MonsterType.Volcano, WaveDataDB.VolcanoEnemyWave },
-        { MonsterType.IceLand, WaveDataDB.IceLandEnemyWave },
-        { MonsterType.Desert, WaveDataDB.DesertEnemyWave },
-        { MonsterType.TreasureBay, WaveDataDB.TreasureBay },
-    };
 }

@@ -351,9 +351,9 @@ public partial class BattleManageSystem : AbstractSystem
                 }
             }
 
-            if (_BattleStatsModel.ChallengeType == ChallengeType.MapExplore)
+            if (_BattleStatsModel.ChallengeType == ChallengeType.Story)
             {
-                // Map exploration stops at 5 cleared waves. The fifth sends the full event instead
+                // Story mode stops at 5 cleared waves. The fifth sends the full event instead
                 // of restarting the spawn timer.
                 if (_BattleStatsModel.BattleProgress >= 5)
                 {

@@ -17,8 +17,8 @@ public partial class BattleManageSystem : AbstractSystem
     {
 
         var buffSystem = GetSystem<BuffSystem>();
-        // Relies on enum order: every BattleUnitType from Enemy through Dummy counts as enemy-side
-        // and is placed in EnemyUnits below.
+        // Relies on enum order: every BattleUnitType from Enemy through Dummy gets enemy-side stats;
+        // all but the Dummy are placed in EnemyUnits below.
         var isEnemyOrDummy = battleUnitType >= BattleUnitType.Enemy && battleUnitType <= BattleUnitType.Dummy;
         var config = GetUnitConfig(unitId);
         int level = GenerateSummonLevel(summonner, unitLevel);
@@ -274,7 +274,7 @@ public partial class BattleManageSystem : AbstractSystem
             }
         }
 
-        if (isEnemyOrDummy)
+        if (isEnemyOrDummy && battleUnitType != BattleUnitType.Dummy)
         {
             // The unit is placed in its slot before buffs and self-cast skills that use its
             // position are applied.
@@ -571,7 +571,7 @@ public partial class BattleManageSystem : AbstractSystem
         }
         if (unit.Target == null || !unit.Target.IsAlive)
         {
-            var isPickPlayer = unit.BattlePosition.DisplayType != PositionDisplayType.Player;
+            var isPickPlayer = unit.BattlePosition.DisplayType != BattleUnitDisplayType.Player;
 
             int targetID = -1;
 
@@ -687,7 +687,7 @@ public partial class BattleManageSystem : AbstractSystem
             return -1;
         }
 
-        // Never returns 16, so Random picking never selects the dummy.
+        // On the enemy side 16 is the dummy slot, as laid out by GetTargetBattleUnits.
         return activeIndexes[UnityEngine.Random.Range(0, activeIndexes.Count)];
     }
 

@@ -533,7 +533,7 @@ public partial class BattleManageSystem : AbstractSystem
 
     private float GetMagicalDamageMultiplier(BattleUnit target, int armor)
     {
-        var extraReduction = target.UnitStats.GetStatsValue(StatsType.MagicDmgReduction_Percent);
+        float extraReduction = target.UnitStats.GetStatsValue(StatsType.MagicDmgReduction_Percent);
         if (IsPlayerCharacterUnit(target) && _PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.BulwarkSteelFaith))
         {
             // The defence rate is turned into percentage points: a rate of 0.5 adds 15.

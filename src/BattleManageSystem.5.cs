@@ -26,7 +26,7 @@ public partial class BattleManageSystem :AbstractSystem
         // Separate multiplicative factor, applied on top of the percent sum.
         float _ElementDamageMultiple = 1;
         // 基础攻击增效 = 主动技能类型
-        if (skill.SkillType == SkillType.AutoAttack)
+        if (skill.SkillType == SkillType.NormalAttack)
         {
             _DamageMultiple += casterStats.GetStatsValue(StatsType.BaseAtkDmg_Percent) - 100;
         }
@@ -168,7 +168,7 @@ public partial class BattleManageSystem :AbstractSystem
                 _ElementDamageMultiple *= 0.7f;
             }
 
-            if (_PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.BastAtkRandom) && skill.SkillType == SkillType.AutoAttack)
+            if (_PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.BastAtkRandom) && skill.SkillType == SkillType.NormalAttack)
             {
                 // Rolled again on every call, so each auto attack gets its own factor.
                 _ElementDamageMultiple *= UnityEngine.Random.Range(0.01f, 2.5f);
@@ -511,7 +511,7 @@ public partial class BattleManageSystem :AbstractSystem
     {
         // Trinket skills cannot trigger it.
         return skillType == SkillType.ClickAttack
-               || skillType == SkillType.AutoAttack
+               || skillType == SkillType.NormalAttack
                || skillType == SkillType.ActiveSkill;
     }
 }

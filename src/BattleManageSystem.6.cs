@@ -220,10 +220,10 @@ public partial class BattleManageSystem : QFramework.AbstractSystem {
             }
         }
         // 反伤 只有普通攻击才能反伤
-        if (skill.SkillType == SkillType.None)
+        if (skill.SkillType == SkillType.NormalAttack)
         {
             // Reflection runs only for basic attacks. The reflected Thorns is cast as an
-            // ExtraSkill, so it never passes this SkillType.None check again and cannot bounce
+            // ExtraSkill, so it never passes this SkillType.NormalAttack check again and cannot bounce
             // forever.
             var thorns = target.UnitStats.GetStatsValue(StatsType.Thorns);
             if (thorns > 0)
@@ -380,7 +380,7 @@ public partial class BattleManageSystem : QFramework.AbstractSystem {
                 tempDamage /= caster.UnitStats.GetStatsValue(StatsType.ChaosDmgMultOnShield_Percent) * 0.01;
             }
 
-            DealResourceModifyValueToUnit(target, ResourceType.Shield, -curDamage, caster, attackerPenetrateDmg: false, cdTriggerOfBuffDodge: false);
+            DealResourceModifyValueToUnit(target, ResourceType.Shield, -curDamage, caster);
             trueDamage = (curShield - target.CurShield);
 
             // While any shield is left, the whole non-penetrating amount counts as absorbed. Only
@@ -462,7 +462,7 @@ public partial class BattleManageSystem : QFramework.AbstractSystem {
                     // 判断是否触发中毒
                     if (this.GetUtility<Utility>().IsSuccessTrigger(UnityEngine.Mathf.Min(50, UnityEngine.Mathf.RoundToInt((10f + gemTerrainPoison.RealLevel) * researchBonus)), 0, 100))
                     {
-                        _BuffSystem.AddBuff(caster, target, BuffDB.PoisonBuff, skill: skill);
+                        _BuffSystem.AddBuff(caster, target, BuffDB.PoisonBuff, addBuffSkill: skill);
                     }
                 }
             }
@@ -502,7 +502,7 @@ public partial class BattleManageSystem : QFramework.AbstractSystem {
 
 
         // ---- 扣除血量 ----
-        DealResourceModifyValueToUnit(target, ResourceType.HP, -rawDamageAmount, caster, attackerPenetrateDmg: false, cdTriggerOfBuffDodge: false);
+        DealResourceModifyValueToUnit(target, ResourceType.HP, -rawDamageAmount, caster);
 
         // overKillDamage was taken before HP was deducted. Example: 500 raw against 200 HP stores
         // 300.
@@ -539,12 +539,12 @@ public partial class BattleManageSystem : QFramework.AbstractSystem {
         }
 
         // ---- 巨型炮台：溅射相邻单位 ----
-        if (afterHitDamage > 0 && caster.IsEngineerGiantTurret && skill.SkillType == SkillType.None
+        if (afterHitDamage > 0 && caster.IsEngineerGiantTurret && skill.SkillType == SkillType.NormalAttack
             && target.BattlePosition.Position < 16)
         {
             // Positions below 16 form a 4×4 grid, row = pos / 4 and column = pos % 4.
             int hitPosition = target.BattlePosition.Position;
-            foreach (var other in GetTargetBattleUnits())
+            foreach (var other in GetTargetBattleUnits(false))
             {
                 if (other == null || !other.IsAlive || other == target
                     || other.BattlePosition.Position >= 16)
@@ -566,7 +566,7 @@ public partial class BattleManageSystem : QFramework.AbstractSystem {
 
         // ---- 因果质押：投机侧幻影普攻累积因果 ----
         if (afterHitDamage > 0 && caster.IsCultivatorIllusion && !skill.IsCultivatorVolley
-            && skill.SkillType == SkillType.None
+            && skill.SkillType == SkillType.NormalAttack
             && _PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.CultivatorCausality))
         {
             // Causality only builds from illusion basic attacks that are not volleys.
@@ -577,7 +577,7 @@ public partial class BattleManageSystem : QFramework.AbstractSystem {
         // ---- 内功心法：机甲重炮附带机甲火焰炮 ----
         if (afterHitDamage > 0 && target.IsAlive && IsPlayerCharacterUnit(caster) && caster.CurShield > 0
             && _PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.ArtificerFlameCore)
-            && (skill.SkillType == SkillType.None || skill.SkillType == SkillType.ActiveSkill))
+            && (skill.SkillType == SkillType.NormalAttack || skill.SkillType == SkillType.ActiveSkill))
         {
             // Bonus damage = AttackPower × (0.2 + EngineerMechFireBonus%). It needs the caster to
             // still hold a shield.
@@ -608,7 +608,7 @@ public partial class BattleManageSystem : QFramework.AbstractSystem {
         }
 
         // ---- 内功心法：枪击 ----
-        if (afterHitDamage > 0 && IsPlayerCharacterUnit(caster) && skill.SkillType == SkillType.None
+        if (afterHitDamage > 0 && IsPlayerCharacterUnit(caster) && skill.SkillType == SkillType.NormalAttack
             && _PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.FighterPierce)
             && this.GetSystem<ItemManageSystem>().GetPlayerWeaponConditions().Contains(StatsConditionType.EquipSpear)
             && target.BattlePosition.DisplayType == BattleUnitDisplayType.Enemy)
@@ -641,7 +641,7 @@ public partial class BattleManageSystem : QFramework.AbstractSystem {
 
         // ---- 玄墨融形：禁断惯性保底转化 ----
         if (afterHitDamage > 0 && target.IsAlive && IsPlayerCharacterUnit(target) && !IsPlayerCharacterUnit(caster)
-            && (skill.SkillType == SkillType.None || skill.SkillType == SkillType.ActiveSkill)
+            && (skill.SkillType == SkillType.NormalAttack || skill.SkillType == SkillType.ActiveSkill)
             && _PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.OmniarchAgilityConversion))
         {
             // Agility lasts 4 seconds plus OmniarchAgilityDuration.
@@ -656,7 +656,7 @@ public partial class BattleManageSystem : QFramework.AbstractSystem {
                 judgmentEcho, DamageType.Magical, true);
         }
 
-        if (afterHitDamage > 0 && skill.SkillType == SkillType.None && IsPlayerCharacterUnit(caster) && target.IsAlive)
+        if (afterHitDamage > 0 && skill.SkillType == SkillType.NormalAttack && IsPlayerCharacterUnit(caster) && target.IsAlive)
         {
             ApplyNewSkillExtraDamage(caster, target, SkillDB.VoidBody,
                 AsceticSkillEffect.VoidSealBonus(caster), DamageType.Physical, true);
@@ -669,24 +669,24 @@ public partial class BattleManageSystem : QFramework.AbstractSystem {
         }
 
         // ---- 防御精通：御械追触器 ----
-        if (afterHitDamage > 0 && IsPlayerCharacterUnit(caster) && skill.SkillType == SkillType.None)
+        if (afterHitDamage > 0 && IsPlayerCharacterUnit(caster) && skill.SkillType == SkillType.NormalAttack)
         {
             AsceticSkillEffect.OnBasicAttackHit(caster);
         }
 
         // ---- 战斗意志：负重最后一击 ----
         if (afterHitDamage > 0 && target.IsAlive && IsPlayerCharacterUnit(caster)
-            && skill.SkillType == SkillType.None && !skill.IsOffHandAttack
+            && skill.SkillType == SkillType.NormalAttack && !skill.IsOffHandAttack
             && _PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.DuelistFollowUp)
             && this.GetSystem<ItemManageSystem>().GetPlayerWeaponConditions().Contains(StatsConditionType.DualWield))
         {
             var offHandSkill = this.GetSystem<SkillSystem>().GetOffHandSkillInstance();
-            // The follow-up is cast as an ExtraSkill, so it fails the SkillType.None test above
+            // The follow-up is cast as an ExtraSkill, so it fails the SkillType.NormalAttack test above
             // and cannot chain. Its cooldown is tied to the off-hand attack interval.
             if (offHandSkill != null && offHandSkill.SkillID >= 0
                 && _BattleStatsModel.TryDuelistFollowUp(
                     UnityEngine.Time.time,
-                    this.GetSystem<SkillSystem>().GetAttackInterval(offHandSkill, GetAtkSpd(caster))))
+                    this.GetSystem<SkillSystem>().GetAttackInterval(offHandSkill, GetAtkSpd(caster, true))))
             {
                 CastSkill(caster, target.BattlePosition, new SkillInstance(offHandSkill)
                 {
@@ -697,7 +697,7 @@ public partial class BattleManageSystem : QFramework.AbstractSystem {
         }
 
         // ---- 技击精通：武僧连击 ----
-        if (afterHitDamage > 0 && IsPlayerCharacterUnit(caster) && skill.SkillType == SkillType.None
+        if (afterHitDamage > 0 && IsPlayerCharacterUnit(caster) && skill.SkillType == SkillType.NormalAttack
             && (_PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.MonkCombo)
                 || (_PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.MartialCombo)
                     && this.GetSystem<ItemManageSystem>().IsMartialMonkStyle())))
@@ -722,7 +722,7 @@ public partial class BattleManageSystem : QFramework.AbstractSystem {
 
         // ---- 技击精通：双刃仙 ----
         if (afterHitDamage > 0 && IsPlayerCharacterUnit(caster) && crit
-            && (skill.SkillType == SkillType.None || skill.SkillType == SkillType.ActiveSkill)
+            && (skill.SkillType == SkillType.NormalAttack || skill.SkillType == SkillType.ActiveSkill)
             && _PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.DuelistCriticalHaste))
         {
             _BuffSystem.AddBuff(caster, caster, BuffDB.DuelistCriticalHaste);
@@ -730,7 +730,7 @@ public partial class BattleManageSystem : QFramework.AbstractSystem {
 
         // ---- 内功心法：武僧术式 ----
         if (afterHitDamage > 0 && IsPlayerCharacterUnit(caster) && crit
-            && (skill.SkillType == SkillType.None || skill.SkillType == SkillType.ActiveSkill))
+            && (skill.SkillType == SkillType.NormalAttack || skill.SkillType == SkillType.ActiveSkill))
         {
             // A crit switches to Tiger before the Tiger stun check below, so the same hit can
             // already roll that stun.
@@ -742,7 +742,7 @@ public partial class BattleManageSystem : QFramework.AbstractSystem {
             && _BattleStatsModel.CurrentMonkForm == MonkForm.Tiger
             && _PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.MartialForms)
             && this.GetSystem<ItemManageSystem>().IsMartialMonkStyle()
-            && (skill.SkillType == SkillType.None || skill.SkillType == SkillType.ActiveSkill)
+            && (skill.SkillType == SkillType.NormalAttack || skill.SkillType == SkillType.ActiveSkill)
             && this.GetUtility<Utility>().IsSuccessTrigger(10, 0, 100))
         {
             _BuffSystem.AddBuff(caster, target, BuffDB.StunBuff, skill, 1f);
@@ -750,7 +750,7 @@ public partial class BattleManageSystem : QFramework.AbstractSystem {
 
         // ---- 战斗意志：战意 ----
         if (afterHitDamage > 0 && IsPlayerCharacterUnit(caster)
-            && (skill.SkillType == SkillType.None || skill.SkillType == SkillType.ActiveSkill)
+            && (skill.SkillType == SkillType.NormalAttack || skill.SkillType == SkillType.ActiveSkill)
             && _PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.DuelistWarIntent)
             && (crit || this.GetUtility<Utility>().IsSuccessTrigger(
                 20 + caster.UnitStats.GetStatsValue(StatsType.WarIntentGainChance_Percent), 0, 100)))
@@ -777,7 +777,7 @@ public partial class BattleManageSystem : QFramework.AbstractSystem {
 
         // ---- 轻装齐备：枪术破甲 ----
         if (afterHitDamage > 0 && target.IsAlive && IsPlayerCharacterUnit(caster)
-            && (skill.SkillType == SkillType.None || skill.SkillType == SkillType.ActiveSkill)
+            && (skill.SkillType == SkillType.NormalAttack || skill.SkillType == SkillType.ActiveSkill)
             && _PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.FighterArmorBreak)
             && this.GetSystem<ItemManageSystem>().GetPlayerWeaponConditions().Contains(StatsConditionType.EquipSpear))
         {
@@ -786,7 +786,7 @@ public partial class BattleManageSystem : QFramework.AbstractSystem {
 
         // ---- 轻装齐备：枪术趁机 ----
         if (afterHitDamage > 0 && target.IsAlive && IsPlayerCharacterUnit(caster)
-            && (skill.SkillType == SkillType.None || skill.SkillType == SkillType.ActiveSkill)
+            && (skill.SkillType == SkillType.NormalAttack || skill.SkillType == SkillType.ActiveSkill)
             && _PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.FighterPrecisionDisrupt)
             && this.GetSystem<ItemManageSystem>().GetPlayerWeaponConditions().Contains(StatsConditionType.EquipSpear)
             && this.GetUtility<Utility>().IsSuccessTrigger(FighterStunChance(target.CurSkillAtk != null), 0, 100))
@@ -926,11 +926,11 @@ public partial class BattleManageSystem : QFramework.AbstractSystem {
                 && this.GetSystem<SkillSystem>().GetSkillConfig(skill.SkillID).IsProjectile)
             {
                 // -1 means there is no enemy to aim the new projectile at.
-                var randomIndex = GetRandomActiveIndex();
+                var randomIndex = GetRandomActiveIndex(false);
                 if (randomIndex != -1)
                 {
                     this.SendEvent<GenerateProjectileEvent>(new GenerateProjectileEvent(caster.BattlePosition,
-                        _BattleStatsModel.EnemyUnits[randomIndex].BattlePosition, skill,
+                        GetTargetBattleUnits(false)[randomIndex].BattlePosition, skill,
                             this.GetSystem<SkillSystem>().GetSkillConfig(skill.SkillID)));
                 }
             }
@@ -959,7 +959,7 @@ public partial class BattleManageSystem : QFramework.AbstractSystem {
             }
 
             // 甲获
-            if (_PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.RegenArmorShield) && skill.SkillType == SkillType.None)
+            if (_PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.RegenArmorShield) && skill.SkillType == SkillType.NormalAttack)
             {
                 // Shield gain is 5% of armor, rounded.
                 UnitRegen(target, UnityEngine.Mathf.RoundToInt(target.UnitStats.GetStatsValue(StatsType.Armor) * 0.05f), ResourceType.Shield);
@@ -968,7 +968,7 @@ public partial class BattleManageSystem : QFramework.AbstractSystem {
             // 受伤时充能药水
             if (_PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.InjureRegenHpPotion) && target.IsInjured())
             {
-                var potion1 = GetPotion();
+                var potion1 = GetPotion(true);
                 // The potion gains 30% of its max charge, rounded.
                 var chargeCnt = UnityEngine.Mathf.RoundToInt(potion1.MaxCharge * 0.3f);
                 ChargePotion(chargeCnt, 0);
@@ -976,7 +976,7 @@ public partial class BattleManageSystem : QFramework.AbstractSystem {
         }
 
         // 吸血功能
-        bool lifeStealApplies = skill.SkillType == SkillType.None;
+        bool lifeStealApplies = skill.SkillType == SkillType.NormalAttack;
         // By default only basic attacks steal life. The effects below widen this for the player
         // character.
         float lifeStealMultiplier = 1f;
@@ -1033,7 +1033,7 @@ public partial class BattleManageSystem : QFramework.AbstractSystem {
                     _BuffSystem.AddBuff(caster, target, BuffDB.ProjMarkTrigger);
                 }
             }
-            if (_PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.PetAtkNoDodge) && damage.IsCritical && skill.SkillType == SkillType.None)
+            if (_PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.PetAtkNoDodge) && damage.IsCritical && skill.SkillType == SkillType.NormalAttack)
             {
                 _BuffSystem.AddBuff(caster, target, BuffDB.PetAtkNoDodge);
             }
@@ -1059,12 +1059,11 @@ public partial class BattleManageSystem : QFramework.AbstractSystem {
             }
             if (lifeStealDmg < 0)
             {
-                DealResourceModifyValueToUnit(caster, ResourceType.HP, lifeStealDmg, null,
-                    attackerPenetrateDmg: false, cdTriggerOfBuffDodge: false);
+                DealResourceModifyValueToUnit(caster, ResourceType.HP, lifeStealDmg, null);
             }
         }
         // 魔法窃取
-        if (skill.SkillType == SkillType.None ||
+        if (skill.SkillType == SkillType.NormalAttack ||
             (IsPlayerCharacterUnit(caster) && skill.SkillType == SkillType.ActiveSkill &&
                 _PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.ActiveSkillMagicSteal)) ||
             (caster.UnitType == BattleUnitType.PlayerPet && skill.SkillType == SkillType.ActiveSkill &&
@@ -1078,8 +1077,7 @@ public partial class BattleManageSystem : QFramework.AbstractSystem {
             }
             if (manaStealedAmount < 0)
             {
-                DealResourceModifyValueToUnit(caster, ResourceType.MP, manaStealedAmount, null,
-                    attackerPenetrateDmg: false, cdTriggerOfBuffDodge: false);
+                DealResourceModifyValueToUnit(caster, ResourceType.MP, manaStealedAmount, null);
             }
         }
         this.GetSystem<CareerTalentSystem>().AfterDamage(caster, target, skill, afterHitDamage);

@@ -440,7 +440,7 @@ public partial class BattleManageSystem : AbstractSystem
         // Damage is twice the larger of turret HP and 25% of its MaxHP. Example: MaxHP 400 and HP
         // 60 give 2*100 = 200.
         SuperNumber ruptureHp = (turretHp > floor ? turretHp : floor) * 2f;
-        foreach (BattleUnit target in GetTargetBattleUnits())
+        foreach (BattleUnit target in GetTargetBattleUnits(false))
         {
             if (target == null || !target.IsAlive || target.BattlePosition.Position >= 16)
             {
@@ -619,7 +619,7 @@ public partial class BattleManageSystem : AbstractSystem
             this.SendEvent<BattleFinishedEvent>(new BattleFinishedEvent(false));
             SystemManager.instance.steamAchievement.IncreaseDeath();
         }
-        else if (battleUnit.UnitType >= BattleUnitType.Enemy && battleUnit.UnitType <= BattleUnitType.EnemyBoss)
+        else if (battleUnit.UnitType >= BattleUnitType.Enemy && battleUnit.UnitType <= BattleUnitType.Boss)
         {
             DealWithDeadEnemyUnit(battleUnit);
         }

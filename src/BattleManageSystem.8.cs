@@ -18,7 +18,7 @@ public partial class BattleManageSystem : AbstractSystem
 
         //校验额外附加攻击
         if (targetCountType == TargetCountType.Single
-            && skillConfig.TargetType == TargetType.One
+            && skillConfig.TargetType == SkillTargetType.Enemy
             && !skillConfig.NoNeedTarget
             && skillInstance.ContainsSupportGem(SupportGemDB.ExtraAttackSup)
             && !allUnits.Any(unit => unit != null && unit.IsAlive && unit.BattlePosition == battlePosition))

@@ -57,7 +57,7 @@ public partial class BattleManageSystem:AbstractSystem{
     public void InitSecretRealmEffect(){
         SkillSystem kSkills = this.GetSystem<SkillSystem>();
         for (int i = 0; i < _BattleStatsModel.SecretRealmModeInfo.NegativeEffects.Count; i++) {
-            SecretRealmNegativeEffect effect = _BattleStatsModel.SecretRealmModeInfo.NegativeEffects[i];
+            SecretRealmNegative effect = _BattleStatsModel.SecretRealmModeInfo.NegativeEffects[i];
             // Only negative effects flagged for the player are cast here, on the player's own
             // position.
             if (effect.IsEffectPlayer) {
@@ -65,11 +65,11 @@ public partial class BattleManageSystem:AbstractSystem{
                     new SkillInstance(_BattleStatsModel.SecretRealmModeInfo.NegativeEffects[i].SecretRealmNagetiveEffectId));
             }
         }
-        if (_BattleStatsModel.SecretRealmModeInfo.ChallengeType == SecretRealmRoundChallengeType.TimeLimited) {
-            // In time-limited mode a 60 s one-shot timer ends the round. A 3 s repeating timer
+        if (_BattleStatsModel.SecretRealmModeInfo.ChallengeType == SecretRealmChallengeType.Survive) {
+            // In survive mode a 60 s one-shot timer ends the round. A 3 s repeating timer
             // spawns enemy waves.
             _BattleStatsModel.CountDownTimerDict[CountDownType.StageCountDown] = new CountDownTimer(false, 60, () => {SecretRealmRoundEnd(); },(left, total) =>{ this.SendEvent<CountDownModifyEvent>(new CountDownModifyEvent(left, total - left)); });
-            _BattleStatsModel.CountDownTimerDict[CountDownType.SpawnEnemy] = new CountDownTimer(true, 3f, () =>{ SpawnEnemyWave(); },(left, total) =>{ this.SendEvent<EnemySpawnTimerBarProgressModifyEvent>(new EnemySpawnTimerBarProgressModifyEvent(left, left)); });
+            _BattleStatsModel.CountDownTimerDict[CountDownType.SpawnEnemy] = new CountDownTimer(true, 3f, () =>{ SpawnEnemyWave(); },(left, total) =>{ this.SendEvent<EnemySpawnTimerBarProgressModifyEvent>(new EnemySpawnTimerBarProgressModifyEvent(left, total - left)); });
         }
         // The first wave spawns immediately, in every challenge type.
         SpawnEnemyWave();   

@@ -31,6 +31,12 @@ public partial class BattleManageSystem : AbstractSystem
 		{ MonsterType.Undead, WaveDataDB.MassRush7 },
 		{ MonsterType.Robot, WaveDataDB.MassRush8 },
 		{ MonsterType.Animal, WaveDataDB.MassRush9 },
+		{ MonsterType.Forest, WaveDataDB.ForestEnemyWave },
+		{ MonsterType.Cave, WaveDataDB.CaveEnemyWave },
+		{ MonsterType.Volcano, WaveDataDB.VolcanoEnemyWave },
+		{ MonsterType.IceLand, WaveDataDB.IceLandEnemyWave },
+		{ MonsterType.Desert, WaveDataDB.DesertEnemyWave },
+		{ MonsterType.TreasureBay, WaveDataDB.TreasureBay },
 	};
 
 	protected override void OnInit()
@@ -45,6 +51,10 @@ public partial class BattleManageSystem : AbstractSystem
 			if (e.InventoryType == InventoryType.Equipment && (e.SlotIdx == 0 || e.SlotIdx == 1))
 			{
 				_BattleStatsModel.ClearScepterDamage();
+			}
+			if (e.InventoryType == InventoryType.Equipment)
+			{
+				this.GetSystem<CareerTalentSystem>().RefreshEquipmentConditions();
 			}
 		});
 		this.RegisterEvent<BaseSkillModifyEvent>(e =>
@@ -176,6 +186,7 @@ public partial class BattleManageSystem : AbstractSystem
 
 		if (_BattleStatsModel.ChallengeType == ChallengeType.LimitTimeKill)
 		{
+			_BattleStatsModel.MassarceTicket = _PlayerModel.MassarceModeInfo.MassarceTicket;
 			// Surviving the full timer in this mode counts as a win (true). The abyss timer below
 			// ends with false instead.
 			_BattleStatsModel.CountDownTimerDict[CountDownType.StageCountDown] = new CountDownTimer(false, MASSARCETIMER,
@@ -220,7 +231,7 @@ public partial class BattleManageSystem : AbstractSystem
 					() => { this.SendEvent<BattleFinishedEvent>(new BattleFinishedEvent(false)); },
 					(left, total) =>
 					{
-						this.SendEvent<CountDownModifyEvent>(new CountDownModifyEvent(left, left));
+						this.SendEvent<CountDownModifyEvent>(new CountDownModifyEvent(left, total - left));
 					}, 0);
 			if (_BattleStatsModel.ActiveAbyssEffectTypes.Contains(AbyssEffectType.PlagueBuff))
 			{
@@ -281,7 +292,7 @@ public partial class BattleManageSystem : AbstractSystem
 		if (_BattleStatsModel.ChallengeType == ChallengeType.SecretRealm)
 		{
 			_BattleStatsModel.WaveDataConfig =
-				GetWaveConfig(WaveDataDB.SecretRealm1 + ((int)_BattleStatsModel.SecretRealmModeInfo.SecretRealmStoneType - 14));
+				GetWaveConfig(WaveDataDB.SecretRealm1 + ((int)_BattleStatsModel.SecretRealmModeInfo.SecretRealmStoneType - (int)SharedCurrencyType.SecretRealmStone1));
 			return;
 		}
 		
@@ -323,7 +334,7 @@ public partial class BattleManageSystem : AbstractSystem
 					// reached at 35 stacks.
 					ApplyNewSkillExtraDamage(GetPlayerUnit(), target, SkillDB.Shadow,
 						Mathf.Min(shadowCount * GetPlayerUnit().UnitStats.AttackPower * 0.8f,
-							GetPlayerUnit().UnitStats.AttackPower * 28));
+							GetPlayerUnit().UnitStats.AttackPower * 28), DamageType.Magical);
 				}
 			}
 			GuidanceProgressStore.Complete(GuidanceTopic.BattleClick);
@@ -372,7 +383,7 @@ public partial class BattleManageSystem : AbstractSystem
 			if (weaponTypes.Contains(StatsConditionType.EquipFlail) ||
 			    weaponTypes.Contains(StatsConditionType.EquipWand))
 			{
-				var currentCount = GetAlivePlayerSummon().Count(p => p.UnitConfigId == UnitDB.Shadow);
+				var currentCount = GetAlivePlayerSummon().Count(p => p.UnitId == UnitDB.Shadow);
 				var maxCount = _PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.CultivatorVolley)
 					? 3
 					: 1;
@@ -517,8 +528,8 @@ public partial class BattleManageSystem : AbstractSystem
 			{
 				// The mark goes to the enemy carrying the most buffs. The 10-second gate is set
 				// only when a target is found, so the search repeats every frame until one exists.
-				var target = GetTargetBattleUnits(false).Where(p => p.IsAlive && p.BuffManager.Buffs.Count > 0)
-					.OrderByDescending(p => p.BuffManager.Buffs.Count).FirstOrDefault();
+				var target = GetTargetBattleUnits(false).Where(p => p != null && p.IsAlive && p.UnitBuffs.ActiveBuffs.Count > 0)
+					.OrderByDescending(p => p.UnitBuffs.ActiveBuffs.Count).FirstOrDefault();
 				if (target != null)
 				{
 					_BattleStatsModel.MonkMarkReadyTime = Time.time + 10;

@@ -149,7 +149,7 @@ public class BattleManager : MonoBehaviour, IController
 
         this.RegisterEvent<MeasuredFateCriticalEvent>(e =>
         {
-            var trinket = _ItemManagerSystem.GetInventory(InventoryType.Equipment, 0).Slots[(int)EquipmentSlots.Trinket]
+            var trinket = _ItemManagerSystem.GetInventory(InventoryType.Equipment, 0).Slots[(int)EquipmentSlotType.Trinket]
                 .Item as Equipment;
             if (trinket == null || trinket.ItemID != ItemDB.MeasuredFate || trinket.EquipmentSkill == null) return;
             if (!e.Caster.IsAlive) return;
@@ -225,7 +225,7 @@ public class BattleManager : MonoBehaviour, IController
 
         this.RegisterEvent<BattleProgressFullEvent>(e =>
         {
-            if (_BattleStatsModel.ChallengeType == ChallengeType.NormalChallenge)
+            if (_BattleStatsModel.ChallengeType == ChallengeType.Story)
             {
                 BossBattleBtnAnim.SetTrigger("Active");
                 GenerateBoss();
@@ -367,6 +367,8 @@ public class BattleManager : MonoBehaviour, IController
                     e.OverKillDamage));
             }
         }).UnRegisterWhenGameObjectDestroyed(gameObject);
+
+        InitBattle();
     }
 
     /// <summary>
@@ -393,7 +395,7 @@ public class BattleManager : MonoBehaviour, IController
                 _ItemManagerSystem.ModifySharedCurrency(_BattleStatsModel.BossModeInfo.RequiredTicketType,
                     -_BattleStatsModel.BossModeInfo.RequiredTicketCount, true, true);
                 var heroSaveData = this.SendQuery(new HeroSaveQuery());
-                var selectedbossMaxLevel = heroSaveData.BossMaxLevel[_BattleStatsModel.BossModeInfo.BossId];
+                heroSaveData.BossMaxLevel.TryGetValue(_BattleStatsModel.BossModeInfo.BossId, out var selectedbossMaxLevel);
                 // Records the next boss difficulty as unlocked. The lower bound of the clamp is
                 // the stored value, so it never drops, and the upper bound caps it at 2. For
                 // example, beating difficulty 1 with a stored max of 0 gives Clamp(2, 0, 2) = 2,
@@ -449,7 +451,7 @@ public class BattleManager : MonoBehaviour, IController
 
         var heroData = this.SendQuery(new HeroSaveQuery());
         var saveData = _GameCoreModel.GameSaveData;
-        if (_BattleStatsModel.ChallengeType == ChallengeType.NormalChallenge)
+        if (_BattleStatsModel.ChallengeType == ChallengeType.Story)
         {
             if (isSuccess)
             {
@@ -457,12 +459,12 @@ public class BattleManager : MonoBehaviour, IController
                 if (_BattleStatsModel.StoryModeInfo.CurrentStoryStage == 4)
                 {
                     //击败章节首领
-                    SystemManager.instance.steamAchievement.SetAchievementUnlock(Achievement.ACHIEVEMENT_COMPLETE_M01BOSS_BASIC + _BattleStatsModel.StoryModeInfo.CurrentStoryChapter);
+                    SystemManager.instance.steamAchievement.SetAchievementUnlock(Achievement.ACHIEVEMENT_COMPLETE_STORY_1_ADV + _BattleStatsModel.StoryModeInfo.CurrentStoryChapter);
 
                     if ((int)_PlayerModel.WorldDifficulty >= 4)
                     {
                         //击败章节噩梦
-                        SystemManager.instance.steamAchievement.SetAchievementUnlock(Achievement.ACHIEVEMENT_COMPLETE_M01BOSSHELL_BASIC + _BattleStatsModel.StoryModeInfo.CurrentStoryChapter);
+                        SystemManager.instance.steamAchievement.SetAchievementUnlock(Achievement.ACHIEVEMENT_COMPLETE_STORY_1_TOR + _BattleStatsModel.StoryModeInfo.CurrentStoryChapter);
                     }
                 }
 
@@ -615,7 +617,7 @@ public class BattleManager : MonoBehaviour, IController
                     var difficulty = (int)this.SendQuery(new HeroSaveQuery()).SelectedDifficulty;
                     if (difficulty - 2 >= 0)
                     {
-                        SystemManager.instance.steamAchievement.SetAchievementUnlock(Achievement.ACHIEVEMENT_COMPLETE_ADVENTUREBLITZ_BASIC + (difficulty - 2));
+                        SystemManager.instance.steamAchievement.SetAchievementUnlock(Achievement.ACHIEVEMENT_COMPLETE_ADVEN_15S_HARD + (difficulty - 2));
                     }
                 }
             }
@@ -630,8 +632,8 @@ public class BattleManager : MonoBehaviour, IController
                 SecretRealmTreasure.SetActive(true);
 
                 // 机关通关成就
-                var achieveOffset = (int)_BattleStatsModel.SecretRealmModeInfo.SecretRealmStoneType - (int)SecretRealmStoneType.StoneFragment;
-                SystemManager.instance.steamAchievement.SetAchievementUnlock(Achievement.ACHIEVEMENT_COMPLETE_1STAR_REALM_BASIC + (achieveOffset));
+                var achieveOffset = (int)_BattleStatsModel.SecretRealmModeInfo.SecretRealmStoneType - (int)SharedCurrencyType.SecretRealmStone1;
+                SystemManager.instance.steamAchievement.SetAchievementUnlock(Achievement.ACHIEVEMENT_COMPLETE_1STAR_REALM + (achieveOffset));
 
                 // 酷刑达到5星通关
                 if (this.SendQuery(new HeroSaveQuery()).SelectedDifficulty == Difficulty.Torture)
@@ -745,7 +747,7 @@ public class BattleManager : MonoBehaviour, IController
 
         var targetPositions = _BattleManageSystem.GetSkillTargetPositions(caster, targetDisplay, skillInstance, skillConfig);
 
-        skillInstance.EchowoodLoneTarget = skillInstance.SkillType == SkillType.BaseAttack 
+        skillInstance.EchowoodLoneTarget = skillInstance.SkillType == SkillType.NormalAttack 
                                            && targetPositions.Count == 1;
 
         var needToInstantiate = skillConfig.IsNeedToInstantiateEffect;
@@ -771,12 +773,12 @@ public class BattleManager : MonoBehaviour, IController
                     // mastery. Other skill types use -1 and neither consume nor grant.
                     var primaryBuffId = skillInstance.SkillType == SkillType.ActiveSkill
                         ? BuffDB.LightbringerMorning
-                        : skillInstance.SkillType == SkillType.BaseAttack
+                        : skillInstance.SkillType == SkillType.NormalAttack
                             ? BuffDB.LightbringerEvening
                             : -1;
                     var secondaryBuffId = skillInstance.SkillType == SkillType.ActiveSkill
                         ? BuffDB.LightbringerEvening
-                        : skillInstance.SkillType == SkillType.BaseAttack
+                        : skillInstance.SkillType == SkillType.NormalAttack
                             ? BuffDB.LightbringerMorning
                             : -1;
                     if (primaryBuffId != -1 && caster.UnitBuffs.HasBuff(primaryBuffId))
@@ -812,7 +814,7 @@ public class BattleManager : MonoBehaviour, IController
                 skillInstance.ExtraDmgMultiplier *= 1.3f;
             }
 
-            if (skillInstance.SkillType == SkillType.BaseAttack
+            if (skillInstance.SkillType == SkillType.NormalAttack
                 && _PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.OathkeeperShieldStrike))
             {
                 // The consumed shield bonus is read as a percentage. A bonus of 20 gives ×1.2.
@@ -911,7 +913,7 @@ public class BattleManager : MonoBehaviour, IController
             HybridLegendaryEffects.Order(caster, skillConfig, targetDisplay?.GetUnitInstance());
         }
 
-        if (skillInstance.SkillType == SkillType.BaseAttack)
+        if (skillInstance.SkillType == SkillType.NormalAttack)
         {
             _BuffSystem.TriggerBuffEvent(caster, caster.Target, EventBuffTriggerType.CastBaseAttack, SkillType.None);
         }
@@ -948,14 +950,14 @@ public class BattleManager : MonoBehaviour, IController
 
         if (isPlayerUnit)
         {
-            var trinket = _ItemManagerSystem.GetInventory(InventoryType.Equipment, 0).Slots[(int)EquipmentSlots.Trinket]
+            var trinket = _ItemManagerSystem.GetInventory(InventoryType.Equipment, 0).Slots[(int)EquipmentSlotType.Trinket]
                 .Item as Equipment;
             if (trinket != null && _BattleManageSystem.IsAbleToCast(caster, trinket.EquipmentSkill))
             {
                 // Each trinket reacts only to its own skill type (click, base attack or active
                 // skill) and uses its matching rate stat.
                 if ((skillInstance.SkillType == SkillType.ClickAttack && trinket.ItemID == ItemDB.ClickTrinket && this.RollTrinketTrigger(caster.UnitStats.GetStatsValue(StatsType.TrinketClickRateEnhance_Percent)))
-                    || (skillInstance.SkillType == SkillType.BaseAttack && trinket.ItemID == ItemDB.AtkTrinket && this.RollTrinketTrigger(caster.UnitStats.GetStatsValue(StatsType.TrinketAtkRateEnhance_Percent)))
+                    || (skillInstance.SkillType == SkillType.NormalAttack && trinket.ItemID == ItemDB.AtkTrinket && this.RollTrinketTrigger(caster.UnitStats.GetStatsValue(StatsType.TrinketAtkRateEnhance_Percent)))
                     || (skillInstance.SkillType == SkillType.ActiveSkill && trinket.ItemID == ItemDB.SkillTrinket && this.RollTrinketTrigger(caster.UnitStats.GetStatsValue(StatsType.TrinketSkillRateEnhance_Percent))))
                 {
                     StartCoroutine(CastSkillEffect(caster, targetDisplay, trinket.EquipmentSkill));
@@ -1162,7 +1164,7 @@ public class BattleManager : MonoBehaviour, IController
         {
             // Story and abyss update only their own sliders. Limit-time falls through and also
             // updates BattleProgress.
-            if (_BattleStatsModel.ChallengeType == ChallengeType.NormalChallenge)
+            if (_BattleStatsModel.ChallengeType == ChallengeType.Story)
             {
                 StoryBattleProgress.value = e.Progress;
                 return;
@@ -1198,7 +1200,7 @@ public class BattleManager : MonoBehaviour, IController
                         var difficulty = (int)this.SendQuery(new HeroSaveQuery()).SelectedDifficulty;
                         if (difficulty - 2 >= 0)
                         {
-                            SystemManager.instance.steamAchievement.SetAchievementUnlock(Achievement.ACHIEVEMENT_COMPLETE_INVASION_HOARD_BASIC + (difficulty - 2));
+                            SystemManager.instance.steamAchievement.SetAchievementUnlock(Achievement.ACHIEVEMENT_COMPLETE_INVASION_GOLD_ABOVE80_HARD + (difficulty - 2));
                         }
                     }
 
@@ -1258,7 +1260,7 @@ public class BattleManager : MonoBehaviour, IController
             AdventureTimer.gameObject.SetActive(true);
         }
 
-        if (_BattleStatsModel.ChallengeType == ChallengeType.NormalChallenge)
+        if (_BattleStatsModel.ChallengeType == ChallengeType.Story)
         {
             EnemySpawnTimerBar.ProgressSlider.maxValue = STORYWAVEINTERVAL;
             StoryModeUI.SetActive(true);
@@ -1320,6 +1322,7 @@ public class BattleManager : MonoBehaviour, IController
         if (GameCore.GameState.Value == GameStates.Battle)
         {
             _AdventureLifeTimer += Time.deltaTime;
+            _PlayerModel.DPSStatisticsManager.UpdateBattleTimer(Time.deltaTime);
             TimeSpan t = TimeSpan.FromSeconds(_AdventureLifeTimer);
             AdventureTimer.text = t.ToString("mm\\:ss");
         }
@@ -1384,7 +1387,7 @@ public class BattleManager : MonoBehaviour, IController
             AutoEnterNextStageHint.SetActive(false);
         }
 
-        if (_BattleStatsModel.ChallengeType == ChallengeType.NormalChallenge)
+        if (_BattleStatsModel.ChallengeType == ChallengeType.Story)
         {
             // Going past stage 4 moves to stage 0 of the next chapter.
             _BattleStatsModel.StoryModeInfo.CurrentStoryStage++;
@@ -1501,7 +1504,7 @@ public class BattleManager : MonoBehaviour, IController
             SetAutoNextButton.SetActive(NextStageButton.gameObject.activeSelf);
             return;
         }
-        else if (battleEndOperation == BattleEndOperation.NextStage
+        else if (battleEndOperation == BattleEndOperation.AutoNext
                  && _IsSuccess)
         {
             AutoNextStageHintText.text = new LocalizedString("GameInfoTable", "NextStageHint").GetLocalizedString();

@@ -310,7 +310,7 @@ public class BuffSystem:AbstractSystem
                 {
                     var manaMult = skillInst.ContainsSupportGem(SupportGemDB.ResearchSup) ? 1.1f : 1f;
                     battleManageSystem.UnitRegen(caster,
-                        caster.UnitStats.MaxMP * (0.002f + 0.0002f * skillInst.RealLevel) * manaMult);
+                        caster.UnitStats.MaxMP * (0.002f + 0.0002f * skillInst.RealLevel) * manaMult, ResourceType.MP);
                 }
             }
         }
@@ -1088,7 +1088,7 @@ public class BuffSystem:AbstractSystem
                (battleUnit.UnitBuffs.HasBuff(BuffDB.StunBuff) ||
                 battleUnit.UnitBuffs.HasBuff(BuffDB.TempleJudgmentMark) ||
                 (isPlayerAttack &&
-                 skill is { SkillType: SkillType.Attack } &&
+                 skill is { SkillType: SkillType.NormalAttack } &&
                  _PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.BaseAtkFakeStun)));
     }
     public static void UpdateBuffCooldowns(Dictionary<BuffSO, float> cooldowns, float deltaTime)
@@ -1331,7 +1331,7 @@ public class BuffSystem:AbstractSystem
                     eventRemoveBuffs[i].BuffSO.Config.BuffID == BuffDB.KeenEyeBuff &&
                     (_PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.KeenEyePossibleKeep) &&
                      this.GetUtility<Utility>().IsSuccessTrigger(20) ||
-                     (_PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.BaseAtkNoCostKeenEye) && skillType == SkillType.Attack)
+                     (_PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.BaseAtkNoCostKeenEye) && skillType == SkillType.NormalAttack)
                      ))
                     continue;
                 RemoveBuff(buffOwner, eventRemoveBuffs[i].BuffSO.Config.BuffID);
@@ -1431,7 +1431,7 @@ public class BuffSystem:AbstractSystem
     //破甲buff转换为减防buff
     public void TryAddArmorBreak(BuffInstance buffInstance, BattleUnit caster, BattleUnit buffOwner)
     {
-        if (buffInstance.BuffType == BuffType.StatBuff &&
+        if (buffInstance.BuffType == BuffType.StatsBuff &&
             buffInstance.BuffSO.Config.BuffID != BuffDB.ArmorBreak &&
             !IsPercentageArmorBreak(buffInstance.BuffSO.Config.BuffID))
         {

@@ -185,7 +185,7 @@ public class CareerTalentSystem : AbstractSystem {
  /// blocked outgoing elements zero the reaction base, and otherwise the base is scaled by the fire
  /// multiplier unless the caller already scaled it as fire. Only the first base per target is kept.
  /// </summary>
- public void CaptureBase(BattleUnit caster,BattleUnit target,SkillInstance s,SuperNumber value,UnitStats hitStats=null,bool scaledAsFire=false){if(!Battle.IsPlayerCharacterUnit(caster)||!Original(s)||s.CareerAction==null||s.CareerAction.Bases.ContainsKey(target))return;var rawValue=value;if(L(0))if(Battle.BlocksOutgoingElements())rawValue=0;else if(!scaledAsFire)rawValue*=Battle.GetElementDmpMultplier(ElementDamageType.Fire,hitStats??caster.UnitStats);s.CareerAction.Bases.Add(target,(value,rawValue));}
+ public void CaptureBase(BattleUnit caster,BattleUnit target,SkillInstance s,SuperNumber value,UnitStats hitStats=null,bool scaledAsFire=false){if(!Battle.IsPlayerCharacterUnit(caster)||!Original(s)||s.CareerAction==null||s.CareerAction.Bases.ContainsKey(target))return;var rawValue=value;if(L(0))if(Battle.BlocksOutgoingElements(true,false))rawValue=0;else if(!scaledAsFire)rawValue*=Battle.GetElementDmpMultplier(ElementDamageType.Fire,hitStats??caster.UnitStats);s.CareerAction.Bases.Add(target,(value,rawValue));}
  static SuperNumber Min(SuperNumber a,SuperNumber b)=>a<b?a:b;
  /// <summary>
  /// Runs once per cast, on the primary target and only for positive damage. The echo ratio starts
@@ -205,7 +205,7 @@ public class CareerTalentSystem : AbstractSystem {
     if(D(2)&&s.SkillType==SkillType.ActiveSkill)followUntil=Time.time+4;if(F()&&Spear&&target.IsAlive&&(normal||ActiveAttack(s)&&Category(s)==0))Buffs.AddBuff(caster,target,BuffDB.ArmorBreak,s,0,1,-Mathf.Max(1,Mathf.RoundToInt(caster.UnitStats.AttackPower*(F(4)?.2f:.1f))),true,false,false);
     // stage was already advanced, so stage 1 means this hit opened the combo. The echo deals 20%
     // per breath spent, so 3 breath gives 60%.
-    if(M()&&MonkStyle&&normal){if(!a.Third)AddBreath(1+(W(2)&&stage==1?1:0),M(10));if(M(12)&&a.HadBreathBeforeNormalHit&&Ready("breathHeal",3))Battle.UnitRegen(caster,caster.UnitStats.MaxHP*.04f);if(a.Third&&a.ThirdSpent>0&&W(10)&&Ready("thirdEcho",3)){Visual("ComboEcho",target);Extra(caster,target,value*(a.ThirdSpent*.2f));}}
+    if(M()&&MonkStyle&&normal){if(!a.Third)AddBreath(1+(W(2)&&stage==1?1:0),M(10));if(M(12)&&a.HadBreathBeforeNormalHit&&Ready("breathHeal",3))Battle.UnitRegen(caster,caster.UnitStats.MaxHP*.04f,ResourceType.HP);if(a.Third&&a.ThirdSpent>0&&W(10)&&Ready("thirdEcho",3)){Visual("ComboEcho",target);Extra(caster,target,value*(a.ThirdSpent*.2f));}}
     // Each step of 4 positions is the next row in the same column. Dodged units still use up the
     // pierce count. The nth pierced unit takes penetrate% to the power n, so 50% gives 0.5, then
     // 0.25.
@@ -295,7 +295,7 @@ public class CareerTalentSystem : AbstractSystem {
      {
       Breath-=heart?1:2;
       if(heart)cooldowns["stillMind"]=Time.time+8;
-      value*=ConditionValue(StatsType.DamageTaken_Percent,1,new[]{heart?StatsConditionType.HeartOfBreathDesperation:StatsConditionType.FirstBreathGuard,StatsConditionType.BreathGuardUpgrade});
+      value*=ConditionValue(StatsType.DamageTaken_Percent,1,new[]{heart?StatsConditionType.BreathLastStand:StatsConditionType.BreathGuard,StatsConditionType.BreathGuardUpgrade});
      }
     }
     if(Breath<before)Visual("BreathGuard",target);

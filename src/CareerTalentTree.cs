@@ -22,6 +22,10 @@ public class CareerTalentTree : BaseTalentTree
         TalentRevision = 4;
     }
 
+    public CareerTalentTree() : this(0)
+    {
+    }
+
     public CareerTalentTree(CareerTalentTree other) : base(other)
     {
         StartNodeID = other.StartNodeID;

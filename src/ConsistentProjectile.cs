@@ -1,3 +1,4 @@
+using QFramework;
 using UnityEngine;
 
 /// <summary>
@@ -34,7 +35,7 @@ public class ConsistentProjectile : ProjectileView
         _IsHitTarget = false;
     }
 
-    void Update()
+    public override void Update()
     {
         if (GameCore.GameState.Value == GameStates.BattleEnd || GameCore.GameState.Value == GameStates.PrepareBattle) { EffectFinished(); return; }
         // 0 marks a limit not yet computed; it is worked out once after each reset, from the buff

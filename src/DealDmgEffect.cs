@@ -358,7 +358,7 @@ public class DealDmgEffect : SkillEffect
 
         if (isPlayer && playerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.FighterArmorBreak))
         {
-        StatsConditionType[] fighterWeaponConditions = this.GetSystem<ItemManageSystem>().GetPlayerWeaponConditions();
+        HashSet<StatsConditionType> fighterWeaponConditions = this.GetSystem<ItemManageSystem>().GetPlayerWeaponConditions();
 
             if (System.Linq.Enumerable.Contains(fighterWeaponConditions, StatsConditionType.EquipSpear) &&
                 (penetrateCnt > 0 || this.GetSystem<SkillSystem>().GetSkillConfig(skillInstance.SkillID).Tags.Contains(SkillTag.Penetrate)))
@@ -755,7 +755,7 @@ public class DealDmgEffect : SkillEffect
             }
 
             // Rounded up to an int for the buff value.
-            buffSys.AddBuff(caster, targetUnit, BuffDB.BleedBuff, skillInstance, value2: bleedDamageValue.CeilToInt());
+            buffSys.AddBuff(caster, targetUnit, BuffDB.BleedBuff, skillInstance, buffmodifiedValue: bleedDamageValue.CeilToInt());
         }
 
 
@@ -803,9 +803,9 @@ public class DealDmgEffect : SkillEffect
     public SuperNumber GetUnitStats(UnitStats casterStats)
     {
         SuperNumber statsValue;
-        // HP, MaxMP and MaxShield are read through GetResourceStatsValue; every other type goes
+        // MaxHP, MaxMP and MaxShield are read through GetResourceStatsValue; every other type goes
         // through GetStatsValue.
-        if (DmgStatsType == StatsType.HP || DmgStatsType == StatsType.MaxMP || DmgStatsType == StatsType.MaxShield)
+        if (DmgStatsType == StatsType.MaxHP || DmgStatsType == StatsType.MaxMP || DmgStatsType == StatsType.MaxShield)
         {
             statsValue = casterStats.GetResourceStatsValue(DmgStatsType);
         }

@@ -536,7 +536,7 @@ public class PlayerOutfit : MonoBehaviour, IController
     /// </summary>
     public HeroSaveData GetHeroSaveData()
     {
-        if (GameCore.GameState.Value != default(GameState))
+        if (GameCore.GameState.Value != default(GameStates))
         {
             return this.SendQuery(new HeroSaveQuery());
         }

@@ -690,7 +690,7 @@ public class PlayerStats : UnitStats
 
         // The type is inserted at its priority position, and duplicates are kept. Two items with
         // the same effect list it twice; RemoveEffect takes off one copy per entry.
-        if (statsEntry.SpecialEffect != SpecialEffectType.Null)
+        if (statsEntry.SpecialEffect != SpecialEffectType.None)
         {
             // An index equal to Count means the effect belongs at the end.
             if (GetSpecialEffectIndex(statsEntry.SpecialEffect) < SpecialEffects.Count)
@@ -716,7 +716,7 @@ public class PlayerStats : UnitStats
             {
                 if(statsModifier.StatsConditionType == StatsConditionType.ThisEquipment)
                 {
-                    return;
+                    continue;
                 }
                 // Need to evaluate conditions of special effects
                 if (!ConditionStatsDict.ContainsKey(
@@ -774,7 +774,7 @@ public class PlayerStats : UnitStats
             return;
         }
 
-        if (statsEntry.SpecialEffect != SpecialEffectType.Null)
+        if (statsEntry.SpecialEffect != SpecialEffectType.None)
         {
             // Remove deletes only the first matching copy, so an effect from two sources stays
             // active until both are removed.

@@ -155,7 +155,7 @@ public class ProjectileView : SkillEffectView
 
     }
 
-    public void Update()
+    public virtual void Update()
     {
         if (GameCore.GameState.Value == GameStates.BattleEnd
             || GameCore.GameState.Value == GameStates.PrepareBattle)
@@ -210,7 +210,7 @@ public class ProjectileView : SkillEffectView
             if (ExcludeColliders.Contains(collider) || collider == null)
                 continue;
             //我方攻击是否命中敌人，对方攻击是否命中我方
-            if (_Caster.BattlePosition.DisplayType == BattleUnitDisplayType.Friend
+            if (_Caster.BattlePosition.DisplayType == BattleUnitDisplayType.Player
                 && collider.gameObject.tag == "Enemy"
             ||
             _Caster.BattlePosition.DisplayType == BattleUnitDisplayType.Enemy
@@ -225,7 +225,7 @@ public class ProjectileView : SkillEffectView
                 // loop, so a timeout spawns no end effect.
                 EndEffectTransform = unitAnimController.MonsterTransform;
                 //天生穿透
-                if (_Caster.UnitType == BattleUnitType.Friend)
+                if (_Caster.UnitType == BattleUnitType.Player)
                 {
                     if (playerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.PenIgniteTarget)
                         && unitAnimController.Parent.GetUnitInstance() != null
@@ -309,7 +309,7 @@ public class ProjectileView : SkillEffectView
         AutoClick();
     }
     //当前特效完成
-    public void EffectFinished()
+    public override void EffectFinished()
     {
         // Spawns only when the projectile ended on a hit that set EndEffectTransform.
         if (EndEffectPrefab != null && EndEffectTransform != null)

@@ -20,6 +20,6 @@ public class RepairDroneEffect : SkillEffect
         // Up to and including RepairOverdriveUntil the heal uses the overdrive percent, by default
         // 15% of max HP instead of 5%.
         float percent = tick <= caster.RepairOverdriveUntil ? OverdriveHealPercent : HealPercent;
-        this.GetSystem<BattleManageSystem>().UnitRegen(target, target.UnitStats.MaxHP * percent);
+        this.GetSystem<BattleManageSystem>().UnitRegen(target, target.UnitStats.MaxHP * percent, ResourceType.HP);
     }
 }

@@ -90,7 +90,7 @@ public class SkillSystem : AbstractSystem
                 * casterStats.GetStatsValue(StatsType.ClickManaCost));
         }
 
-        if (skillInstance.SkillType == SkillType.BaseAttack)
+        if (skillInstance.SkillType == SkillType.NormalAttack)
         {
             attackCostHp = casterStats.GetStatsValue(StatsType.BaseAtkHpCost);
             clickManaCost = casterStats.GetStatsValue(StatsType.BaseAtkMpCost_Percent) * 0.01f * casterStats.GetResourceStatsValue(StatsType.MaxMP).ToIntClamped();

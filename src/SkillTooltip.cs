@@ -315,7 +315,7 @@ public class SkillTooltip : CommonToolTip<SkillInstruction>
         {
             var statsModifiyConfig = statsBuffSO.StatModifierConfigs[i];
             string statsCondition = "";
-            if (statsModifiyConfig.StatsConditionType != StatsType.None)
+            if (statsModifiyConfig.StatsConditionType != StatsConditionType.None)
             {
                 statsCondition = new LocalizedString("AttributeTable", statsModifiyConfig.StatsConditionType.ToString()).GetLocalizedString();
             }

@@ -124,7 +124,7 @@ public class TempleSkillEffect : SkillEffect
     /// <summary>
     /// Power is capped at 10, so the ratio is at most 50% before level scaling.
     /// </summary>
-    public static SuperNumber GetInfusionDamage(UnitStats stats, int level, int power) => stats.GetStatsValue(StatsType.AttackPower) * (0.2f + 0.03f * Mathf.Min(power, 10)) * Mathf.Pow(1.15f, Mathf.Max(0, level - 1));
+    public static SuperNumber GetInfusionDamage(UnitStats stats, int level, int power = 0) => stats.GetStatsValue(StatsType.AttackPower) * (0.2f + 0.03f * Mathf.Min(power, 10)) * Mathf.Pow(1.15f, Mathf.Max(0, level - 1));
     /// <summary>
     /// 50% of attack power at level 1, with the same 15% per-level growth.
     /// </summary>

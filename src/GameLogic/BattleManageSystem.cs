@@ -128,7 +128,7 @@ using Random = UnityEngine.Random;
             if (battleUnit.Target != null)
                 targetPosition = battleUnit.Target.BattlePosition;
             this.SendEvent(new UnitCastSequenceEvent(battleUnit, targetPosition, skillInstance, aniWaitTime));
-            if (!isActiveSkill && skillInstance.SkillType == SkillType.BaseAttackSkill)
+            if (!isActiveSkill && skillInstance.SkillType == SkillType.NormalAttack)
             {
                 this.GetSystem<CareerTalentSystem>().OnTurretAttackCycle(battleUnit);
             }
@@ -271,11 +271,9 @@ using Random = UnityEngine.Random;
         /// </summary>
         public void RevertResource(BattleUnit unit, SkillCost skillCost)
         {
-            // Costs are added back as positive amounts, with no events sent.
-            DealResourceModifyValueToUnit(unit, ResourceType.HP, skillCost.HpCost, null, false,
-                sendEvent: false, allowZero: true);
-            DealResourceModifyValueToUnit(unit, ResourceType.MP, skillCost.ManaCost, null, false,
-                sendEvent: false, allowZero: true);
+            // Costs are added back as positive amounts.
+            DealResourceModifyValueToUnit(unit, ResourceType.HP, skillCost.HpCost, null, false);
+            DealResourceModifyValueToUnit(unit, ResourceType.MP, skillCost.ManaCost, null, false);
             this.GetSystem<ItemManageSystem>()
                 .ModifySharedCurrency(SharedCurrencyType.Gold, skillCost.GoldCost, false, false);
         }
@@ -298,13 +296,11 @@ using Random = UnityEngine.Random;
             {
                 var maxLayer = buffManageSys.GetBuffSO(BuffDB.RageBuff).Config.MaxLayer +
                                _BattleStatsModel.PlayerBattleStats.GetStatsValue(StatsType.RageMaxLayer);
-                this.GetSystem<BuffSystem>().AddBuff(caster, caster, BuffDB.RageBuff, layer: maxLayer,
-                    caster: null);
+                this.GetSystem<BuffSystem>().AddBuff(caster, caster, BuffDB.RageBuff, layer: maxLayer);
             }
             else if (rageLayer > 0)
             {
-                this.GetSystem<BuffSystem>().AddBuff(caster, caster, BuffDB.RageBuff, layer: rageLayer,
-                    caster: null);
+                this.GetSystem<BuffSystem>().AddBuff(caster, caster, BuffDB.RageBuff, layer: rageLayer);
             }
 
             var shieldRegen = _BattleStatsModel.PlayerBattleStats.GetStatsValue(StatsType.BaseAtkShieldRegen);
@@ -403,16 +399,14 @@ using Random = UnityEngine.Random;
                 cost.ManaCost = 0;
             }
 
-            DealResourceModifyValueToUnit(caster, ResourceType.HP, -cost.HpCost, null, false,
-                sendEvent: false, allowZero: true);
+            DealResourceModifyValueToUnit(caster, ResourceType.HP, -cost.HpCost, null, false);
             // Measured before the MP deduction on the next line, as min(CurMp, ManaCost). It reads
             // IsAlive after the HP cost was taken, so an HP cost that kills the caster yields 0.
             // Example: MP 30, cost 50 gives 30.
             SuperNumber paidMp = caster.IsAlive && caster.CurMp > 0
                 ? caster.CurMp < cost.ManaCost ? caster.CurMp : cost.ManaCost
                 : 0;
-            DealResourceModifyValueToUnit(caster, ResourceType.MP, -cost.ManaCost, null, false,
-                sendEvent: false, allowZero: true);
+            DealResourceModifyValueToUnit(caster, ResourceType.MP, -cost.ManaCost, null, false);
             // The tiny epsilon stops a float result such as 2.9999999 from truncating to 2. Max(0,
             // …) turns a net gain into 0. Both values are measured before the shield sacrifice and
             // the 5% HP drain below, so Paid covers only the base HP and MP costs.
@@ -425,7 +419,7 @@ using Random = UnityEngine.Random;
                 caster.CurShield >= caster.UnitStats.MaxShield * 0.05f)
             {
                 DealResourceModifyValueToUnit(caster, ResourceType.Shield, -caster.UnitStats.MaxShield * 0.05f,
-                    null, false, sendEvent: false, allowZero: true);
+                    null, false);
                 skill.OathbreakerSacrificeApplied = true;
             }
 
@@ -454,7 +448,7 @@ using Random = UnityEngine.Random;
             {
                 // Takes 5% of the HP left after the skill cost.
                 DealResourceModifyValueToUnit(caster, ResourceType.HP, -caster.CurHp * 0.05f,
-                    null, false, sendEvent: false, allowZero: true);
+                    null, false);
             }
 
             if (skill.ContainsSupportGem(SupportGemDB.AddMagicSurgeSup))
@@ -465,7 +459,7 @@ using Random = UnityEngine.Random;
                 if (this.GetUtility<Utility>().IsSuccessTrigger(buffLayer))
                 {
                     this.GetSystem<BuffSystem>()
-                        .AddBuff(caster, caster, BuffDB.MagicSurge, layer: 1, caster: caster);
+                        .AddBuff(caster, caster, BuffDB.MagicSurge, layer: 1);
                 }
             }
 
@@ -492,10 +486,8 @@ using Random = UnityEngine.Random;
             if (caster.CurHp <= hp || caster.CurMp < mp ||
                 _GameCoreModel.GameSaveData.GetSharedCurrency(SharedCurrencyType.Gold) < gold)
                 return false;
-            DealResourceModifyValueToUnit(caster, ResourceType.HP, -hp, null, false, sendEvent: false,
-                allowZero: true);
-            DealResourceModifyValueToUnit(caster, ResourceType.MP, -mp, null, false, sendEvent: false,
-                allowZero: true);
+            DealResourceModifyValueToUnit(caster, ResourceType.HP, -hp, null, false);
+            DealResourceModifyValueToUnit(caster, ResourceType.MP, -mp, null, false);
             if (gold > 0)
                 this.GetSystem<ItemManageSystem>().ModifySharedCurrency(SharedCurrencyType.Gold, -gold, true, true);
             return true;
@@ -520,7 +512,7 @@ using Random = UnityEngine.Random;
                     var skillInstance = sys.GetActiveSoulSkill(SkillDB.FinalHope);
                     // Example: level 5 restores (0.3 + 0.1) = 40% of MaxShield as shield.
                     UnitRegen(target, (0.3f + 0.02f * skillInstance.RealLevel) * target.UnitStats.MaxShield, ResourceType.Shield);
-                    this.GetSystem<BuffSystem>().AddBuff(target, target, BuffDB.FinalHope, layer: 1, caster: target);
+                    this.GetSystem<BuffSystem>().AddBuff(target, target, BuffDB.FinalHope, layer: 1);
                 }
                 else
                 {
@@ -535,7 +527,7 @@ using Random = UnityEngine.Random;
                 target.UnitType <= BattleUnitType.Boss &&
                 target.IsAlive && target.CurHp <= target.UnitStats.MaxHP * 0.3f)
             {
-                this.GetSystem<BuffSystem>().AddBuff(target, target, BuffDB.FuryBuff, layer: 1, caster: null);
+                this.GetSystem<BuffSystem>().AddBuff(target, target, BuffDB.FuryBuff, layer: 1);
             }
         }
 
@@ -757,7 +749,7 @@ using Random = UnityEngine.Random;
                 : chargeValue;
             potion.CurrentCharge += addCharge;
 
-            this.SendEvent(new InventorySlotModifyEvent(InventoryType.Potion, slotIndex, 0, sendToFrozen: false));
+            this.SendEvent(new InventorySlotModifyEvent(InventoryType.Potion, slotIndex, 0, isSetSlot: false));
             // Both potions get an auto-use attempt after each slot is charged.
             TryAutoUsePotion(0);
             TryAutoUsePotion(1);
@@ -771,7 +763,7 @@ using Random = UnityEngine.Random;
             // There is no charge check here. CanUsePotion is what keeps charge from going below
             // zero.
             potion.CurrentCharge -= potion.ConsumeThreshold;
-            this.SendEvent(new InventorySlotModifyEvent(InventoryType.Potion, slotIndex, 0, sendToFrozen: false));
+            this.SendEvent(new InventorySlotModifyEvent(InventoryType.Potion, slotIndex, 0, isSetSlot: false));
         }
 
         /// <summary>
@@ -787,7 +779,7 @@ using Random = UnityEngine.Random;
 
                 Potion potion = (Potion)slots[i].Item;
                 potion.CurrentCharge = potion.MaxCharge;
-                this.SendEvent(new InventorySlotModifyEvent(InventoryType.Potion, i, 0, sendToFrozen: false));
+                this.SendEvent(new InventorySlotModifyEvent(InventoryType.Potion, i, 0, isSetSlot: false));
             }
         }
 

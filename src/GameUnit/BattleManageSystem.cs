@@ -122,8 +122,8 @@ using Array = System.Array;
         public BattleUnitType GetBattleUnitType()
         {
             BattleUnitType type = BattleUnitType.Enemy;
-            // From Ordeal difficulty up, each enemy has a 25 chance to be enhanced.
-            if (_PlayerModel.WorldDifficulty >= PlayerModel.WorldDifficultyType.Ordeal)
+            // From Expert difficulty up, each enemy has a 25 chance to be enhanced.
+            if (_PlayerModel.WorldDifficulty >= Difficulty.Expert)
             {
                 if (this.GetUtility<Utility>().IsSuccessTrigger(25))
                 {
@@ -160,7 +160,7 @@ using Array = System.Array;
                     AddConditionStats(StatsConditionType.Projectile, ref casterUnitStats);
                 }
             }
-            if (skillInstance.SkillType == SkillType.BaseAttack)
+            if (skillInstance.SkillType == SkillType.NormalAttack)
             {
                 if (_PlayerModel.PlayerStats.ConditionStatsDict.ContainsKey(StatsConditionType.WhenUsingBaseAtk))
                 {
@@ -234,7 +234,7 @@ using Array = System.Array;
             // cost is moved to HP.
             if (cfg.Cost > 0)
             {
-                if (cfg.CostResource == CostResource.HP || this.GetSystem<InfoSystem>().GetPlayerStats().GetStatsValue(StatsType.ManaCostTransferToHP_Percent) > 0)
+                if (cfg.CostResource == ResourceType.HP || this.GetSystem<InfoSystem>().GetPlayerStats().GetStatsValue(StatsType.ManaCostTransferToHP_Percent) > 0)
                 {
                     AddConditionStats(StatsConditionType.WhenUsingHpToCast, ref casterUnitStats);
                 }
@@ -313,8 +313,8 @@ using Array = System.Array;
                 return;
 
             SpawnUnit(UnitDB.Shadow, empty[0], BattleUnitType.PlayerSummon, player.Level, 6f,
-                caster: player, costMP: 0,
-                skillInstance: new SkillInstance(SkillDB.Shadow, 1, SkillType.ExtraSkill, false));
+                summonner: player, soulPointCost: 0,
+                summonSkill: new SkillInstance(SkillDB.Shadow, 1, SkillType.ExtraSkill, false));
         }
         public bool IsDodge(BattleUnit caster, BattleUnit target, SkillInstance skillInstance)
         {
@@ -324,7 +324,7 @@ using Array = System.Array;
             bool dodgeable = false;
             
             // By default only base attacks and active skills can be dodged.
-            if (skillInstance.SkillType == SkillType.BaseAttack || skillInstance.SkillType == SkillType.ActiveSkill) {dodgeable = true;}
+            if (skillInstance.SkillType == SkillType.NormalAttack || skillInstance.SkillType == SkillType.ActiveSkill) {dodgeable = true;}
             if (IsPlayerCharacterUnit(target))
             {
                 // CantDodgeToArmor turns off every dodge for the player, even a granted one,
@@ -343,7 +343,7 @@ using Array = System.Array;
             {
                 // The 20% roll is made every time the effect applies to a base attack, and a
                 // success forces a hit.
-                if (_PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.BaseAtkAccuHit) &&skillInstance.SkillType == SkillType.BaseAttack && this.GetUtility<Utility>().IsSuccessTrigger(20))
+                if (_PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.BaseAtkAccuHit) &&skillInstance.SkillType == SkillType.NormalAttack && this.GetUtility<Utility>().IsSuccessTrigger(20))
                 {
                     dodgeable = false;
                 }
@@ -370,7 +370,7 @@ using Array = System.Array;
                 }
                 // BaseAtkDefHit makes every player base attack undodgeable, whatever the roll
                 // above gave.
-                if (_PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.BaseAtkDefHit) && skillInstance.SkillType == SkillType.BaseAttack)
+                if (_PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.BaseAtkDefHit) && skillInstance.SkillType == SkillType.NormalAttack)
                 {
                     dodgeable = false;
                 }
@@ -394,6 +394,7 @@ using Array = System.Array;
                     ReflectMonkDodge(caster, target, skillInstance);
                     TrySpawnCultivatorAfterimage(target);
                     this.SendEvent(new DodgeEvent(caster, target, skillInstance));
+                    this.GetSystem<CareerTalentSystem>().Dodge(caster, target);
                     return true;
                 }
                 var utility = caster.UnitStats;
@@ -464,6 +465,7 @@ using Array = System.Array;
                     ReflectMonkDodge(caster, target, skillInstance);
                     TrySpawnCultivatorAfterimage(target);
                     this.SendEvent(new DodgeEvent(caster, target, skillInstance));
+                    this.GetSystem<CareerTalentSystem>().Dodge(caster, target);
                     return true;
                 }
                 else if (IsPlayerCharacterUnit(target) && _PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.DodgeTwice) && Random.Range(0, 1000) < random)
@@ -475,6 +477,7 @@ using Array = System.Array;
                     ReflectMonkDodge(caster, target, skillInstance);
                     TrySpawnCultivatorAfterimage(target);
                     this.SendEvent(new DodgeEvent(caster, target, skillInstance));
+                    this.GetSystem<CareerTalentSystem>().Dodge(caster, target);
                     return true;
                 }
             }
@@ -646,7 +649,7 @@ using Array = System.Array;
         {
             int extraCount = 0;
             if (caster==null) {return 0;}
-            if (skillInstance.SkillType == SkillType.BaseAttack) {extraCount += caster.UnitStats.GetStatsValue(StatsType.ExtraNormalTargetCount);}
+            if (skillInstance.SkillType == SkillType.NormalAttack) {extraCount += caster.UnitStats.GetStatsValue(StatsType.ExtraNormalTargetCount);}
             else if (skillInstance.SkillType == SkillType.ActiveSkill) {extraCount += caster.UnitStats.GetStatsValue(StatsType.ExtraSkillTargetCount);}
             // BeiShuiYiZhan hits two more targets while the caster is injured.
             if (skillInstance.SkillID == SkillDB.BeiShuiYiZhan && caster.IsInjured()) {extraCount += 2;}

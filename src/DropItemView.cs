@@ -1,0 +1,40 @@
+using DG.Tweening;
+using QFramework;
+using UnityEngine;
+
+/// <summary>
+/// A dropped item lying on the field. Once its drop arc is over it can be picked up, by a click or
+/// automatically, and the item goes into the inventory.
+/// </summary>
+public class DropItemView : MonoBehaviour, IController
+{
+    public SpriteRenderer ItemSpriteRenderer;
+    public GameObject ItemEffect;
+
+    [HideInInspector] public Transform PlayerTransform;
+    [HideInInspector] public Item ItemInstance;
+    [HideInInspector] public bool IsDropComplete;
+    public Sequence DropSeqence;
+
+    public IArchitecture GetArchitecture()
+    {
+        return GameCore.Interface;
+    }
+
+    public void GenerateItemEffect()
+    {
+        ItemEffect.SetActive(true);
+    }
+
+    public void AutoPickUpItem()
+    {
+        this.GetSystem<ItemManageSystem>().AddItem(ItemInstance, 1, InventoryType.Inventory);
+        DropSeqence.Kill();
+        Destroy(gameObject);
+    }
+
+    private void OnMouseDown()
+    {
+        if (IsDropComplete) AutoPickUpItem();
+    }
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Faiths a stat modifier belongs to (read by no code here).
+/// </summary>
+public enum FaithType
+{
+}

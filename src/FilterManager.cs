@@ -1,0 +1,6 @@
+using QFramework;
+
+/// <summary> Registered in GameCore; nothing in the game calls into it. </summary>
+public class FilterManager : IUtility
+{
+}

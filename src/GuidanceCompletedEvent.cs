@@ -1,0 +1,5 @@
+public struct GuidanceCompletedEvent
+{
+    public GuidanceTopic Topic;
+    public string Detail;
+}

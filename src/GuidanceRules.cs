@@ -1,0 +1,40 @@
+/// <summary>
+/// Maps the game's modes and legacy tutorials onto guidance topics.
+/// </summary>
+public static class GuidanceRules
+{
+    public static GuidanceTopic FromChallenge(ChallengeType challengeType)
+    {
+        switch (challengeType)
+        {
+            case ChallengeType.Adventure: return GuidanceTopic.AdventureBattle;
+            case ChallengeType.Abyss: return GuidanceTopic.AbyssBattle;
+            case ChallengeType.DemonicAbyss: return GuidanceTopic.DemonicAbyssBattle;
+            case ChallengeType.BossChanllenge: return GuidanceTopic.BossBattle;
+            case ChallengeType.LimitTimeKill: return GuidanceTopic.MassacreBattle;
+            case ChallengeType.SecretRealm: return GuidanceTopic.SecretRealmBattle;
+            default: return GuidanceTopic.StoryBattle;
+        }
+    }
+
+    public static GuidanceTopic FromLegacy(TutorialType tutorialType)
+    {
+        switch (tutorialType)
+        {
+            case TutorialType.StoryTutorial: return GuidanceTopic.StoryBattle;
+            case TutorialType.AdventureTutorial: return GuidanceTopic.AdventureBattle;
+            case TutorialType.AbyssTutorial: return GuidanceTopic.AbyssBattle;
+            case TutorialType.DemonAbyssTutorial: return GuidanceTopic.DemonicAbyssBattle;
+            case TutorialType.BossFightTutorial: return GuidanceTopic.BossBattle;
+            case TutorialType.MassacreTutorial: return GuidanceTopic.MassacreBattle;
+            case TutorialType.SecretRealmTutorial: return GuidanceTopic.SecretRealmBattle;
+            case TutorialType.SkillTutorial:
+            case TutorialType.SkillStoneTutorial:
+            case TutorialType.SupportGemTutorial: return GuidanceTopic.SkillEquip;
+            case TutorialType.SoulSkillTutorial: return GuidanceTopic.SoulSkill;
+            case TutorialType.PetTutorial: return GuidanceTopic.EggHatch;
+            case TutorialType.PetFusionTutorial: return GuidanceTopic.EggCraft;
+            default: return GuidanceTopic.BattleClick;
+        }
+    }
+}

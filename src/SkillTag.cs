@@ -1,0 +1,23 @@
+public enum SkillTag
+{
+    None,
+    Physical,
+    Magical,
+    Fire,
+    Ice,
+    Thunder,
+    Dark,
+    Chaos,
+    Disease,
+    Projectile,
+    Penetrate,
+    Consistent,
+    SingleTarget,
+    AreaOfEffect,
+    Summon,
+    OrderPet,
+    Buff,
+    Click,
+    Terrian,
+    CreateTerrian,
+}

@@ -1,0 +1,11 @@
+public struct SwitchPlayerSpecEvent
+{
+}
+
+public struct UnlockPlayerSpecEvent
+{
+}
+
+public struct ResetSpecTreeEvent
+{
+}

@@ -1,0 +1,5 @@
+/// <summary> How a SuperNumber is written out (GameSettings.SuperNumberShowType). </summary>
+public enum SuperNumberShowType
+{
+    English,
+}

@@ -1,0 +1,7 @@
+public enum TalentTreeType
+{
+    common,
+    LevelOneCareer,
+    LevelTwoCareer,
+    StarMap,
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// Follow-up a TempleBuffEffect runs.
+/// </summary>
+public enum TempleBuffEffectType
+{
+    InfusionShock,
+    TransferStunLink,
+    ShieldDescentEnd,
+}

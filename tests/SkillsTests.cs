@@ -1,0 +1,172 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using QFramework;
+using UnityEngine;
+using Xunit;
+
+/// <summary> The skill jobs (issue 5), through the skill system and the battle as the game calls them. </summary>
+[Collection("GameCore")]
+public class SkillsTests : IDisposable
+{
+    readonly string _dir = Path.Combine(Path.GetTempPath(), "skills-tests-" + Guid.NewGuid().ToString("N"));
+
+    public SkillsTests()
+    {
+        Application.persistentDataPath = _dir;
+        GameCore.ResetArchitecture();
+        GameCore.GameState.Value = GameStates.StartScreen;
+        var save = Game.GetModel<GameCoreModel>().GameSaveData;
+        save.HeroSaveDatas[0] = new HeroSaveData(PlayerSpec.Warrior, "Hero", false, new Dictionary<PlayerPartType, int>());
+        Game.GetModel<PlayerModel>().SelectSaveIdx = 0;
+        Game.SendCommand(new InitCharacterCommand());
+    }
+
+    public void Dispose()
+    {
+        GameCore.GameState.Value = GameStates.StartScreen;
+        GameCore.ResetArchitecture();
+        if (Directory.Exists(_dir)) Directory.Delete(_dir, true);
+    }
+
+    static IArchitecture Game => GameCore.Interface;
+    static HeroSaveData Hero => Game.SendQuery(new HeroSaveQuery());
+    static SkillSystem Skills => Game.GetSystem<SkillSystem>();
+    static PlayerStats Stats => Game.GetModel<PlayerModel>().PlayerStats;
+
+    static SkillInstance Stone(int slot, int skillId, SkillType type = SkillType.ActiveSkill, int level = 1)
+    {
+        var stone = new SkillStone { skill = new SkillInstance(skillId, level, type, false) };
+        Hero.SkillInventory.Slots[slot].SetItem(stone, 1);
+        return stone.skill;
+    }
+
+    static void Gem(SkillInstance skill, int gemId, int slot = 0) =>
+        skill.SupportGems.Slots[slot].SetItem(new SupportGem { SupportGemID = gemId }, 1);
+
+    static int DataSkill(string name) => Game.GetModel<GameDBModel>().SkillDB.Skills.First(s => s?.SkillName == name).SkillID;
+
+    [Fact]
+    public void SkillBar()
+    {
+        Stone(2, SkillDB.BloodBullet);
+        Stone(5, SkillDB.FireEnhance);
+        Skills.EquipSkill(2);
+        Skills.EquipSkill(5);
+        Assert.Equal(SkillDB.BloodBullet, Skills.GetSkillInstanceFromSequence(0).SkillID);
+        Assert.Equal(2, Skills.GetUnEquipedSkillSlotCount());
+        Skills.SwitchSkillCast(0, 1);
+        Assert.Equal(SkillDB.FireEnhance, Skills.GetSkillInstanceFromSequence(0).SkillID);
+        Skills.UnEquipeSkill(5);
+        Assert.Null(Skills.GetSkillInstanceFromSequence(0));
+        Assert.True(Skills.CanUseSkillInstance(Skills.GetSkillInstance(2)));
+        Skills.ModifyLockedSkill(-1, 2);
+        Assert.True(Skills.GetSkillInstance(2).IsLocked);
+    }
+
+    [Fact]
+    public void CastTiming()
+    {
+        var skill = Stone(0, SkillDB.BloodBullet);
+        float interval = Skills.GetAttackInterval(skill, 100);
+        Assert.Equal(Skills.GetSkillConfig(SkillDB.BloodBullet).CastTime, interval, 3);
+        Gem(skill, SupportGemDB.SpeedPhySup);
+        Assert.Equal(interval / 1.15f, Skills.GetAttackInterval(skill, 100), 3);
+        float cooldown = Skills.GetActualSkillCD(skill);
+        Gem(skill, SupportGemDB.CoolDownSup, 1);
+        Assert.Equal(cooldown * 0.7f, Skills.GetActualSkillCD(skill), 3);
+    }
+
+    [Fact]
+    public void Cost()
+    {
+        var skill = Stone(0, SkillDB.BloodBullet);
+        int mana = Skills.GetSkillCost(skill, Stats).ManaCost;
+        Assert.True(mana > 0);
+        Gem(skill, SupportGemDB.SaveManaSup);
+        Assert.Equal(Mathf.RoundToInt(mana * 0.7f), Skills.GetSkillCost(skill, Stats).ManaCost);
+        Assert.True(Skills.IsResEnough(skill));
+        var summon = Stone(1, SkillDB.TrainingDummy);
+        Stats.SetStatsValue(StatsType.SoulPoint, 0);
+        Assert.False(Skills.IsResEnough(summon));
+    }
+
+    [Fact]
+    public void Casting()
+    {
+        Game.SendCommand(new InitBattleStatsCommand());
+        GameCore.GameState.Value = GameStates.Battle;
+        var battle = Game.GetSystem<BattleManageSystem>();
+        battle.InitPlayerUnits();
+        battle.SpawnUnit(20, 0, BattleUnitType.Enemy, 1);
+        var go = new GameObject("EnemySlot");
+        var display = go.AddComponent<BattleUnitDisplay>();
+        display.BattlePosition = new BattlePosition(BattleUnitDisplayType.Enemy, 0);
+        SceneFill.FillReferences(go);
+        var player = battle.GetPlayerUnit();
+        var enemy = display.GetUnitInstance();
+        player.Target = enemy;
+        var hp = enemy.CurHp;
+
+        var attack = new SkillInstance(Game.GetModel<PlayerModel>().MainHandSkillInstance) { GemExecution = new SupportGemExecution() };
+        Skills.GetSkillConfig(attack.SkillID).EffectPrefab.GetComponent<SkillEffectView>()
+            .CastSkillEffect(player, display, attack, display.transform, 0, 0);
+        Assert.True(enemy.CurHp < hp);
+
+        var gold = Game.GetModel<GameCoreModel>().GameSaveData.GetSharedCurrency(SharedCurrencyType.Gold);
+        var goldRush = new SkillInstance(DataSkill("GoldRush"), 1, SkillType.ActiveSkill);
+        Skills.GetSkillConfig(goldRush.SkillID).EffectPrefab.GetComponent<SkillEffectView>()
+            .CastSkillEffect(player, display, goldRush, display.transform, 0, 0);
+        Assert.Equal(gold + 15, Game.GetModel<GameCoreModel>().GameSaveData.GetSharedCurrency(SharedCurrencyType.Gold));
+    }
+
+    [Fact]
+    public void EffectiveLevel()
+    {
+        var skill = Stone(0, SkillDB.FireEnhance, level: 3);
+        Skills.CalSkillExtraLevel(skill);
+        int level = skill.RealLevel;
+        Gem(skill, SupportGemDB.FireSpecializationSup);
+        Stats.SetStatsValue(StatsType.FireSkillLevel, 2);
+        Skills.CalSkillExtraLevel(skill);
+        Assert.Equal(level + 3, skill.RealLevel);
+    }
+
+    [Fact]
+    public void SoulSkills()
+    {
+        Stone(3, SkillDB.DeepCut, SkillType.SoulSkill, 3);
+        Stats.SetStatsValue(StatsType.SoulPoint, 5);
+        int bleed = Stats.GetStatsValue(StatsType.BleedDmg_Percent);
+        Assert.True(Skills.TryActiveSoulSkill(3));
+        Assert.True(Skills.IsSoulSkillActive(SkillDB.DeepCut));
+        Assert.Equal(bleed + 21, Stats.GetStatsValue(StatsType.BleedDmg_Percent));
+        Assert.Equal(2, Game.GetModel<PlayerModel>().UsedSoulPoint);
+        Skills.DeactiveSoulSkill(Skills.GetSkillInstance(3));
+        Assert.False(Skills.IsSoulSkillActive(SkillDB.DeepCut));
+        Assert.Equal(bleed, Stats.GetStatsValue(StatsType.BleedDmg_Percent));
+        Assert.Equal(0, Game.GetModel<PlayerModel>().UsedSoulPoint);
+
+        // An auto-cast soul skill: the linked active skill is locked and released by the soul skill.
+        var bullet = Stone(0, SkillDB.BloodBullet);
+        var echo = Stone(4, DataSkill("EchoStrike"), SkillType.SoulSkill);
+        Skills.SetSoulAutoCastSkillInstance(4, bullet);
+        Assert.True(bullet.IsLocked && bullet.IsAutoRelease);
+        Assert.True(Skills.TryActiveSoulSkill(4));
+        Assert.Same(bullet, Game.GetModel<PlayerModel>().AutoCastSkillInstances[echo.SkillID].AutoCastSkill);
+    }
+
+    [Fact]
+    public void SupportGems()
+    {
+        var skill = Stone(0, SkillDB.BloodBullet);
+        Assert.True(Skills.CanEquipSpportGem(SupportGemDB.DodgeWindSup, skill));
+        Gem(skill, SupportGemDB.DodgeWindSup);
+        Skills.CalSkillGemsEffect(skill);
+        Assert.True(Game.GetModel<PlayerModel>().GemsEffectDict[SkillDB.BloodBullet].ContainsKey(SupportGemDB.DodgeWindSup));
+        skill.SupportGems.Slots[0].SetItem(null, 0);
+        Skills.CalGemEffect(skill, SupportGemDB.DodgeWindSup);
+        Assert.False(Game.GetModel<PlayerModel>().GemsEffectDict[SkillDB.BloodBullet].ContainsKey(SupportGemDB.DodgeWindSup));
+    }
+}

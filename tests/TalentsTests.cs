@@ -1,0 +1,230 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using QFramework;
+using UnityEngine;
+using Xunit;
+
+/// <summary> Talent trees, careers and the star map (issue 7) for a new Warrior hero, on the shipped talent data. </summary>
+[Collection("GameCore")]
+public class TalentsTests : IDisposable
+{
+    readonly string _dir = Path.Combine(Path.GetTempPath(), "talents-tests-" + Guid.NewGuid().ToString("N"));
+
+    public TalentsTests()
+    {
+        EngineLoop.Reset();
+        Application.persistentDataPath = _dir;
+        GameCore.ResetArchitecture();
+        GameCore.GameState.Value = GameStates.MainScreen;
+        var manager = new GameObject("SystemManager").AddComponent<SystemManager>();
+        manager.steamAchievement = manager.gameObject.AddComponent<SteamAchievement>();
+        EngineLoop.Step();
+        Game.GetModel<GameCoreModel>().GameSaveData.HeroSaveDatas[0] = new HeroSaveData(PlayerSpec.Warrior, "Hero", false, new Dictionary<PlayerPartType, int>());
+        Game.SendCommand(new InitCharacterCommand());
+    }
+
+    public void Dispose()
+    {
+        EngineLoop.Reset();
+        GameCore.GameState.Value = GameStates.StartScreen;
+        GameCore.ResetArchitecture();
+        if (Directory.Exists(_dir)) Directory.Delete(_dir, true);
+    }
+
+    static IArchitecture Game => GameCore.Interface;
+    static TalentTreeSystem Talents => Game.GetSystem<TalentTreeSystem>();
+    static PlayerModel Player => Game.GetModel<PlayerModel>();
+    static HeroSaveData Hero => Game.GetModel<GameCoreModel>().GameSaveData.HeroSaveDatas[0];
+    static int Stat(StatsType type) => Player.PlayerStats.GetStatsValue(type);
+
+    static void GrantCommon(int points)
+    {
+        Talents.AddTalentPoints(points, TalentTreeType.common);
+        Talents.InitTalentTree(TalentTreeType.common);
+    }
+
+    // Berserker: the level-one career whose tree starts at node 2103.
+    static void BecomeBerserker()
+    {
+        Hero.UnlockedMaxSecretRealmLevel = 1;
+        Talents.SwitchPlayerSpec(PlayerSpec.Berserker);
+        Talents.AddTalentPoints(2, TalentTreeType.LevelOneCareer);
+        Talents.InitTalentTree(TalentTreeType.LevelOneCareer);
+    }
+
+    [Fact]
+    public void LearningFollowsAdjacencyGroupsAndPoints()
+    {
+        GrantCommon(3);
+        Talents.LearnTalent(12, TalentTreeType.common);
+        Assert.False(Player.TalentTree.IsNodeUnlocked(12));
+        Talents.LearnTalent(10, TalentTreeType.common);
+        Talents.LearnTalent(12, TalentTreeType.common);
+        Talents.LearnTalent(13, TalentTreeType.common);
+        Assert.False(Player.TalentTree.IsNodeUnlocked(13));
+        Talents.LearnTalent(11, TalentTreeType.common, AttributeType.Dexterity);
+        Assert.Equal(AttributeType.Dexterity, Talents.GetAttributeType(11));
+        Assert.Equal(3, Player.TalentTree.TotalPointsUsed);
+        Talents.LearnTalent(14, TalentTreeType.common);
+        Assert.False(Player.TalentTree.IsNodeUnlocked(14));
+        GameCore.GameState.Value = GameStates.Battle;
+        Talents.ResetTalent(11, TalentTreeType.common);
+        Assert.True(Player.TalentTree.IsNodeUnlocked(11));
+    }
+
+    [Fact]
+    public void ResetCascadesAndDropsPicks()
+    {
+        GrantCommon(4);
+        foreach (var id in new[] { 10, 12, 15 }) Talents.LearnTalent(id, TalentTreeType.common);
+        Talents.LearnTalent(11, TalentTreeType.common, AttributeType.Strength);
+        Talents.ResetTalent(10, TalentTreeType.common);
+        Assert.Equal(new[] { 0, 11 }, Player.TalentTree.UnlockedNodeIDs);
+        Assert.Equal(1, Player.TalentTree.TotalPointsUsed);
+        Talents.ResetAttributePick(11, TalentTreeType.common);
+        Assert.Equal(AttributeType.None, Talents.GetAttributeType(11));
+        Assert.Equal(0, Player.TalentTree.TotalPointsUsed);
+    }
+
+    [Fact]
+    public void CommitRevertAndStatRebuild()
+    {
+        int strength = Stat(StatsType.Strength);
+        GrantCommon(2);
+        Talents.LearnTalent(10, TalentTreeType.common);
+        Talents.SetTalentTree(TalentTreeType.common);
+        Assert.Equal(strength + 5, Stat(StatsType.Strength));
+        Assert.True(Talents.GetSelectedPresetTree().IsNodeUnlocked(10));
+        Talents.LearnTalent(11, TalentTreeType.common);
+        Talents.RevertTalentTree(TalentTreeType.common);
+        Assert.False(Player.TalentTree.IsNodeUnlocked(11));
+        Assert.Equal(strength + 5, Stat(StatsType.Strength));
+    }
+
+    [Fact]
+    public void TalentPointsGoToTheRightTree()
+    {
+        Hero.PresetTalents.Add(new PresetTalent { TreeName = "Second", TalentTree = new TalentTree(PlayerSpec.Warrior) });
+        Talents.AddTalentPoints(2, TalentTreeType.common);
+        Assert.All(Hero.PresetTalents, p => Assert.Equal(2, p.TalentTree.TotalPoints));
+        Talents.AddTalentPoints(3, TalentTreeType.LevelOneCareer);
+        Assert.Equal(3, Hero.LevelOneCareerTalentTree.TotalPoints);
+        Talents.AddTalentPoints(1, TalentTreeType.StarMap);
+        Assert.Equal(1, Game.GetModel<GameCoreModel>().GameSaveData.StarMap.TotalPoints);
+        Assert.Equal(0, Player.TalentTree.TotalPoints);
+    }
+
+    [Fact]
+    public void PresetsAreMadeAndLoaded()
+    {
+        Hero.PresetTalents = null;
+        Hero.TalentTree = new TalentTree(PlayerSpec.Warrior) { TotalPoints = 1 };
+        Assert.Equal(1, Talents.GetSelectedPresetTree().TotalPoints);
+        Assert.Single(Hero.PresetTalents);
+        var other = new TalentTree(PlayerSpec.Warrior) { TotalPoints = 2 };
+        other.UnlockNode(10);
+        Hero.PresetTalents.Add(new PresetTalent { TreeName = "Other", TalentTree = other });
+        int strength = Stat(StatsType.Strength);
+        Talents.LoadPresetTree(1);
+        Assert.Equal(1, Hero.SelectPresetTreeIndex);
+        Assert.True(Player.TalentTree.IsNodeUnlocked(10));
+        Assert.Equal(strength + 5, Stat(StatsType.Strength));
+    }
+
+    [Fact]
+    public void ShareCodeRoundTrip()
+    {
+        GrantCommon(3);
+        foreach (var id in new[] { 10, 12 }) Talents.LearnTalent(id, TalentTreeType.common);
+        Talents.LearnTalent(11, TalentTreeType.common, AttributeType.Intelligence);
+        string code = Player.TalentTree.Export();
+        Assert.StartsWith("TT:", code);
+        Talents.ResetTalent(10, TalentTreeType.common);
+        Talents.ResetTalent(11, TalentTreeType.common);
+        Assert.True(Talents.ImportTalentTree(code, out var error));
+        Assert.Null(error);
+        Assert.Equal(new[] { 0, 10, 11, 12 }, Player.TalentTree.UnlockedNodeIDs.OrderBy(i => i));
+        Assert.Equal(AttributeType.Intelligence, Talents.GetAttributeType(11));
+        Assert.False(Talents.ImportTalentTree("TT:AA", out error));
+        Assert.Equal("ShareCodeError", error);
+        Assert.False(Talents.ImportTalentTree("XX", out error));
+        Assert.Equal("ShareCodeFormatError", error);
+    }
+
+    [Fact]
+    public void CareersSwitchResetAndUnlock()
+    {
+        Assert.False(Talents.CanSwitchToCareer(PlayerSpec.Berserker));
+        Assert.Contains("4", Talents.GetSecretRealmTalentRewardsString(SharedCurrencyType.SecretRealmStone1));
+        Hero.UnlockedMaxSecretRealmLevel = 1;
+        Assert.True(Talents.CanSwitchToCareer(PlayerSpec.Berserker));
+        Assert.False(Talents.CanSwitchToCareer(PlayerSpec.FrenzyLord));
+        BecomeBerserker();
+        Assert.Equal(PlayerSpec.Berserker, Hero.Career);
+        Assert.Equal(2103, Hero.LevelOneCareerTalentTree.StartNodeID);
+        Hero.UnlockedMaxSecretRealmLevel = 4;
+        Assert.True(Talents.CanSwitchToCareer(PlayerSpec.FrenzyLord));
+        Assert.False(Talents.CanSwitchToCareer(PlayerSpec.Warmaster));
+        Assert.True(Talents.CanResetCareerTalentTree(TalentTreeType.LevelOneCareer));
+        Talents.ResetTalentTree(TalentTreeType.LevelOneCareer);
+        Assert.Equal(PlayerSpec.Warrior, Hero.Career);
+        Assert.Equal(2, Hero.LevelOneCareerTalentTree.TotalPoints);
+        Assert.Equal(PlayerSpec.Warrior, Talents.GetBaseSpec(PlayerSpec.Spartan));
+        Assert.Equal(PlayerSpec.Guardian, Talents.GetLevelOneSpec(PlayerSpec.Spartan));
+    }
+
+    [Fact]
+    public void StarMapUnlocksLearnsAndLevels()
+    {
+        Game.SendCommand(new GuildEntryUnlockCommand(GuildEntryUnlockType.StarMap));
+        Assert.Equal(new[] { 2004 }, Game.GetModel<GameCoreModel>().GameSaveData.StarMap.UnlockedNodeIDs);
+        Talents.AddTalentPoints(1, TalentTreeType.StarMap);
+        Talents.InitTalentTree(TalentTreeType.StarMap);
+        int hp = Player.PlayerStats.MaxHP.ToIntClamped();
+        Talents.LearnTalent(2005, TalentTreeType.StarMap);
+        Talents.SetTalentTree(TalentTreeType.StarMap);
+        Assert.Equal(hp + 50, Player.PlayerStats.MaxHP.ToIntClamped());
+        Assert.Equal(1, Player.StarMapTree.StarMapLevel.CurLevel);
+    }
+
+    [Fact]
+    public void CareerTalentsInCombat()
+    {
+        BecomeBerserker();
+        Talents.LearnTalent(2104, TalentTreeType.LevelOneCareer);
+        Talents.SetTalentTree(TalentTreeType.LevelOneCareer);
+        var careers = Game.GetSystem<CareerTalentSystem>();
+        Assert.True(careers.Has(2104));
+        Assert.Equal(0.9f, careers.CostMultiplier(new SkillInstance(SkillDB.AfterShock, 1, SkillType.ActiveSkill, false)), 3);
+
+        Game.SendCommand(new InitBattleStatsCommand());
+        var battle = Game.GetSystem<BattleManageSystem>();
+        battle.InitPlayerUnits();
+        GameCore.GameState.Value = GameStates.Battle;
+        careers.Reset();
+        careers.Rhythm = 2;
+        careers.RhythmUntil = Time.time + 5;
+        careers.Tick();
+        Assert.Equal(2, battle.GetPlayerUnit().UnitBuffs.GetBuffLayer(267));
+        careers.Rhythm = 0;
+        careers.Tick();
+        Assert.False(battle.GetPlayerUnit().UnitBuffs.HasBuff(267));
+    }
+
+    [Fact]
+    public void ExtraPetOpensPetSlots()
+    {
+        var starMap = Game.GetModel<GameCoreModel>().GameSaveData.StarMap;
+        starMap.UnlockStarMap();
+        starMap.AddPoints(2);
+        Talents.InitTalentTree(TalentTreeType.StarMap);
+        Talents.LearnTalent(2005, TalentTreeType.StarMap);
+        Talents.LearnTalent(2006, TalentTreeType.StarMap);
+        Talents.SetTalentTree(TalentTreeType.StarMap);
+        var slots = Hero.PetDeployInventory.Slots;
+        Assert.True(slots[0].IsAvaliable && slots[1].IsAvaliable);
+        Assert.False(slots[2].IsAvaliable);
+    }
+}
