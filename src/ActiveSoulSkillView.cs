@@ -48,7 +48,7 @@ public class ActiveSoulSkillView : MonoBehaviour,IController
                 activeSkill.SetView(e.ActiveSoulSkillID);
                 ActiveSoulSkillDict.Add(e.ActiveSoulSkillID, activeSkill);
             }
-            else if (ActiveSoulSkillDict.ContainsKey(e.ActiveSoulSkillID) == true&&ActiveSoulSkillDict[e.ActiveSoulSkillID].gameObject.activeSelf == true)
+            else if (e.IsActive == false && ActiveSoulSkillDict.ContainsKey(e.ActiveSoulSkillID) == true&&ActiveSoulSkillDict[e.ActiveSoulSkillID].gameObject.activeSelf == true)
             {
                 SoulSkillObjectPool.Release(ActiveSoulSkillDict[e.ActiveSoulSkillID].gameObject);
                 ActiveSoulSkillDict.Remove(e.ActiveSoulSkillID);

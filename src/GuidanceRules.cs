@@ -3,6 +3,27 @@
 /// </summary>
 public static class GuidanceRules
 {
+    /// <summary>
+    /// The selected hero, or null on the start screen.
+    /// </summary>
+    public static HeroSaveData Hero => GameCore.GameState.Value == GameStates.StartScreen
+        ? null
+        : GameCore.Interface.SendQuery(new HeroSaveQuery());
+
+    /// <summary>
+    /// Clicking, skills and the story are taught at once; the other lessons wait until the hero's
+    /// missions are done.
+    /// </summary>
+    public static bool MissionAllows(GuidanceTopic topic, MissionEnum? mission)
+    {
+        if (topic == GuidanceTopic.BattleClick || topic == GuidanceTopic.SkillEquip || topic == GuidanceTopic.StoryBattle)
+        {
+            return true;
+        }
+
+        return mission == null || mission >= MissionEnum.MaxMission;
+    }
+
     public static GuidanceTopic FromChallenge(ChallengeType challengeType)
     {
         switch (challengeType)

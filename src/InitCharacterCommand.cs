@@ -186,5 +186,9 @@ public class InitCharacterCommand : AbstractCommand
         {
             itemManageSystem.RefreshEggs();
         }
+
+        // The loaded hero's base skills replace the previous ones, so both hand slots redraw.
+        this.SendEvent(new BaseSkillModifyEvent(true));
+        this.SendEvent(new BaseSkillModifyEvent(false));
     }
 }

@@ -49,4 +49,6 @@ public class PetConfigSO : ItemConfigSO
 public class SkillStoneConfigSO : ItemConfigSO
 {
     public int SkillID;
+    /// <summary> ActiveSkill, or SoulSkill for soul stones. </summary>
+    public SkillType SkillType = SkillType.ActiveSkill;
 }

@@ -91,7 +91,7 @@ public class ItemManageSystem : AbstractSystem
                 item = new Pet { UnitId = petConfig.UnitId };
                 break;
             case SkillStoneConfigSO stoneConfig:
-                item = new SkillStone { skill = new SkillInstance(stoneConfig.SkillID, Mathf.Max(1, level), SkillType.ActiveSkill, false), SkillStoneLevel = Mathf.Max(1, level) };
+                item = new SkillStone { skill = new SkillInstance(stoneConfig.SkillID, Mathf.Max(1, level), stoneConfig.SkillType, false), SkillStoneLevel = Mathf.Max(1, level) };
                 break;
             default:
                 switch (config.Type)
@@ -258,6 +258,11 @@ public class ItemManageSystem : AbstractSystem
             _PlayerModel.Trinket = equipment;
         }
         this.SendEvent(new InventorySlotModifyEvent(equipmentSlot.InventoryType, equipmentSlot.SlotIdx));
+        if (equipmentSlot.InventoryType == InventoryType.Equipment
+            && (equipmentSlot.EquipmentSlotType == EquipmentSlotType.Weapon || equipmentSlot.EquipmentSlotType == EquipmentSlotType.Offhand))
+        {
+            this.SendEvent(new BaseSkillModifyEvent(equipmentSlot.EquipmentSlotType == EquipmentSlotType.Weapon));
+        }
     }
 
     private IEnumerable<EquipmentSlot> WornSlots()

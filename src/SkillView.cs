@@ -39,7 +39,7 @@ public class SkillView : MonoBehaviour, IController
             }else 
             {
                 DealWithOffHandSkill();
-                OffHandBaseAttackSkill.GetComponentInChildren<SkillSlotView>().RefreshSkillData();
+                OffHandBaseAttackSkill.GetComponentInChildren<SkillSlotView>(true).RefreshSkillData();
             }
                 
         }).UnRegisterWhenGameObjectDestroyed(gameObject);
@@ -77,6 +77,6 @@ public class SkillView : MonoBehaviour, IController
         {
             OffHandBaseAttackSkill.SetActive(false);
         }
-        OffHandBaseAttackSkill.GetComponentInChildren<SkillSlotView>().RefreshSkillData();
+        OffHandBaseAttackSkill.GetComponentInChildren<SkillSlotView>(true).RefreshSkillData();
     }
 }

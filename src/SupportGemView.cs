@@ -42,6 +42,6 @@ public class SupportGemView : MonoBehaviour
 
     public void OnDestroy()
     {
-        Instance = null;
+        if (Instance == this) Instance = null;
     }
 }

@@ -2,6 +2,7 @@
 public enum UIPanelType
 {
     Main,
+    Character,
 }
 
 public struct UIActiveEvent
@@ -16,5 +17,15 @@ public struct UIInactiveEvent
 
 /// <summary> Sent when the hide-tier setting changes; receivers read GameSettings.IsHideTier. </summary>
 public struct TierHideEvent
+{
+}
+
+/// <summary> Asks the hero's outfit to redraw its worn gear. </summary>
+public struct PlayerOutfitSetEvent
+{
+}
+
+/// <summary> Asks the hero's outfit to redraw hair, eyes and hair colour. </summary>
+public struct PlayerAppearanceSetEvent
 {
 }

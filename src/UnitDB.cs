@@ -1,6 +1,6 @@
 /// <summary>
 /// Unit ids: index of each unit in the shipped unit database (Data/UnitDB.json).
-/// Ids 20-21 are the common story enemies and 22 the pet unit, which the code never names.
+/// Ids 20-21 are the common enemies, 22 the pet unit and 23 the story wave boss, which the code never names.
 /// </summary>
 public static class UnitDB
 {

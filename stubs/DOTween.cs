@@ -109,7 +109,7 @@ namespace DG.Tweening
         internal static T Add<T>(T t) where T : Tween
         {
             // EngineLoop.Reset drops the Frame handlers and rewinds the frame count: old tweens go with it.
-            if (Time.frameCount < _frame) _active.Clear();
+            if (Time.frameCount < _frame) { _active.Clear(); _frame = Time.frameCount; }
             EngineLoop.Frame -= Update;
             EngineLoop.Frame += Update;
             _active.Add(t);

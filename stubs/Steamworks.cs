@@ -178,6 +178,7 @@ public class SteamManager : MonoBehaviour
     {
         if (s_instance) { Destroy(gameObject); return; }
         s_instance = this;
+        DontDestroyOnLoad(gameObject);
         m_bInitialized = Steamworks.SteamAPI.Init();
     }
 

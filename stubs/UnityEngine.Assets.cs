@@ -266,10 +266,10 @@ namespace UnityEngine
     {
         // Gives every serialized GameObject/Component field of the hierarchy's game components that is still null a
         // new child object (named after the field) holding that component, or for a behaviour type one found among the
-        // parents. Lists and arrays stay as they are.
-        public static void FillReferences(GameObject root) => Fill(root, 0);
+        // parents (in a prefab a game behaviour found nowhere there stays null). Lists and arrays stay as they are.
+        public static void FillReferences(GameObject root) => Fill(root, 0, root.asset);
 
-        static void Fill(GameObject root, int depth)
+        static void Fill(GameObject root, int depth, bool prefab)
         {
             if (depth > 3) return;
             foreach (var c in root.GetComponentsInChildren<Component>(true))
@@ -281,11 +281,12 @@ namespace UnityEngine
                     // A behaviour above in the hierarchy is the one meant (a back-reference); else a new child.
                     var above = typeof(MonoBehaviour).IsAssignableFrom(t) ? c.transform.parent?.gameObject.FindInParents(t) : null;
                     if (above != null) { f.SetValue(c, above); continue; }
+                    if (prefab && typeof(MonoBehaviour).IsAssignableFrom(t) && !Serial.IsEngineType(t)) continue;   // set at run time
                     var child = new GameObject(f.Name) { activeSelfRaw = false };
                     child.transform.Reparent(c.transform);
                     object value = t == typeof(GameObject) ? child : t == typeof(Transform) ? child.transform : child.GetComponent(t) ?? child.AddComponent(t);
                     f.SetValue(c, value);
-                    Fill(child, depth + 1);
+                    Fill(child, depth + 1, prefab);
                     child.SetActive(true);
                 }
         }

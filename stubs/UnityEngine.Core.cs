@@ -31,8 +31,20 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => Clone(original, null, false, position, rotation);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => Clone(original, parent, false, position, rotation);
 
-        public static T FindFirstObjectByType<T>() where T : Object =>
-            EngineLoop.objects.Where(g => !g.destroyed && g.activeInHierarchy).SelectMany(g => g.components).OfType<T>().FirstOrDefault();
+        // Keeps the object's root across SceneManager.LoadScene.
+        public static void DontDestroyOnLoad(Object target)
+        {
+            var t = (target as GameObject ?? (target as Component)?.gameObject)?.transform;
+            while (t?.parent is not null) t = t.parent;
+            if (t is not null) t.gameObject.keepOnLoad = true;
+        }
+
+        public static T FindFirstObjectByType<T>() where T : Object => FindObjectsByType<T>(FindObjectsSortMode.None).FirstOrDefault();
+        public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object
+        {
+            var live = EngineLoop.objects.Where(g => !g.destroyed && g.activeInHierarchy);
+            return (typeof(T) == typeof(GameObject) ? live.Cast<Object>() : live.SelectMany(g => g.components)).OfType<T>().ToArray();
+        }
 
         static T Clone<T>(T original, Transform parent, bool worldStays, Vector3? pos, Quaternion? rot) where T : Object
         {
@@ -79,7 +91,7 @@ namespace UnityEngine
     public sealed class GameObject : Object
     {
         internal readonly List<Component> components = new();
-        internal bool asset, activeSelfRaw = true;   // asset: a loaded prefab (or a copy being built), never alive
+        internal bool asset, activeSelfRaw = true, keepOnLoad;   // asset: a loaded prefab (or a copy being built), never alive
 
         public GameObject(string name = "New Game Object") : this(name, false, null) { }
         internal GameObject(string name, bool asset, Transform t)
@@ -383,6 +395,8 @@ namespace UnityEngine
         public static string version { get; set; } = "1.0.0";
     }
 
+    public enum FindObjectsSortMode { None, InstanceID }
+
     public enum KeyCode { None = 0, Escape = 27 }
 
     // Stand-in input: PressKey/PressMouse are "down" for the next frame; SetMouseHeld keeps a button held.
@@ -517,7 +531,7 @@ namespace UnityEngine
             {
                 var scene = pendingScene;
                 pendingScene = null;
-                foreach (var g in objects.ToArray()) if (!g.destroyed && g.transform.parent is null && !g.asset) DestroyNow(g);
+                foreach (var g in objects.ToArray()) if (!g.destroyed && g.transform.parent is null && !g.asset && !g.keepOnLoad) DestroyNow(g);
                 SceneManagement.SceneManager.Build(scene);
             }
             coroutines.RemoveAll(c => c.done);

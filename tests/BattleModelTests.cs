@@ -196,4 +196,56 @@ public class BattleModelTests : IDisposable
         Assert.NotEmpty(Enemies);
         Assert.True(Stats.CountDownTimerDict.ContainsKey(CountDownType.StageCountDown));
     }
+
+    [Fact]
+    public void PotionIsDrunkUnderTheHpThreshold()
+    {
+        var save = Game.GetModel<GameCoreModel>().GameSaveData;
+        save.GameUnlockInfo.UnlockAutoUsePotions = true;
+        var potionId = Game.GetModel<GameDBModel>().ItemDB.Items.First(c => c is PotionConfigSO p && p.BuffID == BuffDB.HpPotionBuff).ItemID;
+        var potion = (Potion)Game.GetSystem<ItemManageSystem>().GenerateItem(potionId, 1, 1);
+        potion.CurrentCharge = potion.MaxCharge;
+        Game.SendQuery(new HeroSaveQuery()).PotionInventory.Slots[0].SetItem(potion, 1);
+        StartBattle(ChallengeType.Story);
+        var hero = Battle.GetPlayerUnit();
+        int used = 0;
+        Game.RegisterEvent<UsePotionEvent>(e => used++);
+        Battle.SettleUnitDamage(Enemies[0], hero, Enemies[0].BaseAttackSkills[0], Hit(hero.UnitStats.MaxHP.ToIntClamped() * 9 / 10));
+        Battle.TryAutoUsePotion(0);
+        Assert.Equal(1, used);
+        Assert.True(potion.CurrentCharge < potion.MaxCharge);
+    }
+
+    [Fact]
+    public void AbyssRollsItsEffectsAndRunsAgainstTheClock()
+    {
+        bool? won = null;
+        Game.RegisterEvent<BattleFinishedEvent>(e => won = e.IsSuccess);
+        Stats.ChallengeType = ChallengeType.Abyss;
+        Battle.InitAbyssEffect();
+        Assert.Single(Stats.ActiveAbyssEffectTypes);
+        StartBattle(ChallengeType.Abyss);
+        Assert.NotEmpty(Enemies);
+        Stats.CountDownTimerDict[CountDownType.StageCountDown].LifeTimer = BattleManageSystem.ABYSSTIMER - 1;
+        Run(2);
+        Assert.False(won);
+    }
+
+    [Fact]
+    public void ArmorReducesPhysicalDamage()
+    {
+        StartBattle(ChallengeType.Story);
+        var hero = Battle.GetPlayerUnit();
+        var enemy = Enemies[0];
+        SuperNumber Taken()
+        {
+            var damage = Hit(1000);
+            Battle.CalculateDmgReduction(enemy, hero.BaseAttackSkills[0], ref damage, hero, hero.UnitStats);
+            return damage.DamageValue;
+        }
+        enemy.UnitStats.SetStatsValue(StatsType.Armor, 0);
+        var bare = Taken();
+        enemy.UnitStats.SetStatsValue(StatsType.Armor, 500);
+        Assert.True(Taken() < bare);
+    }
 }

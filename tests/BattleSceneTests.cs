@@ -1,19 +1,15 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using QFramework;
 using UnityEngine;
-using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 using Xunit;
 
-/// <summary> The battle screen (issue 4, job 13): BattleManager and its views in a battle scene run frame by frame. </summary>
+/// <summary> The battle screen (issue 4, job 13): BattleManager and its views in the battle scene the start builds. </summary>
 [Collection("GameCore")]
 public class BattleSceneTests : IDisposable
 {
     readonly string _dir = Path.Combine(Path.GetTempPath(), "battle-scene-tests-" + Guid.NewGuid().ToString("N"));
-    static BattleManager _Manager;
 
     public BattleSceneTests()
     {
@@ -21,10 +17,8 @@ public class BattleSceneTests : IDisposable
         Application.persistentDataPath = _dir;
         GameCore.ResetArchitecture();
         GameCore.GameState.Value = GameStates.StartScreen;
-        Game.GetModel<GameCoreModel>().GameSaveData.HeroSaveDatas[0] = new HeroSaveData(PlayerSpec.Warrior, "Hero", false, new Dictionary<PlayerPartType, int>());
-        Game.GetModel<PlayerModel>().SelectSaveIdx = 0;
-        Game.SendCommand(new InitCharacterCommand());
-        SceneManager.Register("BattleScene", OpenBattleScene);
+        // A player who has seen the battle tutorial: it would pause the battle until paged through.
+        Game.GetModel<GameCoreModel>().GameSaveData.IsTutorialUsed[(int)TutorialType.BattleTutorial] = true;
     }
 
     public void Dispose()
@@ -36,68 +30,33 @@ public class BattleSceneTests : IDisposable
     }
 
     static IArchitecture Game => GameCore.Interface;
+    static BattleManager Manager => GameStart.BattleManager;
 
-    // The battle scene as Unity would load it: the scene singletons, BattleManager with one display per slot.
-    static void OpenBattleScene()
-    {
-        new GameObject("Main Camera").AddComponent<Camera>();
-        Single<SystemManager>("SystemManager");
-        Single<SkillEffectPoolManager>("SkillEffectPoolManager");
-        Single<SoundManager>("SoundManager");
-        Single<ScreenSwitchManager>("ScreenSwitchManager");
-        var go = new GameObject("BattleManager");
-        _Manager = go.AddComponent<BattleManager>();
-        _Manager.PlayerUnitDisplays = Enumerable.Range(0, 9).Select(i => Display(-2 - i % 3 * 2, i / 3 * 2)).ToArray();
-        _Manager.EnemyUnitDisplays = Enumerable.Range(0, 16).Select(i => Display(2 + i % 4 * 2, i / 4 * 2)).ToArray();
-        _Manager.DummyUnitDisplays = Display(4, -2);
-        _Manager.PlayerPrefab = AssetFiles.Load<GameObject>("Prefabs/Player");
-        _Manager.DropItemPrefab = AssetFiles.Load<GameObject>("Prefabs/DropItem");
-        _Manager.EnemySpawnEffect = AssetFiles.Load<GameObject>("Prefabs/EnemySpawnEffect");
-        _Manager.LevelUpEffect = AssetFiles.Load<GameObject>("Prefabs/LevelUpEffect");
-        _Manager.TreasureChests = Enumerable.Range(0, 3).Select(i => new GameObject("Chest" + i)).ToArray();
-        _Manager.TreasureIcons = Enumerable.Range(0, 3).Select(i => new GameObject("Icon" + i).AddComponent<Image>()).ToArray();
-        _Manager.SecretRealmSelectionViews = Enumerable.Range(0, 2).Select(i => Single<SecretRealmSelectionView>("Choice" + i)).ToArray();
-        _Manager.AbyssEffectSlots = Enumerable.Range(0, Enum.GetValues(typeof(AbyssEffectType)).Length).Select(i => Single<AbyssEffectSlotView>("AbyssEffect" + i)).ToArray();
-        SceneFill.FillReferences(go);
-    }
-
-    static T Single<T>(string name) where T : Component
-    {
-        var go = new GameObject(name);
-        var component = go.AddComponent<T>();
-        SceneFill.FillReferences(go);
-        return component;
-    }
-
-    static BattleUnitDisplay Display(float x, float y)
-    {
-        var display = UnityEngine.Object.Instantiate(AssetFiles.Load<GameObject>("Prefabs/BattleUnitDisplay")).GetComponent<BattleUnitDisplay>();
-        display.transform.position = new Vector3(x, y, 0);
-        return display;
-    }
+    public static void OpenBattleScene() => GameStart.OpenBattleScene();
 
     [Fact]
     public void FirstBattleRunsOnTheScreen()
     {
-        OpenBattleScene();
-        EngineLoop.RunFor(30);
+        GameStart.Boot(_dir);
+        EngineLoop.RunFor(2);
+        Assert.Contains(Manager.EnemyUnitDisplays, d => d.GetUnitInstance() != null && d.UnitAnimCtr != null);
+        EngineLoop.RunFor(28);
 
         var stats = Game.GetModel<BattleStatsModel>();
         var dps = Game.GetModel<PlayerModel>().DPSStatisticsManager;
-        var hero = _Manager.GetBattleUnitDisplay(Game.GetSystem<BattleManageSystem>().GetPlayerUnit().BattlePosition);
+        var hero = Manager.GetBattleUnitDisplay(Game.GetSystem<BattleManageSystem>().GetPlayerUnit().BattlePosition);
         Assert.NotNull(hero.UnitAnimCtr);
         Assert.Equal(hero.GetUnitInstance().IsAlive, hero.HpBar.gameObject.activeSelf);
         Assert.True(stats.KilledEnemyAmount > 0 || GameCore.GameState.Value == GameStates.BattleEnd);
         Assert.True(dps.BattleTimer > 0);
         Assert.True(dps.GetCurTotalDamageDealt() > 0);
         Assert.True(dps.GetPlayerDealtDPS() > 0);
-        Assert.Contains(_Manager.EnemyUnitDisplays, d => d.GetUnitInstance() != null && d.UnitAnimCtr != null);
     }
 
     [Fact]
     public void LootIsPickedUp()
     {
-        OpenBattleScene();
+        GameStart.Boot(_dir);
         EngineLoop.RunFor(1);
         var hero = Game.SendQuery(new HeroSaveQuery());
         hero.IdleOptionInfo.AutoCollectRewards = true;
@@ -113,14 +72,14 @@ public class BattleSceneTests : IDisposable
     [Fact]
     public void RepeatStoryStageOpensTheSceneAgain()
     {
-        OpenBattleScene();
+        GameStart.Boot(_dir);
         EngineLoop.RunFor(1);
-        var first = _Manager;
+        var first = Manager;
 
         first.RepeatStage();
         EngineLoop.RunFor(1);
 
-        Assert.NotSame(first, _Manager);
+        Assert.NotSame(first, Manager);
         Assert.False(first);
         Assert.Equal(GameStates.Battle, GameCore.GameState.Value);
     }
@@ -128,16 +87,16 @@ public class BattleSceneTests : IDisposable
     [Fact]
     public void SecretRealmWaitsForTheRoundChoice()
     {
+        GameStart.Boot(_dir);
         Game.GetModel<BattleStatsModel>().ChallengeType = ChallengeType.SecretRealm;
-        OpenBattleScene();
         EngineLoop.RunFor(1);
         Assert.Equal(GameStates.PrepareBattle, GameCore.GameState.Value);
-        Assert.True(_Manager.SecretRealmSelectionViews[0].gameObject.activeSelf);
+        Assert.True(Manager.SecretRealmSelectionViews[0].gameObject.activeSelf);
 
-        _Manager.SecretRealmSelectionViews[0].OnSelectSecretRealm();
+        Manager.SecretRealmSelectionViews[0].OnSelectSecretRealm();
 
         Assert.Equal(GameStates.Battle, GameCore.GameState.Value);
-        Assert.False(_Manager.SecretRealmSelectionViews[0].gameObject.activeSelf);
+        Assert.False(Manager.SecretRealmSelectionViews[0].gameObject.activeSelf);
         Assert.Single(Game.GetModel<BattleStatsModel>().SecretRealmModeInfo.NegativeEffects);
     }
 }

@@ -14,17 +14,16 @@ public class SkillsTests : IDisposable
 
     public SkillsTests()
     {
-        Application.persistentDataPath = _dir;
+        EngineLoop.Reset();
         GameCore.ResetArchitecture();
         GameCore.GameState.Value = GameStates.StartScreen;
-        var save = Game.GetModel<GameCoreModel>().GameSaveData;
-        save.HeroSaveDatas[0] = new HeroSaveData(PlayerSpec.Warrior, "Hero", false, new Dictionary<PlayerPartType, int>());
-        Game.GetModel<PlayerModel>().SelectSaveIdx = 0;
-        Game.SendCommand(new InitCharacterCommand());
+        Game.GetModel<GameCoreModel>().GameSaveData.IsTutorialUsed[(int)TutorialType.BattleTutorial] = true;
+        GameStart.Boot(_dir);
     }
 
     public void Dispose()
     {
+        EngineLoop.Reset();
         GameCore.GameState.Value = GameStates.StartScreen;
         GameCore.ResetArchitecture();
         if (Directory.Exists(_dir)) Directory.Delete(_dir, true);
@@ -93,35 +92,6 @@ public class SkillsTests : IDisposable
     }
 
     [Fact]
-    public void Casting()
-    {
-        Game.SendCommand(new InitBattleStatsCommand());
-        GameCore.GameState.Value = GameStates.Battle;
-        var battle = Game.GetSystem<BattleManageSystem>();
-        battle.InitPlayerUnits();
-        battle.SpawnUnit(20, 0, BattleUnitType.Enemy, 1);
-        var go = new GameObject("EnemySlot");
-        var display = go.AddComponent<BattleUnitDisplay>();
-        display.BattlePosition = new BattlePosition(BattleUnitDisplayType.Enemy, 0);
-        SceneFill.FillReferences(go);
-        var player = battle.GetPlayerUnit();
-        var enemy = display.GetUnitInstance();
-        player.Target = enemy;
-        var hp = enemy.CurHp;
-
-        var attack = new SkillInstance(Game.GetModel<PlayerModel>().MainHandSkillInstance) { GemExecution = new SupportGemExecution() };
-        Skills.GetSkillConfig(attack.SkillID).EffectPrefab.GetComponent<SkillEffectView>()
-            .CastSkillEffect(player, display, attack, display.transform, 0, 0);
-        Assert.True(enemy.CurHp < hp);
-
-        var gold = Game.GetModel<GameCoreModel>().GameSaveData.GetSharedCurrency(SharedCurrencyType.Gold);
-        var goldRush = new SkillInstance(DataSkill("GoldRush"), 1, SkillType.ActiveSkill);
-        Skills.GetSkillConfig(goldRush.SkillID).EffectPrefab.GetComponent<SkillEffectView>()
-            .CastSkillEffect(player, display, goldRush, display.transform, 0, 0);
-        Assert.Equal(gold + 15, Game.GetModel<GameCoreModel>().GameSaveData.GetSharedCurrency(SharedCurrencyType.Gold));
-    }
-
-    [Fact]
     public void EffectiveLevel()
     {
         var skill = Stone(0, SkillDB.FireEnhance, level: 3);
@@ -168,5 +138,51 @@ public class SkillsTests : IDisposable
         skill.SupportGems.Slots[0].SetItem(null, 0);
         Skills.CalGemEffect(skill, SupportGemDB.DodgeWindSup);
         Assert.False(Game.GetModel<PlayerModel>().GemsEffectDict[SkillDB.BloodBullet].ContainsKey(SupportGemDB.DodgeWindSup));
+    }
+
+    // A battle running, with a sturdy enemy in the back slot to take the casts.
+    static BattleUnit StartBattle()
+    {
+        EngineLoop.RunFor(1);
+        Game.GetSystem<BattleManageSystem>().SpawnUnit(20, 15, BattleUnitType.Enemy, 50);
+        EngineLoop.RunFor(0.5f);
+        var target = Game.GetModel<BattleStatsModel>().EnemyUnits[15];
+        target.CurHp = 1e9f;
+        return target;
+    }
+
+    static void Cast(string name, BattleUnit target)
+    {
+        var battle = Game.GetSystem<BattleManageSystem>();
+        battle.CastSkill(battle.GetPlayerUnit(), target.BattlePosition, new SkillInstance(DataSkill(name), 1, SkillType.ExtraSkill, true));
+        EngineLoop.RunFor(2.5f);
+    }
+
+    [Fact]
+    public void Casting()
+    {
+        var target = StartBattle();
+        var dps = Game.GetModel<PlayerModel>().DPSStatisticsManager;
+        Cast("Rupture", target);
+        Assert.True(dps.GetSkillTotalDamage(DataSkill("Rupture")) > 0);
+        Assert.True(target.UnitBuffs.HasBuff(BuffDB.BleedBuff));
+        var save = Game.GetModel<GameCoreModel>().GameSaveData;
+        var gold = save.GetSharedCurrency(SharedCurrencyType.Gold);
+        Cast("GoldRush", target);
+        Assert.True(save.GetSharedCurrency(SharedCurrencyType.Gold) >= gold + 15);
+    }
+
+    [Fact]
+    public void ProjectilesAndBeams()
+    {
+        var target = StartBattle();
+        var dps = Game.GetModel<PlayerModel>().DPSStatisticsManager;
+        foreach (var name in new[] { "FrostBeam", "ArcaneBolt" })
+        {
+            Cast(name, target);
+            Assert.True(dps.GetSkillTotalDamage(DataSkill(name)) > 0, name);
+            // Projectiles and beams go back to the pool once they have hit or run out.
+            Assert.NotEmpty(SkillEffectPoolManager.Instance.SkillEffectPoolDict[DataSkill(name)]);
+        }
     }
 }

@@ -211,6 +211,7 @@ public class TalentsTests : IDisposable
         careers.Rhythm = 0;
         careers.Tick();
         Assert.False(battle.GetPlayerUnit().UnitBuffs.HasBuff(267));
+        Assert.NotNull(Resources.Load<GameObject>("CareerTalentParticles/BreathGuard").GetComponent<CareerTalentParticlePlayback>());
     }
 
     [Fact]
