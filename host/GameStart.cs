@@ -52,7 +52,7 @@ public static class GameStart
         BattleManager.DropItemPrefab = AssetFiles.Load<GameObject>("Prefabs/DropItem");
         BattleManager.EnemySpawnEffect = AssetFiles.Load<GameObject>("Prefabs/EnemySpawnEffect");
         BattleManager.LevelUpEffect = AssetFiles.Load<GameObject>("Prefabs/LevelUpEffect");
-        BattleManager.TreasureChests = Enumerable.Range(0, 3).Select(i => new GameObject("Chest" + i)).ToArray();
+        BattleManager.TreasureChests = Enumerable.Range(0, 3).Select(i => Chest(i)).ToArray();
         BattleManager.TreasureIcons = Enumerable.Range(0, 3).Select(i => new GameObject("Icon" + i).AddComponent<Image>()).ToArray();
         BattleManager.SecretRealmSelectionViews = Enumerable.Range(0, 2).Select(i => Open<SecretRealmSelectionView>("Choice" + i)).ToArray();
         BattleManager.AbyssEffectSlots = Enum.GetValues(typeof(AbyssEffectType)).Cast<AbyssEffectType>().Select(e => Open<AbyssEffectSlotView>("AbyssEffect" + e)).ToArray();
@@ -68,7 +68,11 @@ public static class GameStart
     static void OpenCommonObjects()
     {
         new GameObject("Main Camera").AddComponent<Camera>();
-        Open<SystemManager>("SystemManager");
+        var system = Open<SystemManager>("SystemManager");
+        system.ModalWindow.gameObject.SetActive(false);
+        system.TutotialManager.BattleTutorialImages = Blank(3);
+        system.TutotialManager.SkillTutorialImages = Blank(7);
+        system.TutotialManager.PetTutorialImages = Blank(2);
         Open<SkillEffectPoolManager>("SkillEffectPoolManager");
         Open<SoundManager>("SoundManager");
         Open<ScreenSwitchManager>("ScreenSwitchManager");
@@ -80,6 +84,16 @@ public static class GameStart
         var component = go.AddComponent<T>();
         SceneFill.FillReferences(go);
         return component;
+    }
+
+    static Sprite[] Blank(int count) => Enumerable.Range(0, count).Select(i => new Sprite()).ToArray();
+
+    static GameObject Chest(int index)
+    {
+        var chest = Open<TreasureView>("Chest" + index);
+        chest.TreasureIndex = index;
+        chest.gameObject.SetActive(false);
+        return chest.gameObject;
     }
 
     static BattleUnitDisplay Display(string name, float x, float y)

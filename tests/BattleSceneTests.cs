@@ -32,15 +32,13 @@ public class BattleSceneTests : IDisposable
     static IArchitecture Game => GameCore.Interface;
     static BattleManager Manager => GameStart.BattleManager;
 
-    public static void OpenBattleScene() => GameStart.OpenBattleScene();
-
     [Fact]
     public void FirstBattleRunsOnTheScreen()
     {
         GameStart.Boot(_dir);
-        EngineLoop.RunFor(2);
+        EngineLoop.RunFor(0.5f);
         Assert.Contains(Manager.EnemyUnitDisplays, d => d.GetUnitInstance() != null && d.UnitAnimCtr != null);
-        EngineLoop.RunFor(28);
+        EngineLoop.RunFor(29.5f);
 
         var stats = Game.GetModel<BattleStatsModel>();
         var dps = Game.GetModel<PlayerModel>().DPSStatisticsManager;

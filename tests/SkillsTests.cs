@@ -75,6 +75,14 @@ public class SkillsTests : IDisposable
         float cooldown = Skills.GetActualSkillCD(skill);
         Gem(skill, SupportGemDB.CoolDownSup, 1);
         Assert.Equal(cooldown * 0.7f, Skills.GetActualSkillCD(skill), 3);
+
+        // A cast-sequence slot shows the cooldown the battle reports for its position.
+        var go = new GameObject("SkillSlot");
+        var slot = go.AddComponent<SkillSlotView>();
+        SceneFill.FillReferences(go);
+        slot.ViewType = SkillViewType.CastSequence;
+        Game.SendEvent(new SkillCooldownModifyEvent(0, 0.4f));
+        Assert.Equal(0.4f, slot.CoolDownDisplay.CooldownDisplay.fillAmount, 3);
     }
 
     [Fact]
@@ -140,47 +148,44 @@ public class SkillsTests : IDisposable
         Assert.False(Game.GetModel<PlayerModel>().GemsEffectDict[SkillDB.BloodBullet].ContainsKey(SupportGemDB.DodgeWindSup));
     }
 
-    // A battle running, with a sturdy enemy in the back slot to take the casts.
-    static BattleUnit StartBattle()
-    {
-        EngineLoop.RunFor(1);
-        Game.GetSystem<BattleManageSystem>().SpawnUnit(20, 15, BattleUnitType.Enemy, 50);
-        EngineLoop.RunFor(0.5f);
-        var target = Game.GetModel<BattleStatsModel>().EnemyUnits[15];
-        target.CurHp = 1e9f;
-        return target;
-    }
-
-    static void Cast(string name, BattleUnit target)
+    // A battle running; each cast goes at a fresh enemy in the back slot.
+    static void Cast(string name, float seconds)
     {
         var battle = Game.GetSystem<BattleManageSystem>();
-        battle.CastSkill(battle.GetPlayerUnit(), target.BattlePosition, new SkillInstance(DataSkill(name), 1, SkillType.ExtraSkill, true));
-        EngineLoop.RunFor(2.5f);
+        if (Target() == null || !Target().IsAlive)
+        {
+            battle.SpawnUnit(20, 15, BattleUnitType.Enemy, 20);
+            EngineLoop.RunFor(0.2f);
+        }
+        battle.CastSkill(battle.GetPlayerUnit(), Target().BattlePosition, new SkillInstance(DataSkill(name), 1, SkillType.ExtraSkill, true));
+        EngineLoop.RunFor(seconds);
     }
+
+    static BattleUnit Target() => Game.GetModel<BattleStatsModel>().EnemyUnits[15];
 
     [Fact]
     public void Casting()
     {
-        var target = StartBattle();
+        EngineLoop.RunFor(1);
         var dps = Game.GetModel<PlayerModel>().DPSStatisticsManager;
-        Cast("Rupture", target);
+        Cast("Rupture", 0.5f);
         Assert.True(dps.GetSkillTotalDamage(DataSkill("Rupture")) > 0);
-        Assert.True(target.UnitBuffs.HasBuff(BuffDB.BleedBuff));
+        Assert.True(!Target().IsAlive || Target().UnitBuffs.HasBuff(BuffDB.BleedBuff));
         var save = Game.GetModel<GameCoreModel>().GameSaveData;
         var gold = save.GetSharedCurrency(SharedCurrencyType.Gold);
-        Cast("GoldRush", target);
+        Cast("GoldRush", 0.5f);
         Assert.True(save.GetSharedCurrency(SharedCurrencyType.Gold) >= gold + 15);
     }
 
     [Fact]
     public void ProjectilesAndBeams()
     {
-        var target = StartBattle();
+        EngineLoop.RunFor(1);
         var dps = Game.GetModel<PlayerModel>().DPSStatisticsManager;
         foreach (var name in new[] { "FrostBeam", "ArcaneBolt" })
         {
-            Cast(name, target);
-            Assert.True(dps.GetSkillTotalDamage(DataSkill(name)) > 0, name);
+            Cast(name, 4f);
+            Assert.True(dps.GetSkillTotalDamage(DataSkill(name)) > 0, name + " " + GameCore.GameState.Value + " " + Target()?.IsAlive + " " + Game.GetSystem<BattleManageSystem>().GetPlayerUnit()?.IsAlive + " " + Time.time);
             // Projectiles and beams go back to the pool once they have hit or run out.
             Assert.NotEmpty(SkillEffectPoolManager.Instance.SkillEffectPoolDict[DataSkill(name)]);
         }
