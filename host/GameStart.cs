@@ -5,7 +5,9 @@ using System.Text;
 using QFramework;
 using TMPro;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.SceneManagement;
+using UnityEngine.U2D.Animation;
 using UnityEngine.UI;
 
 /// <summary>
@@ -44,6 +46,7 @@ public static class GameStart
         OpenCommonObjects();
         var battle = GameCore.Interface.GetModel<BattleStatsModel>();
         var go = new GameObject("BattleManager");
+        go.SetActive(false);
         BattleManager = go.AddComponent<BattleManager>();
         BattleManager.PlayerUnitDisplays = Enumerable.Range(0, battle.PlayerUnits.Length).Select(i => Display("Player" + i, -2 - i % 3 * 2, i / 3 * 2)).ToArray();
         BattleManager.EnemyUnitDisplays = Enumerable.Range(0, battle.EnemyUnits.Length).Select(i => Display("Enemy" + i, 2 + i % 4 * 2, i / 4 * 2)).ToArray();
@@ -56,14 +59,106 @@ public static class GameStart
         BattleManager.TreasureIcons = Enumerable.Range(0, 3).Select(i => new GameObject("Icon" + i).AddComponent<Image>()).ToArray();
         BattleManager.SecretRealmSelectionViews = Enumerable.Range(0, 2).Select(i => Open<SecretRealmSelectionView>("Choice" + i)).ToArray();
         BattleManager.AbyssEffectSlots = Enum.GetValues(typeof(AbyssEffectType)).Cast<AbyssEffectType>().Select(e => Open<AbyssEffectSlotView>("AbyssEffect" + e)).ToArray();
+        Open<HelperBtn>("HelpButton");   // the battle screen's help: TutorialType.BattleTutorial
         SceneFill.FillReferences(go);
+        go.SetActive(true);
     }
 
-    // The main (city) scene: the scene singletons and the city's panels.
+    // The main (city) scene: the scene singletons, then one canvas with the city's panels. The skill panel stays on
+    // screen (the skill bar answers gear changes made in the character panel): skill bar, soul skills, their help and
+    // hint. The main panel holds the bag; the character panel (closed until opened) the hero's rig, a stats row per
+    // StatsType, the experience bar and an extra window; over them the support gem pick view, the tooltips, the
+    // mouse's held data and the guidance.
     public static void OpenMainScene()
     {
+        GameCore.GameState.Value = GameStates.MainScreen;   // what the missing city screen marks on entering
         OpenCommonObjects();
+        IArchitecture game = GameCore.Interface;
+        HeroSaveData hero = game.SendQuery(new HeroSaveQuery());
+        var root = new GameObject("Canvas");
+        root.SetActive(false);
+        root.AddComponent<RectTransform>().sizeDelta = new Vector2(1920, 1080);
+        var canvas = root.AddComponent<Canvas>();
+        Transform city = root.transform;
+
+        Transform skills = Add<RectTransform>(city, "SkillPanel");
+        var bar = Add<SkillView>(skills, "SkillBar", v =>
+        {
+            v.SkillViewType = SkillViewType.SkillEquip;
+            v.SkillPanelSlotViews = hero.SkillInventory.Slots.Select((s, i) => Add<SkillSlotView>(v.transform, "Slot" + i, x => Rect(x).anchoredPosition = new Vector2(-450 + 100 * i, -450))).ToArray();
+            v.MainHandBaseAttackSkill = Add<SkillSlotView>(v.transform, "MainHand", x => x.ViewType = SkillViewType.MainHand).gameObject;
+            v.OffHandBaseAttackSkill = Add<SkillSlotView>(v.transform, "OffHand", x => x.ViewType = SkillViewType.OffHand).gameObject;
+            v.ClickSkill = Add<SkillSlotView>(v.transform, "Click", x => x.ViewType = SkillViewType.Click).gameObject;
+        });
+        var souls = Add<ActiveSoulSkillView>(skills, "SoulSkills", v => v.SoulSkillPrefab = AssetFiles.Load<GameObject>("Prefabs/SoulSkillSlot"));
+        Add<HelperObject>(skills, "SoulPoints", h => h.ObjectString = "SoulPointHelp");
+        var help = Add<HelperBtn>(skills, "HelpButton", b => b.TutorialType = TutorialType.SkillTutorial);
+        Add<TextMeshProUGUI>(help.transform, "Label").gameObject.AddComponent<LocalizedTmpText>().EntryKey = "Tutorial";
+        Add<GuidancePanelHint>(skills, "SkillPanelHint", h =>
+        {
+            h.HintKey = "SkillPanelHint";
+            h.Topics = new[] { GuidanceTopic.SkillEquip, GuidanceTopic.SoulSkill };
+            h.LessonButtons = h.Topics.Select(t => Add<Button>(h.transform, t + "Lesson")).ToArray();
+        });
+
+        Transform main = Add<UIFunctionPanel>(city, "MainPanel", p => p.PanelType = UIPanelType.Main).transform;
+        Add<ItemConfigHelper>(main, "MissionReward");
+        var bag = hero.Inventory.Slots.Select((s, i) => Add<InventorySlotView>(main, "Bag" + i, v => { v.InventoryType = InventoryType.Inventory; v.SlotIdx = i; })).ToArray();
+
+        var character = Add<UIFunctionPanel>(city, "CharacterPanel", p => p.PanelType = UIPanelType.Character).gameObject;
+        Add<PlayerOutfit>(character.transform, "Hero", o =>
+        {
+            o.PlayerAnimator = Add<Animator>(o.transform, "Rig", a => a.layers.AddRange(Enum.GetNames(typeof(WeaponWearType))));
+            o.HairColors = new[] { new Color(0, 0, 0, 1), new Color(1, 0, 0, 1) };
+        });
+        foreach (StatsType type in Enum.GetValues(typeof(StatsType)))
+            if (type != StatsType.None) Add<StatsEntryView>(character.transform, type.ToString(), r => { r.StatsType = type; r.IsRefreshBySelf = true; });
+        Add<ResourceBar>(character.transform, "ExpBar");
+        Add<ExtraWindow>(character.transform, "ExtraWindow", w => w.OnClose = new UnityEvent()).gameObject.SetActive(false);
+        character.SetActive(false);
+
+        var gemConfigs = game.GetModel<GameDBModel>().SupportGemDB.SupportGemConfigs.Where(c => c != null).ToList();
+        var gems = Add<SupportGemView>(city, "SupportGemView", v => v.SupportGemToggles = Enumerable.Range(1, gemConfigs.Max(c => c.GemLevel)).Select(l => Add<Toggle>(v.transform, "Level" + l)).ToArray());
+        var filter = Add<PickTagFilter>(gems.transform, "GemFilter", f => f.Count = Add<TextMeshProUGUI>(f.transform, "Count"));
+        foreach (var gem in gemConfigs)
+            Add<SupportPickEntry>(filter.transform, gem.SupportGemName, e => e.SupportId = gem.SupportGemID);
+        Add<ExtraPanelManager>(city, "ExtraPanels", m => m.SkillPickViews = new[] { gems.gameObject });
+        Add<DragDisplay>(city, "DragDisplay");
+        Add<HelperTooltip>(city, "HelperTooltip", t => t.Canvas = canvas);
+        Add<ItemConfigTooltip>(city, "ItemTooltip", t => t.Canvas = canvas);
+        Add<SkillTooltip>(city, "SkillTooltip", t => t.Canvas = canvas);
+        Add<SupportGemTooltip>(city, "GemTooltip", t => t.Canvas = canvas);
+        var guidance = Add<GuidanceView>(city, "GuidanceView", g => g.Pointer = Add<GuidancePointer>(g.transform, "Pointer", p =>
+        {
+            Rect(p).sizeDelta = Rect(canvas).sizeDelta;
+            p.Ghost = Rect(Add<Image>(p.transform, "Ghost"));
+        }));
+        Add<GuidanceSettings>(city, "GuidanceSettings", s => s.Lessons = new List<GuidanceLesson>
+        {
+            new GuidanceLesson { Topic = GuidanceTopic.SkillEquip, Source = Rect(bag[0]), Target = Rect(bar.SkillPanelSlotViews[0]) },
+            new GuidanceLesson { Topic = GuidanceTopic.SoulSkill, Source = Rect(bag[0]), Target = Rect(souls) },
+        });
+
+        SceneFill.FillReferences(root);
+        guidance.HelpPanel.SetActive(false);
+        guidance.Pointer.Card.gameObject.SetActive(false);
+        // A sprite resolver swaps the sprite of the renderer beside it.
+        foreach (var resolver in root.GetComponentsInChildren<SpriteResolver>(true)) resolver.gameObject.AddComponent<SpriteRenderer>();
+        root.SetActive(true);
     }
+
+    // A UI object of the city under parent, holding T; its references are filled once the whole canvas is built.
+    static T Add<T>(Transform parent, string name, Action<T> setup = null) where T : Component
+    {
+        var go = new GameObject(name);
+        go.AddComponent<RectTransform>();
+        go.transform.SetParent(parent, false);
+        var view = go.GetComponent<T>() ?? go.AddComponent<T>();
+        setup?.Invoke(view);
+        return view;
+    }
+
+    static RectTransform Rect(Component c) => (RectTransform)c.transform;
 
     static void OpenCommonObjects()
     {
@@ -80,9 +175,12 @@ public static class GameStart
 
     static T Open<T>(string name) where T : Component
     {
+        // Built inactive and woken once its references are filled, as a loaded scene's objects are.
         var go = new GameObject(name);
+        go.SetActive(false);
         var component = go.AddComponent<T>();
         SceneFill.FillReferences(go);
+        go.SetActive(true);
         return component;
     }
 

@@ -1,67 +1,34 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using QFramework;
 using UnityEngine;
 using Xunit;
 
-/// <summary> The buff jobs (issue 6) in a battle started the way the battle screen starts it, on the shipped buff data. </summary>
+/// <summary> The buff jobs (issue 6) in the battle the start runs, on the shipped buff data. </summary>
 [Collection("GameCore")]
-public class BuffsTests : IDisposable
+public class BuffsTests : GameTest
 {
-    readonly string _dir = Path.Combine(Path.GetTempPath(), "buffs-tests-" + Guid.NewGuid().ToString("N"));
     readonly List<UnitCastEvent> _casts = new List<UnitCastEvent>();
 
+    // The story wave gives way to two enemies of the test's own, sturdy enough to outlast the hero's blows for a
+    // few seconds; the hero strikes the one in slot 0 first.
     public BuffsTests()
     {
-        EngineLoop.Reset();
-        Application.persistentDataPath = _dir;
-        GameCore.ResetArchitecture();
-        GameCore.GameState.Value = GameStates.StartScreen;
-        var manager = new GameObject("SystemManager").AddComponent<SystemManager>();
-        manager.steamAchievement = manager.gameObject.AddComponent<SteamAchievement>();
-        EngineLoop.Step();
-        Game.GetModel<GameCoreModel>().GameSaveData.HeroSaveDatas[0] = new HeroSaveData(PlayerSpec.Warrior, "Hero", false, new Dictionary<PlayerPartType, int>());
-        Game.SendCommand(new InitCharacterCommand());
-        Game.SendCommand(new InitBattleStatsCommand());
-        Battle.InitPlayerUnits();
-        GameCore.GameState.Value = GameStates.Battle;
-        Battle.SpawnUnit(20, 0, BattleUnitType.Enemy, 1);
-        Battle.SpawnUnit(20, 1, BattleUnitType.Enemy, 1);
+        ClearWaves();
+        Battle.SpawnUnit(20, 0, BattleUnitType.Enemy, 10);
+        Battle.SpawnUnit(20, 1, BattleUnitType.Enemy, 10);
         Game.RegisterEvent<UnitCastEvent>(e => _casts.Add(e));
     }
 
-    public void Dispose()
-    {
-        EngineLoop.Reset();
-        GameCore.GameState.Value = GameStates.StartScreen;
-        GameCore.ResetArchitecture();
-        if (Directory.Exists(_dir)) Directory.Delete(_dir, true);
-    }
-
-    static IArchitecture Game => GameCore.Interface;
-    static BattleManageSystem Battle => Game.GetSystem<BattleManageSystem>();
     static BuffSystem Buffs => Game.GetSystem<BuffSystem>();
-    static BattleUnit Player => Battle.GetPlayerUnit();
-    static BattleUnit Enemy(int i) => Game.GetModel<BattleStatsModel>().EnemyUnits[i];
-
-    // What BattleManager.Update does for buffs, frame by frame.
-    static void Run(float seconds)
-    {
-        for (float t = 0; t < seconds; t += EngineLoop.FrameTime)
-        {
-            EngineLoop.Step();
-            Buffs.UpdateBuffStatusPerFrame(Time.deltaTime);
-        }
-    }
+    static BattleUnit Enemy(int i) => Stats.EnemyUnits[i];
 
     [Fact]
     public void AddingRefreshesStacksOrIsRefused()
     {
         Buffs.AddBuff(Player, Enemy(0), BuffDB.StunBuff);
         Assert.True(Enemy(0).UnitBuffs.HasBuff(BuffDB.StunBuff));
-        Run(1);
+        EngineLoop.RunFor(1);
         Buffs.AddBuff(Player, Enemy(0), BuffDB.StunBuff);
         Assert.Equal(2f, Enemy(0).UnitBuffs.GetBuffInstance(BuffDB.StunBuff).CurrentDuration, 2);
 
@@ -88,25 +55,28 @@ public class BuffsTests : IDisposable
         Buffs.RemoveBuff(Player, BuffDB.RageBuff);
         Assert.False(Player.UnitBuffs.HasBuff(BuffDB.RageBuff));
 
-        Buffs.AddBuff(Player, Enemy(0), BuffDB.StunBuff);
+        var stunned = Enemy(1);
+        Buffs.AddBuff(Player, stunned, BuffDB.StunBuff);
         Buffs.AddBuff(Player, Player, BuffDB.WarIntent, layer: 2);
-        Run(3.5f);
-        Assert.False(Enemy(0).UnitBuffs.HasBuff(BuffDB.StunBuff));
+        EngineLoop.RunFor(3.5f);
+        Assert.True(stunned.IsAlive);
+        Assert.False(stunned.UnitBuffs.HasBuff(BuffDB.StunBuff));
         Assert.Equal(1, Player.UnitBuffs.GetBuffLayer(BuffDB.WarIntent));
-        Run(3.5f);
+        EngineLoop.RunFor(3.5f);
         Assert.False(Player.UnitBuffs.HasBuff(BuffDB.WarIntent));
     }
 
     [Fact]
     public void PerFrameUpdateTicksDamageOverTime()
     {
-        Buffs.AddBuff(Player, Enemy(0), BuffDB.BleedBuff, null, 0, 1, 40);
-        Run(2.5f);
-        var ticks = _casts.Where(c => c.SkillInstance.SkillID == SkillDB.Bleed).ToList();
+        var bleeding = Enemy(1);
+        Buffs.AddBuff(Player, bleeding, BuffDB.BleedBuff, null, 0, 1, 40);
+        EngineLoop.RunFor(2.5f);
+        var ticks = _casts.Where(c => c.SkillInstance.SkillID == SkillDB.Bleed && c.TargetPosition == bleeding.BattlePosition).ToList();
         Assert.Equal(2, ticks.Count);
         Assert.True(ticks[0].ExtraValue > 0);
-        Run(3);
-        Assert.False(Enemy(0).UnitBuffs.HasBuff(BuffDB.BleedBuff));
+        EngineLoop.RunFor(3);
+        Assert.False(bleeding.UnitBuffs.HasBuff(BuffDB.BleedBuff));
     }
 
     [Fact]
@@ -115,7 +85,7 @@ public class BuffsTests : IDisposable
         int speed = Player.UnitStats.GetStatsValue(StatsType.AttackSpeed_Percent);
         Buffs.AddBuff(Player, Player, BuffDB.RageBuff, layer: 2);
         Assert.Equal(speed + 4, Player.UnitStats.GetStatsValue(StatsType.AttackSpeed_Percent));
-        Run(9);
+        EngineLoop.RunFor(9);
         Assert.Equal(speed, Player.UnitStats.GetStatsValue(StatsType.AttackSpeed_Percent));
     }
 
@@ -163,11 +133,7 @@ public class BuffsTests : IDisposable
     [Fact]
     public void UnitBuffsManagerShowsBuffs()
     {
-        var display = UnityEngine.Object.Instantiate(AssetFiles.Load<GameObject>("Prefabs/BattleUnitDisplay")).GetComponent<BattleUnitDisplay>();
-        display.BattlePosition = Enemy(0).BattlePosition;
-        EngineLoop.Step();
-        var views = display.UnitBuffsManager.BuffViews;
-
+        var views = Manager.GetBattleUnitDisplay(Enemy(0).BattlePosition).UnitBuffsManager.BuffViews;
         Buffs.AddBuff(Player, Enemy(0), BuffDB.StunBuff);
         var shown = views.Single(v => v.gameObject.activeSelf);
         Assert.Equal(BuffDB.StunBuff, shown.BuffId);

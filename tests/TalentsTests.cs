@@ -1,43 +1,18 @@
-using System;
-using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using QFramework;
 using UnityEngine;
 using Xunit;
 
-/// <summary> Talent trees, careers and the star map (issue 7) for a new Warrior hero, on the shipped talent data. </summary>
+/// <summary> Talent trees, careers and the star map (issue 7) for the start's new Warrior hero, on the shipped talent data. </summary>
 [Collection("GameCore")]
-public class TalentsTests : IDisposable
+public class TalentsTests : GameTest
 {
-    readonly string _dir = Path.Combine(Path.GetTempPath(), "talents-tests-" + Guid.NewGuid().ToString("N"));
+    // The talent screens are the city's: from the start's battle the hero goes back to the city.
+    public TalentsTests() => ReturnToCity();
 
-    public TalentsTests()
-    {
-        EngineLoop.Reset();
-        Application.persistentDataPath = _dir;
-        GameCore.ResetArchitecture();
-        GameCore.GameState.Value = GameStates.MainScreen;
-        var manager = new GameObject("SystemManager").AddComponent<SystemManager>();
-        manager.steamAchievement = manager.gameObject.AddComponent<SteamAchievement>();
-        EngineLoop.Step();
-        Game.GetModel<GameCoreModel>().GameSaveData.HeroSaveDatas[0] = new HeroSaveData(PlayerSpec.Warrior, "Hero", false, new Dictionary<PlayerPartType, int>());
-        Game.SendCommand(new InitCharacterCommand());
-    }
-
-    public void Dispose()
-    {
-        EngineLoop.Reset();
-        GameCore.GameState.Value = GameStates.StartScreen;
-        GameCore.ResetArchitecture();
-        if (Directory.Exists(_dir)) Directory.Delete(_dir, true);
-    }
-
-    static IArchitecture Game => GameCore.Interface;
     static TalentTreeSystem Talents => Game.GetSystem<TalentTreeSystem>();
-    static PlayerModel Player => Game.GetModel<PlayerModel>();
-    static HeroSaveData Hero => Game.GetModel<GameCoreModel>().GameSaveData.HeroSaveDatas[0];
-    static int Stat(StatsType type) => Player.PlayerStats.GetStatsValue(type);
+    static PlayerModel PlayerModel => Game.GetModel<PlayerModel>();
+    static int Stat(StatsType type) => PlayerModel.PlayerStats.GetStatsValue(type);
 
     static void GrantCommon(int points)
     {
@@ -59,19 +34,19 @@ public class TalentsTests : IDisposable
     {
         GrantCommon(3);
         Talents.LearnTalent(12, TalentTreeType.common);
-        Assert.False(Player.TalentTree.IsNodeUnlocked(12));
+        Assert.False(PlayerModel.TalentTree.IsNodeUnlocked(12));
         Talents.LearnTalent(10, TalentTreeType.common);
         Talents.LearnTalent(12, TalentTreeType.common);
         Talents.LearnTalent(13, TalentTreeType.common);
-        Assert.False(Player.TalentTree.IsNodeUnlocked(13));
+        Assert.False(PlayerModel.TalentTree.IsNodeUnlocked(13));
         Talents.LearnTalent(11, TalentTreeType.common, AttributeType.Dexterity);
         Assert.Equal(AttributeType.Dexterity, Talents.GetAttributeType(11));
-        Assert.Equal(3, Player.TalentTree.TotalPointsUsed);
+        Assert.Equal(3, PlayerModel.TalentTree.TotalPointsUsed);
         Talents.LearnTalent(14, TalentTreeType.common);
-        Assert.False(Player.TalentTree.IsNodeUnlocked(14));
-        GameCore.GameState.Value = GameStates.Battle;
+        Assert.False(PlayerModel.TalentTree.IsNodeUnlocked(14));
+        EnterBattle(ChallengeType.Story);
         Talents.ResetTalent(11, TalentTreeType.common);
-        Assert.True(Player.TalentTree.IsNodeUnlocked(11));
+        Assert.True(PlayerModel.TalentTree.IsNodeUnlocked(11));
     }
 
     [Fact]
@@ -81,11 +56,11 @@ public class TalentsTests : IDisposable
         foreach (var id in new[] { 10, 12, 15 }) Talents.LearnTalent(id, TalentTreeType.common);
         Talents.LearnTalent(11, TalentTreeType.common, AttributeType.Strength);
         Talents.ResetTalent(10, TalentTreeType.common);
-        Assert.Equal(new[] { 0, 11 }, Player.TalentTree.UnlockedNodeIDs);
-        Assert.Equal(1, Player.TalentTree.TotalPointsUsed);
+        Assert.Equal(new[] { 0, 11 }, PlayerModel.TalentTree.UnlockedNodeIDs);
+        Assert.Equal(1, PlayerModel.TalentTree.TotalPointsUsed);
         Talents.ResetAttributePick(11, TalentTreeType.common);
         Assert.Equal(AttributeType.None, Talents.GetAttributeType(11));
-        Assert.Equal(0, Player.TalentTree.TotalPointsUsed);
+        Assert.Equal(0, PlayerModel.TalentTree.TotalPointsUsed);
     }
 
     [Fact]
@@ -99,7 +74,7 @@ public class TalentsTests : IDisposable
         Assert.True(Talents.GetSelectedPresetTree().IsNodeUnlocked(10));
         Talents.LearnTalent(11, TalentTreeType.common);
         Talents.RevertTalentTree(TalentTreeType.common);
-        Assert.False(Player.TalentTree.IsNodeUnlocked(11));
+        Assert.False(PlayerModel.TalentTree.IsNodeUnlocked(11));
         Assert.Equal(strength + 5, Stat(StatsType.Strength));
     }
 
@@ -113,7 +88,7 @@ public class TalentsTests : IDisposable
         Assert.Equal(3, Hero.LevelOneCareerTalentTree.TotalPoints);
         Talents.AddTalentPoints(1, TalentTreeType.StarMap);
         Assert.Equal(1, Game.GetModel<GameCoreModel>().GameSaveData.StarMap.TotalPoints);
-        Assert.Equal(0, Player.TalentTree.TotalPoints);
+        Assert.Equal(0, PlayerModel.TalentTree.TotalPoints);
     }
 
     [Fact]
@@ -129,7 +104,7 @@ public class TalentsTests : IDisposable
         int strength = Stat(StatsType.Strength);
         Talents.LoadPresetTree(1);
         Assert.Equal(1, Hero.SelectPresetTreeIndex);
-        Assert.True(Player.TalentTree.IsNodeUnlocked(10));
+        Assert.True(PlayerModel.TalentTree.IsNodeUnlocked(10));
         Assert.Equal(strength + 5, Stat(StatsType.Strength));
     }
 
@@ -139,13 +114,13 @@ public class TalentsTests : IDisposable
         GrantCommon(3);
         foreach (var id in new[] { 10, 12 }) Talents.LearnTalent(id, TalentTreeType.common);
         Talents.LearnTalent(11, TalentTreeType.common, AttributeType.Intelligence);
-        string code = Player.TalentTree.Export();
+        string code = PlayerModel.TalentTree.Export();
         Assert.StartsWith("TT:", code);
         Talents.ResetTalent(10, TalentTreeType.common);
         Talents.ResetTalent(11, TalentTreeType.common);
         Assert.True(Talents.ImportTalentTree(code, out var error));
         Assert.Null(error);
-        Assert.Equal(new[] { 0, 10, 11, 12 }, Player.TalentTree.UnlockedNodeIDs.OrderBy(i => i));
+        Assert.Equal(new[] { 0, 10, 11, 12 }, PlayerModel.TalentTree.UnlockedNodeIDs.OrderBy(i => i));
         Assert.Equal(AttributeType.Intelligence, Talents.GetAttributeType(11));
         Assert.False(Talents.ImportTalentTree("TT:AA", out error));
         Assert.Equal("ShareCodeError", error);
@@ -182,11 +157,11 @@ public class TalentsTests : IDisposable
         Assert.Equal(new[] { 2004 }, Game.GetModel<GameCoreModel>().GameSaveData.StarMap.UnlockedNodeIDs);
         Talents.AddTalentPoints(1, TalentTreeType.StarMap);
         Talents.InitTalentTree(TalentTreeType.StarMap);
-        int hp = Player.PlayerStats.MaxHP.ToIntClamped();
+        int hp = PlayerModel.PlayerStats.MaxHP.ToIntClamped();
         Talents.LearnTalent(2005, TalentTreeType.StarMap);
         Talents.SetTalentTree(TalentTreeType.StarMap);
-        Assert.Equal(hp + 50, Player.PlayerStats.MaxHP.ToIntClamped());
-        Assert.Equal(1, Player.StarMapTree.StarMapLevel.CurLevel);
+        Assert.Equal(hp + 50, PlayerModel.PlayerStats.MaxHP.ToIntClamped());
+        Assert.Equal(1, PlayerModel.StarMapTree.StarMapLevel.CurLevel);
     }
 
     [Fact]
@@ -199,18 +174,15 @@ public class TalentsTests : IDisposable
         Assert.True(careers.Has(2104));
         Assert.Equal(0.9f, careers.CostMultiplier(new SkillInstance(SkillDB.AfterShock, 1, SkillType.ActiveSkill, false)), 3);
 
-        Game.SendCommand(new InitBattleStatsCommand());
-        var battle = Game.GetSystem<BattleManageSystem>();
-        battle.InitPlayerUnits();
-        GameCore.GameState.Value = GameStates.Battle;
-        careers.Reset();
+        // The battle's frame ticks the career talents: the rhythm shows as a buff on the hero.
+        EnterBattle(ChallengeType.Story);
         careers.Rhythm = 2;
         careers.RhythmUntil = Time.time + 5;
-        careers.Tick();
-        Assert.Equal(2, battle.GetPlayerUnit().UnitBuffs.GetBuffLayer(267));
+        EngineLoop.Step();
+        Assert.Equal(2, Player.UnitBuffs.GetBuffLayer(267));
         careers.Rhythm = 0;
-        careers.Tick();
-        Assert.False(battle.GetPlayerUnit().UnitBuffs.HasBuff(267));
+        EngineLoop.Step();
+        Assert.False(Player.UnitBuffs.HasBuff(267));
         Assert.NotNull(Resources.Load<GameObject>("CareerTalentParticles/BreathGuard").GetComponent<CareerTalentParticlePlayback>());
     }
 
