@@ -44,7 +44,7 @@ public class TalentsTests : GameTest
         Assert.Equal(3, PlayerModel.TalentTree.TotalPointsUsed);
         Talents.LearnTalent(14, TalentTreeType.common);
         Assert.False(PlayerModel.TalentTree.IsNodeUnlocked(14));
-        EnterBattle(ChallengeType.Story);
+        EnterBattle(ChallengeType.Story);   // the adjust gate: no reset during a battle
         Talents.ResetTalent(11, TalentTreeType.common);
         Assert.True(PlayerModel.TalentTree.IsNodeUnlocked(11));
     }
