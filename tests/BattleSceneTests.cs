@@ -1,41 +1,14 @@
-using System;
-using System.IO;
 using System.Linq;
 using QFramework;
 using UnityEngine;
 using Xunit;
 
 /// <summary> The battle screen (issue 4, job 13): BattleManager and its views in the battle scene the start builds. </summary>
-[Collection("GameCore")]
-public class BattleSceneTests : IDisposable
+public class BattleSceneTests : GameTest
 {
-    readonly string _dir = Path.Combine(Path.GetTempPath(), "battle-scene-tests-" + Guid.NewGuid().ToString("N"));
-
-    public BattleSceneTests()
-    {
-        EngineLoop.Reset();
-        Application.persistentDataPath = _dir;
-        GameCore.ResetArchitecture();
-        GameCore.GameState.Value = GameStates.StartScreen;
-        // A player who has seen the battle tutorial: it would pause the battle until paged through.
-        Game.GetModel<GameCoreModel>().GameSaveData.IsTutorialUsed[(int)TutorialType.BattleTutorial] = true;
-    }
-
-    public void Dispose()
-    {
-        EngineLoop.Reset();
-        GameCore.GameState.Value = GameStates.StartScreen;
-        GameCore.ResetArchitecture();
-        if (Directory.Exists(_dir)) Directory.Delete(_dir, true);
-    }
-
-    static IArchitecture Game => GameCore.Interface;
-    static BattleManager Manager => GameStart.BattleManager;
-
     [Fact]
     public void FirstBattleRunsOnTheScreen()
     {
-        GameStart.Boot(_dir);
         EngineLoop.RunFor(0.5f);
         Assert.Contains(Manager.EnemyUnitDisplays, d => d.GetUnitInstance() != null && d.UnitAnimCtr != null);
         EngineLoop.RunFor(29.5f);
@@ -54,7 +27,6 @@ public class BattleSceneTests : IDisposable
     [Fact]
     public void LootIsPickedUp()
     {
-        GameStart.Boot(_dir);
         EngineLoop.RunFor(1);
         var hero = Game.SendQuery(new HeroSaveQuery());
         hero.IdleOptionInfo.AutoCollectRewards = true;
@@ -70,7 +42,6 @@ public class BattleSceneTests : IDisposable
     [Fact]
     public void RepeatStoryStageOpensTheSceneAgain()
     {
-        GameStart.Boot(_dir);
         EngineLoop.RunFor(1);
         var first = Manager;
 
@@ -85,9 +56,7 @@ public class BattleSceneTests : IDisposable
     [Fact]
     public void SecretRealmWaitsForTheRoundChoice()
     {
-        GameStart.Boot(_dir);
-        Game.GetModel<BattleStatsModel>().ChallengeType = ChallengeType.SecretRealm;
-        EngineLoop.RunFor(1);
+        EnterBattle(ChallengeType.SecretRealm);
         Assert.Equal(GameStates.PrepareBattle, GameCore.GameState.Value);
         Assert.True(Manager.SecretRealmSelectionViews[0].gameObject.activeSelf);
 

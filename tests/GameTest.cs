@@ -28,7 +28,7 @@ public abstract class GameTest : IDisposable
         if (Directory.Exists(SaveFolder)) Directory.Delete(SaveFolder, true);
     }
 
-    static void Clear()
+    protected static void Clear()
     {
         EngineLoop.Reset();
         GameCore.ResetArchitecture();
