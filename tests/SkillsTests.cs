@@ -1,38 +1,15 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using QFramework;
 using UnityEngine;
 using Xunit;
 
 /// <summary> The skill jobs (issue 5), through the skill system and the battle as the game calls them. </summary>
-[Collection("GameCore")]
-public class SkillsTests : IDisposable
+public class SkillsTests : GameTest
 {
-    readonly string _dir = Path.Combine(Path.GetTempPath(), "skills-tests-" + Guid.NewGuid().ToString("N"));
-
-    public SkillsTests()
-    {
-        EngineLoop.Reset();
-        GameCore.ResetArchitecture();
-        GameCore.GameState.Value = GameStates.StartScreen;
-        Game.GetModel<GameCoreModel>().GameSaveData.IsTutorialUsed[(int)TutorialType.BattleTutorial] = true;
-        GameStart.Boot(_dir);
-    }
-
-    public void Dispose()
-    {
-        EngineLoop.Reset();
-        GameCore.GameState.Value = GameStates.StartScreen;
-        GameCore.ResetArchitecture();
-        if (Directory.Exists(_dir)) Directory.Delete(_dir, true);
-    }
-
-    static IArchitecture Game => GameCore.Interface;
-    static HeroSaveData Hero => Game.SendQuery(new HeroSaveQuery());
     static SkillSystem Skills => Game.GetSystem<SkillSystem>();
-    static PlayerStats Stats => Game.GetModel<PlayerModel>().PlayerStats;
+    new static PlayerStats Stats => Game.GetModel<PlayerModel>().PlayerStats;
 
     static SkillInstance Stone(int slot, int skillId, SkillType type = SkillType.ActiveSkill, int level = 1)
     {
@@ -106,7 +83,7 @@ public class SkillsTests : IDisposable
         Skills.CalSkillExtraLevel(skill);
         int level = skill.RealLevel;
         Gem(skill, SupportGemDB.FireSpecializationSup);
-        Stats.SetStatsValue(StatsType.FireSkillLevel, 2);
+        Game.GetSystem<InfoSystem>().GetPlayerStats().SetStatsValue(StatsType.FireSkillLevel, 2);
         Skills.CalSkillExtraLevel(skill);
         Assert.Equal(level + 3, skill.RealLevel);
     }
