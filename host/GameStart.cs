@@ -162,7 +162,11 @@ public static class GameStart
 
     static void OpenCommonObjects()
     {
-        new GameObject("Main Camera").AddComponent<Camera>();
+        // The camera, with its shake and the switch that hides the effects' layer (8).
+        var camera = new GameObject("Main Camera");
+        camera.AddComponent<Camera>();
+        camera.AddComponent<CameraShake>();
+        camera.AddComponent<VFXVisibilityController>().vfxLayerMask = new LayerMask { m_Mask = 1 << 8 };
         var system = Open<SystemManager>("SystemManager");
         system.ModalWindow.gameObject.SetActive(false);
         system.TutotialManager.BattleTutorialImages = Blank(3);

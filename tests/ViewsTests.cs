@@ -300,8 +300,8 @@ public class ViewsTests : GameTest
     [Fact]
     public void HeroLookFollowsGearLooksAndSettings()
     {
-        // In the battle: the hero's unit plays its animations; camera shake, VFX visibility and particle rotation
-        // (objects no scene of the start holds) follow their settings.
+        // In the battle: the hero's unit plays its animations; the camera's shake and VFX switch and a particle
+        // effect's rotation follow their settings.
         var unit = UnityEngine.Object.FindObjectsByType<UnitAnimController>(FindObjectsSortMode.None).First(u => u.CompareTag("Player"));
         unit.PlayNormalAttackAnimation();
         Assert.True(unit.IsAttacking && unit.UnitAnimator.GetBool("Attack"));
@@ -311,18 +311,12 @@ public class ViewsTests : GameTest
 
         var camera = Camera.main;
         var start = camera.transform.localPosition;
-        var shake = new GameObject("CameraShake").AddComponent<CameraShake>();
-        shake.ShakeWithDecay(0.5f, 1f);
+        CameraShake.Instance.ShakeWithDecay(0.5f, 1f);
         EngineLoop.RunFor(0.1f);
         Assert.NotEqual(start, camera.transform.localPosition);
         EngineLoop.RunFor(1f);
         Assert.Equal(start, camera.transform.localPosition);
 
-        var vfx = new GameObject("VFX");
-        vfx.SetActive(false);
-        vfx.AddComponent<VFXVisibilityController>().vfxLayerMask = new LayerMask { m_Mask = 1 << 8 };
-        vfx.SetActive(true);
-        EngineLoop.Step();
         Assert.NotEqual(0, camera.cullingMask & (1 << 8));
         Game.GetModel<GameCoreModel>().GameSaveData.Settings.IsBlockVFX = true;
         Game.GetSystem<InfoSystem>().SetVFX();

@@ -1,7 +1,0 @@
-using Xunit;
-
-public class BuildTests
-{
-    [Fact]
-    public void GameAssemblyLoads() => Assert.NotNull(typeof(Program).Assembly);
-}
