@@ -18,6 +18,8 @@ public abstract class GameTest : IDisposable
     protected GameTest()
     {
         Clear();
+        // One seed for every test, so each plays out the same on every run.
+        UnityEngine.Random.InitState(1);
         GameStart.Boot(SaveFolder);
         EngineLoop.Step();
     }
