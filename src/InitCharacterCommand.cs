@@ -143,6 +143,8 @@ public class InitCharacterCommand : AbstractCommand
                 };
             }
         }
+        // The deployed pets' stats, which the battle gives them when it spawns them.
+        this.GetSystem<PetSystem>().UpdateEquippedPet();
 
         //init skill stone
         SkillSystem skillSystem = this.GetSystem<SkillSystem>();

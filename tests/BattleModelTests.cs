@@ -20,6 +20,25 @@ public class BattleModelTests : GameTest
     }
 
     [Fact]
+    public void DeployedPetTakesItsSlotAfterALoad()
+    {
+        var items = Game.GetSystem<ItemManageSystem>();
+        Assert.True(items.AddItem(items.GenerateItem(ItemDB.Egg, 1, 1), 1, InventoryType.Inventory));
+        Game.SendCommand(new HatchEggCommand(System.Array.FindIndex(Hero.Inventory.Slots, s => s.Item is Egg)));
+        var slot = System.Array.FindIndex(Hero.Inventory.Slots, s => s.Item is Pet);
+        Hero.PetDeployInventory.Slots[0].SetItem(Hero.Inventory.Slots[slot].Item, 1);
+        Hero.Inventory.Slots[slot].SetItem(null, 0);
+        Hero.DeployPositions[0] = 1;
+        ReturnToCity();
+
+        Clear();
+        GameStart.Boot(SaveFolder);
+        EngineLoop.Step();
+        Assert.Equal(BattleUnitType.PlayerPet, Stats.PlayerUnits[1].UnitType);
+        Assert.True(Stats.PlayerUnits[1].IsAlive);
+    }
+
+    [Fact]
     public void StoryClearsFiveWavesThenItsBossEndsTheBattle()
     {
         bool? won = null;
