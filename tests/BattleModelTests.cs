@@ -198,4 +198,113 @@ public class BattleModelTests : GameTest
         enemy.UnitStats.SetStatsValue(StatsType.Armor, 500);
         Assert.True(Taken() < bare);
     }
+
+    // Heavy blows from the hero on every enemy each tenth frame, and a hero kept at full health, end any fight in seconds.
+    static void HeroHitsHard(System.Func<bool> stop)
+    {
+        var hero = Player;
+        hero.UnitStats.MaxHP = (SuperNumber)1e15;
+        EngineLoop.Frame += () =>
+        {
+            if (stop()) return;
+            hero.CurHp = hero.UnitStats.MaxHP;
+            if (Time.frameCount % 10 == 0)
+                foreach (var enemy in Enemies)
+                    Battle.SettleUnitDamage(hero, enemy, hero.BaseAttackSkills[0],
+                        new Damage(new HashSet<ElementDamageType>(), new[] { DamageType.Physical }, enemy.UnitStats.MaxHP * 10, false));
+        };
+    }
+
+    [Fact]
+    public void BossChallengeBringsTheChosenBossAtItsDifficultyAndChargesTheTicketOnAWin()
+    {
+        bool? won = null;
+        Game.RegisterEvent<BattleFinishedEvent>(e => won = e.IsSuccess);
+        var ticket = SharedCurrencyType.GoblinKingZombieTicket;
+        Game.GetSystem<ItemManageSystem>().ModifySharedCurrency(ticket, 2);
+        Stats.BossModeInfo = new BossModeInfo(UnitDB.GoblinKingZombie, BossDiffGrad.BossDiffGradSecond, 1, ticket);
+        EnterBattle(ChallengeType.BossChanllenge);
+        Assert.Empty(Enemies);
+        EngineLoop.RunFor(BattleManager.STORYWAVEINTERVAL + 0.5f);
+        var boss = Assert.Single(Enemies);
+        Assert.Equal((UnitDB.GoblinKingZombie, BattleUnitType.Boss), (boss.UnitId, boss.UnitType));
+        Assert.Equal(Battle.GenerateEnemyLevel(60 + 20, BattleUnitType.Boss), boss.Level);
+        Battle.SettleUnitDamage(Player, boss, Player.BaseAttackSkills[0], Hit(100000000));
+        Assert.True(won);
+        Assert.Equal(1, Game.SendQuery(new SharedCurrencyAmountQuery(ticket)));
+        Assert.Equal(BossDiffGrad.BossDiffGradThird, Hero.BossMaxLevel[UnitDB.GoblinKingZombie]);
+    }
+
+    [Fact]
+    public void DemonicAbyssSpawnsOnItsFloorAndItsBossUnlocksTheNextFloorWhichAutoNextTakes()
+    {
+        bool? won = null;
+        Game.RegisterEvent<BattleFinishedEvent>(e => won = e.IsSuccess);
+        Hero.UnlockedDemonAbyssFloor = Hero.SelectedDemonAbyssFloor = 2;
+        EnterBattle(ChallengeType.DemonicAbyss);
+        Assert.Contains(Stats.WaveDataConfig.WaveID, WaveDataDB.AbyssWaves);
+        Assert.NotEmpty(Enemies);
+        Assert.All(Enemies, e => Assert.True(e.UnitBuffs.HasBuff(BuffDB.DemonGas)));
+        Assert.All(Enemies, e => Assert.Equal(Stats.WaveDataConfig.WaveEnemyLevel + 230 + 2 * 3
+            + (e.UnitType == BattleUnitType.EnhanceEnemy ? 1 : 0), e.Level));
+        Battle.ModifyAutoNextStage(true);
+        HeroHitsHard(() => won != null);
+        for (int i = 0; i < 60 && won == null; i++) EngineLoop.RunFor(1);
+        Assert.True(won);
+        Assert.Equal(3, Hero.UnlockedDemonAbyssFloor);
+        // Auto-next takes the unlocked floor by itself.
+        EngineLoop.RunFor(3.5f);
+        Assert.Equal(3, Hero.SelectedDemonAbyssFloor);
+        Assert.Equal(GameStates.Battle, GameCore.GameState.Value);
+    }
+
+    [Fact]
+    public void NextStageAfterAWonStoryStageOpensTheNextChapter()
+    {
+        bool? won = null;
+        Game.RegisterEvent<BattleFinishedEvent>(e => won = e.IsSuccess);
+        var save = Game.GetModel<GameCoreModel>().GameSaveData;
+        save.GameUnlockInfo.UnlockedStoryStage = 4;
+        Game.SendCommand(new SetStoryStageCommand(4));
+        EnterBattle(ChallengeType.Story);
+        HeroHitsHard(() => won != null);
+        EngineLoop.RunFor(30);
+        Assert.True(won);
+        Assert.Equal((1, 0), (save.GameUnlockInfo.UnlockedStoryChapter, save.GameUnlockInfo.UnlockedStoryStage));
+        Manager.EnterNextStage();
+        EngineLoop.Step();
+        EngineLoop.Step();
+        Assert.Equal((1, 0), (Stats.StoryModeInfo.CurrentStoryChapter, Stats.StoryModeInfo.CurrentStoryStage));
+        Assert.Equal(WaveDataDB.StoryWaves[5], Stats.WaveDataConfig.WaveID);
+        Assert.Equal(GameStates.Battle, GameCore.GameState.Value);
+    }
+
+    [Fact]
+    public void ChosenAutoOperationRunsByItselfWhenTheBattleEnds()
+    {
+        EnterBattle(ChallengeType.Adventure);
+        Battle.ModifyAutoRepeatStage(true);
+        Assert.Equal(BattleEndOperation.AutoRepeat, Hero.IdleOptionInfo.BattleEndOperation);
+        // The hero falls: the battle is lost, and three seconds later it is fought again.
+        Battle.SettleUnitDamage(Enemies[0], Player, Enemies[0].BaseAttackSkills[0], Hit(100000000));
+        Assert.Equal(GameStates.BattleEnd, GameCore.GameState.Value);
+        EngineLoop.RunFor(3.5f);
+        Assert.Equal(GameStates.Battle, GameCore.GameState.Value);
+        Assert.True(Player.IsAlive);
+        Assert.NotEmpty(Enemies);
+
+        Battle.ModifyAutoNextStage(true);
+        Assert.Equal(BattleEndOperation.AutoNext, Hero.IdleOptionInfo.BattleEndOperation);
+        bool? won = null;
+        Game.RegisterEvent<BattleFinishedEvent>(e => won = e.IsSuccess);
+        HeroHitsHard(() => won != null);
+        for (int i = 0; i < 90 && won == null; i++) EngineLoop.RunFor(1);
+        Assert.True(won);
+        Assert.Equal(GameStates.BattleEnd, GameCore.GameState.Value);
+        // Three seconds after the win the next battle is on.
+        EngineLoop.RunFor(3.5f);
+        Assert.Equal(GameStates.Battle, GameCore.GameState.Value);
+        Assert.True(Player.IsAlive);
+        Assert.NotEmpty(Enemies);
+    }
 }
