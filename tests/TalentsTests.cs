@@ -131,6 +131,7 @@ public class TalentsTests : GameTest
     [Fact]
     public void CareersSwitchResetAndUnlock()
     {
+        EngineLoop.RunFor(0.2f);
         Assert.False(Talents.CanSwitchToCareer(PlayerSpec.Berserker));
         Assert.Contains("4", Talents.GetSecretRealmTalentRewardsString(SharedCurrencyType.SecretRealmStone1));
         Hero.UnlockedMaxSecretRealmLevel = 1;
@@ -138,6 +139,8 @@ public class TalentsTests : GameTest
         Assert.False(Talents.CanSwitchToCareer(PlayerSpec.FrenzyLord));
         BecomeBerserker();
         Assert.Equal(PlayerSpec.Berserker, Hero.Career);
+        EngineLoop.RunFor(0.2f);
+        Assert.True(Steamworks.SteamUserStats.GetAchievement("ACHIEVEMENT_COMPLETE_1CHANGECLASS", out bool changed) && changed);
         Assert.Equal(2103, Hero.LevelOneCareerTalentTree.StartNodeID);
         Hero.UnlockedMaxSecretRealmLevel = 4;
         Assert.True(Talents.CanSwitchToCareer(PlayerSpec.FrenzyLord));
