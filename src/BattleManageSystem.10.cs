@@ -710,7 +710,7 @@ public partial class BattleManageSystem : AbstractSystem
             }
 
             // 苦难共享：流血事件下分担给相邻
-            if (battleUnit.UnitBuffs.ActiveBuffs[i].BuffSO.Config.BuffID is BuffDB.BleedBuff)
+            if (battleUnit.UnitBuffs.ActiveBuffs[i].BuffSO.Config.BuffID == BuffDB.BleedBuff)
             {
                 var sufferingSharingSkill =
                     this.GetSystem<SkillSystem>().GetActiveSoulSkill(SkillDB.SufferingSharing);

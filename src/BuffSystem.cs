@@ -21,11 +21,11 @@ public class BuffSystem:AbstractSystem
         return buffSO;
     }
 
-    public static bool IsPercentageArmorBreak(int id) => id is BuffDB.AsceticBoneCrush or BuffDB.AsceticWeakness or BuffDB.AsceticShadowBreak or BuffDB.TearSpearArmorBreak or BuffDB.ThornguardArmorBreak or BuffDB.SpearArmorBreak;
+    public static bool IsPercentageArmorBreak(int id) => id == BuffDB.AsceticBoneCrush || id == BuffDB.AsceticWeakness || id == BuffDB.AsceticShadowBreak || id == BuffDB.TearSpearArmorBreak || id == BuffDB.ThornguardArmorBreak || id == BuffDB.SpearArmorBreak;
     /// <summary>
     /// Flat, complete and every percentage armor break count as armor break.
     /// </summary>
-    public static bool IsArmorBreak(int id) => id is BuffDB.ArmorBreak or BuffDB.SpearArmorBreak or BuffDB.CompleteArmorBreak || IsPercentageArmorBreak(id);
+    public static bool IsArmorBreak(int id) => id == BuffDB.ArmorBreak || id == BuffDB.SpearArmorBreak || id == BuffDB.CompleteArmorBreak || IsPercentageArmorBreak(id);
 
     /// <summary>
     /// Only player-character casters hitting enemy-side units feed the energy pool. A stun adds its
@@ -54,7 +54,7 @@ public class BuffSystem:AbstractSystem
             if (buffId == BuffDB.BleedBuff)
                 genEnergyType = GenEnergyType.BleedTarget;
             // Complete armor break is not counted here; flat and percentage breaks are.
-            if (buffId is BuffDB.ArmorBreak || IsPercentageArmorBreak(buffId))
+            if (buffId == BuffDB.ArmorBreak || IsPercentageArmorBreak(buffId))
                 genEnergyType = GenEnergyType.ArmorBreakTarget;
             if (buffId == BuffDB.PoisonBuff)
                 genEnergyType = GenEnergyType.PoisonTarget;
@@ -301,7 +301,7 @@ public class BuffSystem:AbstractSystem
             AutoCastEnergyInc(caster, buffOwner, buffId, moddedBuffDuration);
         }
 
-        if (buffId is BuffDB.ArmorBreak || IsPercentageArmorBreak(buffId))
+        if (buffId == BuffDB.ArmorBreak || IsPercentageArmorBreak(buffId))
         {
             if (battleManageSystem.IsPlayerCharacterUnit(caster) && (addBuffSkill == null || !addBuffSkill.IsAutoRelease))
             {
@@ -870,19 +870,19 @@ public class BuffSystem:AbstractSystem
     {
         int buffModifier = 100;
 
-        if (buff.Config.BuffID is BuffDB.ArmorBreak || IsPercentageArmorBreak(buff.Config.BuffID))
+        if (buff.Config.BuffID == BuffDB.ArmorBreak || IsPercentageArmorBreak(buff.Config.BuffID))
         {
             buffModifier += casterStats.GetStatsValue(StatsType.ArmorBreakEnhance_Percent);
         }
 
-        if (buff.Config.BuffID is BuffDB.ThunderBuff)
+        if (buff.Config.BuffID == BuffDB.ThunderBuff)
         {
             buffModifier += casterStats.GetStatsValue(StatsType.ThunderEffectEnhance_Percent);
             if (SupportGemExpansion.Has(addBuffSkill, SupportGemDB.ChargedLightningSup))
                 buffModifier = Mathf.RoundToInt(buffModifier*1.6f);
         }
 
-        if (buff.Config.BuffID is BuffDB.RageBuff)
+        if (buff.Config.BuffID == BuffDB.RageBuff)
         {
             // Rage, MagicSurge and Dark replace the base with their own stat instead of adding to
             // it.
@@ -895,18 +895,18 @@ public class BuffSystem:AbstractSystem
             }
         }
 
-        if (buff.Config.BuffID is BuffDB.MagicSurge)
+        if (buff.Config.BuffID == BuffDB.MagicSurge)
         {
             buffModifier = 100 + casterStats.GetStatsValue(StatsType.MagicSurgeEnhance_Percent);
         }
 
         // 黑暗BUFF
-        if (buff.Config.BuffID is BuffDB.DarkBuff)
+        if (buff.Config.BuffID == BuffDB.DarkBuff)
         {
             buffModifier = 100 + casterStats.GetStatsValue(StatsType.DarkEffectEnhance_Percent);
         }
 
-        if (buff.Config.BuffID is BuffDB.FreezeBuff)
+        if (buff.Config.BuffID == BuffDB.FreezeBuff)
         {
             buffModifier += casterStats.GetStatsValue(StatsType.IceEffectEnhance_Percent);
 
@@ -930,26 +930,26 @@ public class BuffSystem:AbstractSystem
     public int GetBuffMaxLayer(BuffSO buffSO, UnitStats casterStats, bool isPlayer)
     {
         int maxLayer = buffSO.Config.MaxLayer;
-        if (buffSO.Config.BuffID is BuffDB.PoisonBuff)
+        if (buffSO.Config.BuffID == BuffDB.PoisonBuff)
         {
             maxLayer += casterStats.GetStatsValue(StatsType.ExtraPoisonLayer);
         }
 
-        if (buffSO.Config.BuffID is BuffDB.RageBuff && isPlayer)
+        if (buffSO.Config.BuffID == BuffDB.RageBuff && isPlayer)
         {
             maxLayer += casterStats.GetStatsValue(StatsType.RageMaxLayer);
         }
-        if (buffSO.Config.BuffID is BuffDB.WarIntent && isPlayer)
+        if (buffSO.Config.BuffID == BuffDB.WarIntent && isPlayer)
         {
             maxLayer += casterStats.GetStatsValue(StatsType.WarIntentMaxLayer);
         }
 
-        if (buffSO.Config.BuffID is BuffDB.KeenEyeBuff)
+        if (buffSO.Config.BuffID == BuffDB.KeenEyeBuff)
         {
             maxLayer += casterStats.GetStatsValue(StatsType.KeenEyeMaxStack);
         }
         
-        if (buffSO.Config.BuffID is BuffDB.BulwarkWall && isPlayer && _PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.BulwarkWallCapacity))
+        if (buffSO.Config.BuffID == BuffDB.BulwarkWall && isPlayer && _PlayerModel.PlayerStats.SpecialEffects.Contains(SpecialEffectType.BulwarkWallCapacity))
         {
             // The capacity effect fixes the cap at 8 whatever the config value.
             maxLayer = 8;

@@ -1,5 +1,6 @@
 // Stand-in for Steamworks.NET (SteamAPI, SteamUserStats, SteamUser, SteamUtils, callbacks) and its SteamManager sample
-// script: a local client keeping stats and achievements in memory; callbacks are queued and delivered by RunCallbacks.
+// script: a local client keeping stats and achievements in one file beside the saves (Application.persistentDataPath),
+// read when the stats are requested and written when they are stored; callbacks are queued and delivered by RunCallbacks.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -105,6 +106,8 @@ namespace Steamworks
         private static bool s_StatsLoaded;
         private static ulong GameID => (ulong)new CGameID(SteamAPI.s_AppId);
 
+        private static string FilePath => Path.Combine(Application.persistentDataPath, "steam_userstats.txt");
+
         internal static void Reset()
         {
             s_Stats.Clear();
@@ -113,11 +116,36 @@ namespace Steamworks
             s_StatsLoaded = false;
         }
 
+        // One line a stat ("stat NAME VALUE") or achievement ("achievement NAME").
+        private static void Load()
+        {
+            if (s_StatsLoaded || !File.Exists(FilePath)) return;
+            foreach (var line in File.ReadAllLines(FilePath))
+            {
+                var parts = line.Split(' ');
+                if (parts[0] == "stat") s_Stats[parts[1]] = int.Parse(parts[2]);
+                else s_Achievements[parts[1]] = true;
+            }
+        }
+
+        private static void Save()
+        {
+            var lines = new List<string>();
+            foreach (var stat in s_Stats) lines.Add($"stat {stat.Key} {stat.Value}");
+            foreach (var achievement in s_Achievements) if (achievement.Value) lines.Add($"achievement {achievement.Key}");
+            File.WriteAllLines(FilePath, lines);
+        }
+
         public static SteamAPICall_t RequestUserStats(CSteamID steamIDUser)
         {
             if (!SteamAPI.s_Initialized) return default;
             SteamAPI.Post(new UserStatsReceived_t { m_nGameID = GameID, m_eResult = EResult.k_EResultOK, m_steamIDUser = steamIDUser },
-                () => s_StatsLoaded |= steamIDUser.m_SteamID == SteamAPI.s_User.m_SteamID);
+                () =>
+                {
+                    if (steamIDUser.m_SteamID != SteamAPI.s_User.m_SteamID) return;
+                    Load();
+                    s_StatsLoaded = true;
+                });
             return new SteamAPICall_t { m_SteamAPICall = 1 };
         }
 
@@ -156,6 +184,7 @@ namespace Steamworks
         public static bool StoreStats()
         {
             if (!SteamAPI.s_Initialized || !s_StatsLoaded) return false;
+            Save();
             SteamAPI.Post(new UserStatsStored_t { m_nGameID = GameID, m_eResult = EResult.k_EResultOK });
             foreach (var name in s_NewlyAchieved)
                 SteamAPI.Post(new UserAchievementStored_t { m_nGameID = GameID, m_rgchAchievementName = name });

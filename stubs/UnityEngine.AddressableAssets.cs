@@ -4,7 +4,7 @@ using System;
 
 namespace UnityEngine.ResourceManagement.AsyncOperations
 {
-    public enum AsyncOperationStatus { None, Succeeded, Failed }
+    public enum AsyncOperationStatus { Succeeded, Failed }
 
     /// <summary>The finished operation behind a handle.</summary>
     internal sealed class CompletedOperation
@@ -32,16 +32,12 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
     {
         internal CompletedOperation m_Op;
         internal AsyncOperationHandle(CompletedOperation op) => m_Op = op;
-        public bool IsValid() => m_Op != null && !m_Op.Released;
-        public object Result => m_Op.Valid.Result;
-        public AsyncOperationStatus Status => m_Op.Valid.Status;
     }
 
     public struct AsyncOperationHandle<TObject>
     {
         internal CompletedOperation m_Op;
         internal AsyncOperationHandle(CompletedOperation op) => m_Op = op;
-        public bool IsValid() => m_Op != null && !m_Op.Released;
         public TObject Result => m_Op.Valid.Result is TObject r ? r : default;
         public AsyncOperationStatus Status => m_Op.Valid.Status;
         public TObject WaitForCompletion() => Result;

@@ -12,14 +12,12 @@ namespace UnityEngine
     public class Material : Object
     {
         readonly Dictionary<string, float> _floats = new Dictionary<string, float>();
-        public Material() { }
         public Material(Material source)
         {
             name = source?.name;
             if (source != null) foreach (var kv in source._floats) _floats[kv.Key] = kv.Value;
         }
         public void SetFloat(string name, float value) => _floats[name] = value;
-        public float GetFloat(string name) => _floats.TryGetValue(name, out float v) ? v : 0f;
     }
 
     public class Renderer : Component
@@ -46,7 +44,7 @@ namespace UnityEngine
         public void Clear() { }
     }
 
-    public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
+    public enum ParticleSystemStopBehavior { StopEmittingAndClear }
 
     public sealed class ParticleSystem : Component
     {
@@ -115,7 +113,6 @@ namespace UnityEngine
         public void SetTrigger(string name) => _params[name] = true;
         public void SetInteger(string name, int value) => _params[name] = value;
         public bool GetBool(string name) => _params.TryGetValue(name, out object v) && v is bool b && b;
-        public int GetInteger(string name) => _params.TryGetValue(name, out object v) && v is int i ? i : 0;
     }
 
     public sealed class Camera : Behaviour
@@ -124,7 +121,7 @@ namespace UnityEngine
         public int cullingMask { get; set; } = -1;
     }
 
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+    public enum RenderMode { ScreenSpaceOverlay }
 
     public sealed class Canvas : Behaviour
     {

@@ -29,7 +29,6 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Transform parent) where T : Object => Clone(original, parent, false, null, null);
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => Clone(original, parent, worldPositionStays, null, null);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => Clone(original, null, false, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => Clone(original, parent, false, position, rotation);
 
         // Keeps the object's root across SceneManager.LoadScene.
         public static void DontDestroyOnLoad(Object target)
@@ -187,10 +186,9 @@ namespace UnityEngine
         [field: NonSerialized] public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
         public override string name { get => gameObject.name; set => gameObject.name = value; }
-        public string tag { get => gameObject.tag; set => gameObject.tag = value; }
         public bool CompareTag(string t) => gameObject.CompareTag(t);
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
+        public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
         public void GetComponentsInParent<T>(bool includeInactive, List<T> results) => gameObject.GetComponentsInParent(includeInactive, results);
@@ -395,24 +393,21 @@ namespace UnityEngine
         public static string version { get; set; } = "1.0.0";
     }
 
-    public enum FindObjectsSortMode { None, InstanceID }
+    public enum FindObjectsSortMode { None }
 
-    public enum KeyCode { None = 0, Escape = 27 }
+    public enum KeyCode { Escape = 27 }
 
-    // Stand-in input: PressKey/PressMouse are "down" for the next frame; SetMouseHeld keeps a button held.
+    // Stand-in input: PressKey is "down" for the next frame; no mouse button is pressed here.
     public static class Input
     {
         static readonly HashSet<KeyCode> keysDown = new();
-        static readonly HashSet<int> mousePressed = new(), mouseHeld = new();
         public static Vector3 mousePosition { get; set; }
         public static bool GetKeyDown(KeyCode key) => keysDown.Contains(key);
-        public static bool GetMouseButton(int button) => mousePressed.Contains(button) || mouseHeld.Contains(button);
+        public static bool GetMouseButton(int button) => false;
 
         public static void PressKey(KeyCode key) => keysDown.Add(key);
-        public static void PressMouse(int button) => mousePressed.Add(button);
-        public static void SetMouseHeld(int button, bool held) { if (held) mouseHeld.Add(button); else mouseHeld.Remove(button); }
-        internal static void EndFrame() { keysDown.Clear(); mousePressed.Clear(); }
-        internal static void Reset() { EndFrame(); mouseHeld.Clear(); mousePosition = default; }
+        internal static void EndFrame() => keysDown.Clear();
+        internal static void Reset() { EndFrame(); mousePosition = default; }
     }
 
     // Not Unity API: the frame loop that Unity's player would run.

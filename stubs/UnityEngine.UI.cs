@@ -20,7 +20,7 @@ namespace UnityEngine.EventSystems
 
 namespace UnityEngine.UI
 {
-    public enum CanvasUpdate { Prelayout, Layout, PostLayout, PreRender, LatePreRender }
+    public enum CanvasUpdate { }
 
     public abstract class Graphic : UIBehaviour
     {
@@ -36,10 +36,7 @@ namespace UnityEngine.UI
         public float fillAmount { get => _fillAmount; set => _fillAmount = Mathf.Clamp01(value); }
     }
 
-    public class Selectable : UIBehaviour
-    {
-        public bool interactable { get; set; } = true;
-    }
+    public class Selectable : UIBehaviour { }
 
     public class Button : Selectable
     {
@@ -52,14 +49,13 @@ namespace UnityEngine.UI
         public class SliderEvent : UnityEvent<float> { }
         [field: NonSerialized] public SliderEvent onValueChanged { get; set; } = new SliderEvent();
 
-        float _min, _max = 1f, _value;
-        public float minValue { get => _min; set { _min = value; Set(_value); } }
+        float _max = 1f, _value;
         public float maxValue { get => _max; set { _max = value; Set(_value); } }
         public float value { get => _value; set => Set(value); }
 
         void Set(float input)
         {
-            float v = Mathf.Clamp(input, _min, _max);
+            float v = Mathf.Clamp(input, 0f, _max);
             if (v == _value) return;
             _value = v;
             onValueChanged.Invoke(v);
