@@ -1,20 +1,19 @@
 using QFramework;
 using UnityEngine;
-using UnityEngine.UI;
 
 /// <summary>
 /// One field slot of the battle screen (player, enemy or dummy). It holds the unit object spawned
 /// into the slot, plays the unit's attack, cast and death for the battle's events, fires the cast
-/// when the animation reaches it, and shows the unit's HP, MP and shield.
+/// when the animation reaches it, shows the unit's HP, MP and shield, and takes the clicks on the slot.
 /// </summary>
 public class BattleUnitDisplay : MonoBehaviour, IController
 {
     public BattlePosition BattlePosition;
     public Transform UnitTransform;
     public UnitBuffsManager UnitBuffsManager;
-    public Slider HpBar;
-    public Slider MpBar;
-    public Slider ShieldBar;
+    public ResourceBar HpBar;
+    public ResourceBar MpBar;
+    public ResourceBar ShieldBar;
 
     public UnitAnimController UnitAnimCtr { get; set; }
 
@@ -94,7 +93,7 @@ public class BattleUnitDisplay : MonoBehaviour, IController
     }
 
     /// <summary>
-    /// Bars show the current share of each maximum; they are hidden while the slot has no live unit.
+    /// Bars show each current value against its maximum; they are hidden while the slot has no live unit.
     /// </summary>
     public void UpdateUnitDisplay()
     {
@@ -105,13 +104,15 @@ public class BattleUnitDisplay : MonoBehaviour, IController
         ShieldBar.gameObject.SetActive(isShown);
         if (!isShown) return;
 
-        HpBar.value = GetRatio(unit.CurHp, unit.UnitStats.MaxHP);
-        MpBar.value = GetRatio(unit.CurMp, unit.UnitStats.MaxMP);
-        ShieldBar.value = GetRatio(unit.CurShield, unit.UnitStats.MaxShield);
+        HpBar.SetValue(unit.CurHp, unit.UnitStats.MaxHP);
+        MpBar.SetValue(unit.CurMp, unit.UnitStats.MaxMP);
+        ShieldBar.SetValue(unit.CurShield, unit.UnitStats.MaxShield);
     }
 
-    private static float GetRatio(SuperNumber current, SuperNumber maximum)
+    // A click on the slot's collider: the click skill at an enemy, or a click on the hero's side.
+    private void OnMouseDown()
     {
-        return maximum > 0 ? (current / maximum).ToFloat() : 0;
+        var unit = GetUnitInstance();
+        if (unit != null) this.SendCommand(new ClickAttackCommand(unit));
     }
 }
