@@ -35,15 +35,22 @@ public static class GameStart
     // The player ends the session: back to the city (the battle screen's return button, which saves), then quits.
     public static void Leave()
     {
-        if (BattleManager) BattleManager.ReturnCity();
+        if (BattleManager) BattleManager.transform.Find("ReturnButton").GetComponent<Button>().onClick.Invoke();
         EngineLoop.Step();
         EngineLoop.Quit();
     }
 
-    // The battle scene: the scene singletons, and BattleManager with one unit display per slot of the battle's arrays.
+    // The battle scene: the scene singletons, the cast bar, and BattleManager with one unit display per slot of the
+    // battle's arrays, the secret realm's chest, the return button and the idle panel's auto switches; what BattleManager
+    // shows when its moment comes starts hidden, and the buttons are wired as the inspector wires them.
     public static void OpenBattleScene()
     {
         OpenCommonObjects();
+        var hud = new GameObject("SkillPanel");
+        hud.SetActive(false);
+        SkillBar(hud.AddComponent<RectTransform>(), SkillViewType.CastSequence, GameCore.Interface.SendQuery(new HeroSaveQuery()).SkillCastSequence.Length);
+        SceneFill.FillReferences(hud);
+        hud.SetActive(true);
         var battle = GameCore.Interface.GetModel<BattleStatsModel>();
         var go = new GameObject("BattleManager");
         go.SetActive(false);
@@ -56,19 +63,39 @@ public static class GameStart
         BattleManager.EnemySpawnEffect = AssetFiles.Load<GameObject>("Prefabs/EnemySpawnEffect");
         BattleManager.LevelUpEffect = AssetFiles.Load<GameObject>("Prefabs/LevelUpEffect");
         BattleManager.TreasureChests = Enumerable.Range(0, 3).Select(i => Chest(i)).ToArray();
+        BattleManager.SecretRealmTreasure = Chest(0, "SecretRealmTreasure");
         BattleManager.TreasureIcons = Enumerable.Range(0, 3).Select(i => new GameObject("Icon" + i).AddComponent<Image>()).ToArray();
         BattleManager.SecretRealmSelectionViews = Enumerable.Range(0, 2).Select(i => Open<SecretRealmSelectionView>("Choice" + i)).ToArray();
         BattleManager.AbyssEffectSlots = Enum.GetValues(typeof(AbyssEffectType)).Cast<AbyssEffectType>().Select(e => Open<AbyssEffectSlotView>("AbyssEffect" + e)).ToArray();
-        Open<HelperBtn>("HelpButton");   // the battle screen's help: TutorialType.BattleTutorial
+        var help = Open<HelperBtn>("HelpButton");   // the battle screen's help: TutorialType.BattleTutorial
+        OnClick(help, help.ShouTut);
         SceneFill.FillReferences(go);
+        // What BattleManager shows when its moment comes starts hidden, as the scene holds it.
+        BattleManager m = BattleManager;
+        var shownLater = new Component[] { m.NextStageButton, m.RepeatStageButton, m.EnemySpawnTimerBar, m.BattleProgress, m.AbyssModeCountDownSlider, m.CountDownText, m.AdventureTimer }
+            .Concat(m.SecretRealmSelectionViews).Concat(m.AbyssEffectSlots).Select(c => c.gameObject);
+        foreach (var shown in shownLater.Concat(new[] { m.BattleEndObject, m.ReturnHint, m.BossAlert, m.LimitTimeFinishButton, m.AutoEnterNextStageHint, m.SetAutoRepeatButton, m.SetAutoNextButton, m.IdlePanel, m.StoryModeUI, m.TreasureIconsRoot, m.DemonAbyssEffect }))
+            shown.SetActive(false);
+        // Each of these texts and sprites is part of the object that shows it.
+        foreach (var (part, whole) in new (Component, GameObject)[] { (m.EndText, m.BattleEndObject), (m.BossIncomingText, m.BossAlert), (m.BossIncomingSprite, m.BossAlert), (m.AutoEnterNextStageLeftTimeHint, m.AutoEnterNextStageHint), (m.AutoNextStageHintText, m.AutoEnterNextStageHint) })
+            part.transform.SetParent(whole.transform, false);
+        m.StoryBattleProgress.maxValue = 5;   // a story stage's waves before its boss
+        OnClick(m.NextStageButton, m.EnterNextStage);
+        OnClick(m.RepeatStageButton, m.RepeatStage);
+        OnClick(Add<Button>(go.transform, "ReturnButton"), m.ReturnCity);
+        OnClick(m.IdleBtn.Button, m.IdleBtn.Switch);
+        foreach (var choice in m.SecretRealmSelectionViews) OnClick(choice, choice.OnSelectSecretRealm);
+        var system = GameCore.Interface.GetSystem<BattleManageSystem>();
+        Add<Toggle>(m.IdlePanel.transform, "AutoNext").onValueChanged.AddListener(system.ModifyAutoNextStage);
+        Add<Toggle>(m.IdlePanel.transform, "AutoRepeat").onValueChanged.AddListener(system.ModifyAutoRepeatStage);
         go.SetActive(true);
     }
 
     // The main (city) scene: the scene singletons, then one canvas with the city's panels. The skill panel stays on
     // screen (the skill bar answers gear changes made in the character panel): skill bar, soul skills, their help and
-    // hint. The main panel holds the bag; the character panel (closed until opened) the hero's rig, a stats row per
-    // StatsType, the experience bar and an extra window; over them the support gem pick view, the tooltips, the
-    // mouse's held data and the guidance.
+    // hint. The main panel holds the bag (a click on an unpicked support gem opens the pick view); the character panel
+    // (closed until opened) the hero's rig, a stats row per StatsType and an extra window; over them the support gem
+    // pick view, the tooltips, the mouse's held data and the guidance.
     public static void OpenMainScene()
     {
         GameCore.GameState.Value = GameStates.MainScreen;   // what the missing city screen marks on entering
@@ -82,17 +109,11 @@ public static class GameStart
         Transform city = root.transform;
 
         Transform skills = Add<RectTransform>(city, "SkillPanel");
-        var bar = Add<SkillView>(skills, "SkillBar", v =>
-        {
-            v.SkillViewType = SkillViewType.SkillEquip;
-            v.SkillPanelSlotViews = hero.SkillInventory.Slots.Select((s, i) => Add<SkillSlotView>(v.transform, "Slot" + i, x => Rect(x).anchoredPosition = new Vector2(-450 + 100 * i, -450))).ToArray();
-            v.MainHandBaseAttackSkill = Add<SkillSlotView>(v.transform, "MainHand", x => x.ViewType = SkillViewType.MainHand).gameObject;
-            v.OffHandBaseAttackSkill = Add<SkillSlotView>(v.transform, "OffHand", x => x.ViewType = SkillViewType.OffHand).gameObject;
-            v.ClickSkill = Add<SkillSlotView>(v.transform, "Click", x => x.ViewType = SkillViewType.Click).gameObject;
-        });
+        var bar = SkillBar(skills, SkillViewType.SkillEquip, hero.SkillInventory.Slots.Length);
         var souls = Add<ActiveSoulSkillView>(skills, "SoulSkills", v => v.SoulSkillPrefab = AssetFiles.Load<GameObject>("Prefabs/SoulSkillSlot"));
         Add<HelperObject>(skills, "SoulPoints", h => h.ObjectString = "SoulPointHelp");
         var help = Add<HelperBtn>(skills, "HelpButton", b => b.TutorialType = TutorialType.SkillTutorial);
+        OnClick(help, help.ShouTut);
         Add<TextMeshProUGUI>(help.transform, "Label").gameObject.AddComponent<LocalizedTmpText>().EntryKey = "Tutorial";
         Add<GuidancePanelHint>(skills, "SkillPanelHint", h =>
         {
@@ -103,7 +124,7 @@ public static class GameStart
 
         Transform main = Add<UIFunctionPanel>(city, "MainPanel", p => p.PanelType = UIPanelType.Main).transform;
         Add<ItemConfigHelper>(main, "MissionReward");
-        var bag = hero.Inventory.Slots.Select((s, i) => Add<InventorySlotView>(main, "Bag" + i, v => { v.InventoryType = InventoryType.Inventory; v.SlotIdx = i; })).ToArray();
+        var bag = hero.Inventory.Slots.Select((s, i) => Add<InventorySlotView>(main, "Bag" + i, v => { v.InventoryType = InventoryType.Inventory; v.SlotIdx = i; OnClick(v, v.OnClick); })).ToArray();
 
         var character = Add<UIFunctionPanel>(city, "CharacterPanel", p => p.PanelType = UIPanelType.Character).gameObject;
         Add<PlayerOutfit>(character.transform, "Hero", o =>
@@ -113,7 +134,6 @@ public static class GameStart
         });
         foreach (StatsType type in Enum.GetValues(typeof(StatsType)))
             if (type != StatsType.None) Add<StatsEntryView>(character.transform, type.ToString(), r => { r.StatsType = type; r.IsRefreshBySelf = true; });
-        Add<ResourceBar>(character.transform, "ExpBar");
         Add<ExtraWindow>(character.transform, "ExtraWindow", w => w.OnClose = new UnityEvent()).gameObject.SetActive(false);
         character.SetActive(false);
 
@@ -160,6 +180,19 @@ public static class GameStart
 
     static RectTransform Rect(Component c) => (RectTransform)c.transform;
 
+    // A skill bar: a slot per index (the skill inventory's, or the cast sequence's), the hand slots and the click slot.
+    static SkillView SkillBar(Transform parent, SkillViewType type, int slots) => Add<SkillView>(parent, "SkillBar", v =>
+    {
+        v.SkillViewType = type;
+        v.SkillPanelSlotViews = Enumerable.Range(0, slots).Select(i => Add<SkillSlotView>(v.transform, "Slot" + i, x => Rect(x).anchoredPosition = new Vector2(-450 + 100 * i, -450))).ToArray();
+        v.MainHandBaseAttackSkill = Add<SkillSlotView>(v.transform, "MainHand", x => x.ViewType = SkillViewType.MainHand).gameObject;
+        v.OffHandBaseAttackSkill = Add<SkillSlotView>(v.transform, "OffHand", x => x.ViewType = SkillViewType.OffHand).gameObject;
+        v.ClickSkill = Add<SkillSlotView>(v.transform, "Click", x => x.ViewType = SkillViewType.Click).gameObject;
+    });
+
+    // The button on c's object runs action when pressed, as the inspector wires it.
+    static void OnClick(Component c, UnityAction action) => (c.GetComponent<Button>() ?? c.gameObject.AddComponent<Button>()).onClick.AddListener(action);
+
     static void OpenCommonObjects()
     {
         // The camera, with its shake and the switch that hides the effects' layer (8).
@@ -168,7 +201,11 @@ public static class GameStart
         camera.AddComponent<CameraShake>();
         camera.AddComponent<VFXVisibilityController>().vfxLayerMask = new LayerMask { m_Mask = 1 << 8 };
         var system = Open<SystemManager>("SystemManager");
-        system.ModalWindow.gameObject.SetActive(false);
+        var modal = system.ModalWindow;
+        modal.gameObject.SetActive(false);
+        OnClick(modal.transform.Find("_ConfirmButton"), modal.Confirm);
+        OnClick(modal.transform.Find("_CancelButton"), modal.Cancel);
+        OnClick(modal.transform.Find("_AlternativeButton"), modal.Alternative);
         system.TutotialManager.BattleTutorialImages = Blank(3);
         system.TutotialManager.SkillTutorialImages = Blank(7);
         system.TutotialManager.PetTutorialImages = Blank(2);
@@ -190,9 +227,9 @@ public static class GameStart
 
     static Sprite[] Blank(int count) => Enumerable.Range(0, count).Select(i => new Sprite()).ToArray();
 
-    static GameObject Chest(int index)
+    static GameObject Chest(int index, string name = null)
     {
-        var chest = Open<TreasureView>("Chest" + index);
+        var chest = Open<TreasureView>(name ?? "Chest" + index);
         chest.TreasureIndex = index;
         chest.gameObject.SetActive(false);
         return chest.gameObject;

@@ -3,7 +3,8 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// One shown inventory slot. The mouse-over slot is kept in DragDisplay while no pick is open.
+/// One shown inventory slot. The mouse-over slot is kept in DragDisplay while no pick is open; a click on an unpicked
+/// support gem opens the pick view for it.
 /// </summary>
 public class InventorySlotView : MonoBehaviour, IController
 {
@@ -35,5 +36,15 @@ public class InventorySlotView : MonoBehaviour, IController
     {
         if (!DragDisplay.instance.MouseData.IsPickingSkill && DragDisplay.instance.MouseData.InventorySlotViewMouseOver == this)
             DragDisplay.instance.MouseData.InventorySlotViewMouseOver = null;
+    }
+
+    public void OnClick()
+    {
+        if (GetInventorySlotInfo(this).Item is not SupportGem { SupportGemID: -1 } gem) return;
+        var mouseData = DragDisplay.instance.MouseData;
+        mouseData.SupportGemToPick = gem;
+        mouseData.IsPickingSkill = true;
+        mouseData.InventorySlotViewMouseOver = this;
+        SupportGemView.Instance.ShowPickView();
     }
 }

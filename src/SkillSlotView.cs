@@ -1,5 +1,6 @@
 using QFramework;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 /// <summary>
@@ -16,9 +17,10 @@ public enum SkillViewType
 }
 
 /// <summary>
-/// One skill slot: shows the skill's icon and, for cast-sequence and click slots, its cooldown.
+/// One skill slot: shows the skill's icon and, for cast-sequence and click slots, its cooldown; hovered, the skill's
+/// tooltip.
 /// </summary>
-public class SkillSlotView : MonoBehaviour, IController
+public class SkillSlotView : MonoBehaviour, IController, IPointerEnterHandler, IPointerExitHandler
 {
     public int SlotIdx;
     public SkillViewType ViewType;
@@ -60,5 +62,17 @@ public class SkillSlotView : MonoBehaviour, IController
         SkillIcon.enabled = hasSkill;
         if (hasSkill)
             SkillIcon.sprite = this.GetSystem<SkillSystem>().GetSkillConfig(skill.SkillID).SkillIcon;
+    }
+
+    public void OnPointerEnter(PointerEventData eventData)
+    {
+        SkillInstance skill = GetSkillInstance();
+        if (skill != null && skill.SkillID >= 0)
+            CommonToolTip<SkillInstruction>.ShowToolTip(new SkillInstruction { SkillInstance = skill });
+    }
+
+    public void OnPointerExit(PointerEventData eventData)
+    {
+        CommonToolTip<SkillInstruction>.HideToolTip();
     }
 }

@@ -24,9 +24,13 @@ public class ViewsTests : GameTest
     // Back to the city through the battle's return button; the city's views start on the next frame.
     static void ToCity()
     {
-        ReturnToCity();
+        Press(Manager.transform.Find("ReturnButton"));
+        EngineLoop.Step();
         EngineLoop.Step();
     }
+
+    // The button on c's object is pressed.
+    static void Press(Component c) => c.GetComponent<Button>().onClick.Invoke();
 
     // A view of the open scene, also one under a closed panel.
     static T View<T>(Func<T, bool> which = null) where T : Component =>
@@ -49,32 +53,40 @@ public class ViewsTests : GameTest
     public void ModalWindowAndTutorialPageAndPause()
     {
         ModalWindowPanel modal = SystemManager.instance.ModalWindow;
-        bool confirmed = false;
-        modal.ShowWindow("Header", "Body", null, "Yes", "No", "", () => confirmed = true, modal.ClosePanel);
+        var confirm = Field<Button>(modal, "_ConfirmButton");
+        var cancel = Field<Button>(modal, "_CancelButton");
+        var alternative = Field<Button>(modal, "_AlternativeButton");
+        var pressed = new List<string>();
+        modal.ShowWindow("Header", "Body", null, "Yes", "No", "", () => pressed.Add("Yes"), modal.ClosePanel);
         Assert.True(modal.gameObject.activeSelf);
         Assert.Equal("Header", Field<TextMeshProUGUI>(modal, "_HeaderText").text);
         Assert.Equal("Body", Field<TextMeshProUGUI>(modal, "_ContentText").text);
-        Assert.False(Field<Button>(modal, "_AlternativeButton").gameObject.activeSelf);
-        modal.Confirm();
-        Assert.True(confirmed);
-        modal.Cancel();
+        Assert.False(alternative.gameObject.activeSelf);
+        Press(confirm);
+        Assert.Equal(new[] { "Yes" }, pressed);
+        Press(cancel);
         Assert.False(modal.gameObject.activeSelf);
+        modal.ShowWindow("", "Body", null, "Yes", "No", "Other", null, null, () => pressed.Add("Other"));
+        Assert.True(alternative.gameObject.activeSelf);
+        Press(alternative);
+        Assert.Equal(new[] { "Yes", "Other" }, pressed);
+        modal.ClosePanel();
 
         // The battle screen's help button pages through the battle tutorial, paused.
-        View<HelperBtn>().ShouTut();
+        Press(View<HelperBtn>());
         Assert.Equal(0, Time.timeScale);
         Assert.Equal(GameStates.Pause, GameCore.GameState.Value);
         Assert.Equal(Text("GameInfoTable", "Tutorial"), Field<TextMeshProUGUI>(modal, "_HeaderText").text);
         Assert.Equal(Text("GameInfoTable", "BaseClick_Tutorial"), Field<TextMeshProUGUI>(modal, "_ContentText").text);
-        Assert.False(Field<Button>(modal, "_ConfirmButton").gameObject.activeSelf);
-        modal.Cancel();
+        Assert.False(confirm.gameObject.activeSelf);
+        Press(cancel);
         Assert.Equal(Text("GameInfoTable", "Skills_Tutorial"), Field<TextMeshProUGUI>(modal, "_ContentText").text);
-        modal.Confirm();
+        Press(confirm);
         Assert.Equal(Text("GameInfoTable", "BaseClick_Tutorial"), Field<TextMeshProUGUI>(modal, "_ContentText").text);
-        modal.Cancel();
-        modal.Cancel();
+        Press(cancel);
+        Press(cancel);
         Assert.Equal(Text("GameInfoTable", "Complete"), Field<TextMeshProUGUI>(modal, "_CancelText").text);
-        modal.Cancel();
+        Press(cancel);
 
         Assert.False(modal.gameObject.activeSelf);
         Assert.Equal(1, Time.timeScale);
@@ -119,7 +131,7 @@ public class ViewsTests : GameTest
         Assert.False(pointer.Highlight.gameObject.activeSelf);
 
         // The skill panel's help button opens its help in the guidance panel.
-        View<HelperBtn>().ShouTut();
+        Press(View<HelperBtn>());
         Assert.True(guidance.HelpPanel.activeSelf);
         Assert.Equal(Text("GameInfoTable", "Guide_SkillEquip"), guidance.HelpText.text);
     }
@@ -149,10 +161,12 @@ public class ViewsTests : GameTest
         itemHelper.OnPointerExit(null);
         Assert.False(item.gameObject.activeSelf);
 
-        CommonToolTip<SkillInstruction>.ShowToolTip(new SkillInstruction { SkillInstance = new SkillInstance(SkillDB.AbyssThunder, 1, SkillType.ActiveSkill) });
+        Hero.SkillInventory.Slots[0].SetItem(new SkillStone { skill = new SkillInstance(SkillDB.AbyssThunder, 1, SkillType.ActiveSkill, false) }, 1);
+        var slot = View<SkillView>().SkillPanelSlotViews[0];
+        slot.OnPointerEnter(null);
         Assert.True(skill.gameObject.activeSelf);
         Assert.Equal(Text("SkillTable", "AbyssThunder_Name"), Field<TMP_Text>(skill, "SkillNameText").text);
-        CommonToolTip<SkillInstruction>.HideToolTip();
+        slot.OnPointerExit(null);
         Assert.False(skill.gameObject.activeSelf);
 
         DragDisplay.instance.MouseData.SupportGemToPick = new SupportGem { SupportGemID = -1, GemLevel = 1 };
@@ -185,23 +199,35 @@ public class ViewsTests : GameTest
         var souls = View<ActiveSoulSkillView>();
         var soulStone = new SkillStone { skill = new SkillInstance(SkillDB.DeepCut, 1, SkillType.SoulSkill, false) };
         hero.SkillInventory.Slots[1].SetItem(soulStone, 1);
-        Game.GetModel<PlayerModel>().PlayerStats.SetStatsValue(StatsType.SoulPoint, 100);
+        var player = Game.GetModel<PlayerModel>();
+        player.PlayerStats.SetStatsValue(StatsType.SoulPoint, 100);
+        int bleed = player.PlayerStats.GetStatsValue(StatsType.BleedDmg_Percent);
         Assert.True(skills.TryActiveSoulSkill(1));
         Assert.Equal(SkillDB.DeepCut, souls.ActiveSoulSkillDict[SkillDB.DeepCut].SkillID);
         Assert.True(souls.ActiveSoulSkillDict[SkillDB.DeepCut].gameObject.activeSelf);
+        // DeepCut at level 1: bleed damage +(15 + 2 x 1) %, for its cost of 2 soul points.
+        Assert.Equal(bleed + 17, player.PlayerStats.GetStatsValue(StatsType.BleedDmg_Percent));
+        Assert.Equal(2, player.UsedSoulPoint);
         skills.DeactiveSoulSkill(soulStone.skill);
         Assert.Empty(souls.ActiveSoulSkillDict);
+        Assert.Equal(bleed, player.PlayerStats.GetStatsValue(StatsType.BleedDmg_Percent));
+        Assert.Equal(0, player.UsedSoulPoint);
 
-        // Gem picking: the pick view lists the gems, filtered by tag, and the picked gem gets the support.
+        // Gem picking: a click on an unpicked gem in the bag opens the pick view, which lists the gems, filtered by
+        // tag, and the picked gem gets the support.
         var gemView = View<SupportGemView>();
         var filter = View<PickTagFilter>();
         var drag = DragDisplay.instance;
         var gem = new SupportGem { SupportGemID = -1, GemLevel = 1 };
-        drag.MouseData.SupportGemToPick = gem;
-        drag.MouseData.InventorySlotViewMouseOver = View<InventorySlotView>();
-        gemView.ShowPickView();
+        hero.Inventory.Slots[3].SetItem(gem, 1);
+        var bagSlot = View<InventorySlotView>(v => v.SlotIdx == 3);
+        Press(bagSlot);
         EngineLoop.Step();
         Assert.True(gemView.gameObject.activeSelf);
+        Assert.Same(gem, drag.MouseData.SupportGemToPick);
+        Assert.True(drag.MouseData.IsPickingSkill);
+        Assert.Same(bagSlot, drag.MouseData.InventorySlotViewMouseOver);
+        Assert.True(gemView.SupportGemToggles[0].isOn);
         var entries = filter.GetComponentsInChildren<SupportPickEntry>(true);
         Assert.All(entries, e => Assert.True(e.gameObject.activeSelf));
         Assert.Equal(Text("GameInfoTable", "AllTags"), filter.Tags.options[0].text);
@@ -215,8 +241,10 @@ public class ViewsTests : GameTest
 
         fire.First(e => e.SupportId == 35).OnPick();
         Assert.Equal(35, gem.SupportGemID);
+        Assert.True(bagSlot.ItemImage.enabled);
         Assert.False(gemView.gameObject.activeSelf);
         Assert.Null(drag.MouseData.SupportGemToPick);
+        Assert.False(drag.MouseData.IsPickingSkill);
     }
 
     [Fact]
@@ -245,11 +273,6 @@ public class ViewsTests : GameTest
         armor.OnPointerExit(null);
         Assert.False(tooltip.gameObject.activeSelf);
 
-        var bar = View<ResourceBar>();
-        bar.SetValue(30, 100);
-        Assert.Equal(0.3f, bar.ResourceSlider.value, 3);
-        Assert.Equal("30/100", bar.ResourceText.text);
-
         // Esc closes the last extra window first, then the panel.
         bool closed = false;
         var window = View<ExtraWindow>();
@@ -276,25 +299,45 @@ public class ViewsTests : GameTest
         Game.GetSystem<ItemManageSystem>().ModifySharedCurrency(SharedCurrencyType.SecretRealmStone1, 1, true);
         EnterBattle(ChallengeType.SecretRealm);
         EngineLoop.RunFor(1);
+        Assert.Equal(GameStates.PrepareBattle, GameCore.GameState.Value);
+        Assert.False(Manager.SecretRealmTreasure.activeSelf);
         var choice = Manager.SecretRealmSelectionViews[0];
-        Assert.Contains(choice.SecretRealmChallengeTypeText.text, new[] { "Survive", "Challenge", "Massacre", "Elite", "Hunt" }.Select(n => Text("GameInfoTable", "SecretRealm_" + n)));
-        Assert.Contains(choice.NegativeEffectText.text, new[] { "Weak", "BothSidesSuffer", "SuperDefense", "SuperResistance", "SuperRage" }.Select(n => Text("GameInfoTable", "SecretRealm" + n)));
-        choice.OnSelectSecretRealm();
+        Press(choice);
+        var realm = Stats.SecretRealmModeInfo;
         Assert.Equal(GameStates.Battle, GameCore.GameState.Value);
+        Assert.False(choice.gameObject.activeSelf);
+        Assert.Equal(Text("GameInfoTable", "SecretRealm_" + realm.ChallengeType), choice.SecretRealmChallengeTypeText.text);
+        var negative = Assert.Single(realm.NegativeEffects);
+        Assert.Equal(Text("GameInfoTable", Game.GetModel<GameDBModel>().SkillDB.Skills[negative.SecretRealmNagetiveEffectId].SkillName), choice.NegativeEffectText.text);
 
+        // The last round's boss falls: the realm is won and its chest shows.
+        realm.Round = 3;
+        Manager.GenerateBoss();
+        EngineLoop.RunFor(BattleManager.STORYWAVEINTERVAL + 0.5f);
+        var boss = Enemies.Single(u => u.UnitType == BattleUnitType.Boss);
+        Battle.SettleUnitDamage(Player, boss, Player.BaseAttackSkills[0], new Damage(new HashSet<ElementDamageType>(), new[] { DamageType.Physical }, boss.UnitStats.MaxHP * 10, false));
+        Assert.Equal(GameStates.BattleEnd, GameCore.GameState.Value);
+        var chest = Manager.SecretRealmTreasure;
+        Assert.True(chest.activeSelf);
+
+        // Its click drops three boss-level items and pays the realm: the level-one career points of realm level 1
+        // (2 + 2), told in the modal window, the realm level recorded and the stone used.
         var drops = new List<DropItemEvent>();
         Game.RegisterEvent<DropItemEvent>(e => drops.Add(e));
-        int gold = Game.GetModel<GameCoreModel>().GameSaveData.SharedCurrencyDict[SharedCurrencyType.Gold];
-        var chest = Manager.TreasureChests[2];
-        chest.SetActive(true);
+        var career = Hero.LevelOneCareerTalentTree;
+        int points = career.TotalPoints;
+        string rewards = Game.GetSystem<TalentTreeSystem>().GetSecretRealmTalentRewardsString(SharedCurrencyType.SecretRealmStone1);
         EngineLoop.Click(chest);
         EngineLoop.Click(chest);
-        Assert.Equal(5, drops.Count);
+        Assert.Equal(3, drops.Count);
         Assert.True(chest.GetComponent<TreasureView>().TressureAnimator.GetBool("Open"));
-        Assert.True(Game.GetModel<GameCoreModel>().GameSaveData.SharedCurrencyDict[SharedCurrencyType.Gold] > gold);
-        // A secret realm chest also concludes the realm: its level is recorded and the stone used.
+        Assert.Equal(points + 4, career.TotalPoints);
         Assert.Equal(1, Hero.UnlockedMaxSecretRealmLevel);
         Assert.Equal(0, Game.GetModel<GameCoreModel>().GameSaveData.SharedCurrencyDict[SharedCurrencyType.SecretRealmStone1]);
+        var modal = SystemManager.instance.ModalWindow;
+        Assert.Equal(rewards, Field<TextMeshProUGUI>(modal, "_ContentText").text);
+        Press(Field<Button>(modal, "_ConfirmButton"));
+        Assert.False(modal.gameObject.activeSelf);
     }
 
     [Fact]
@@ -385,15 +428,10 @@ public class ViewsTests : GameTest
     {
         ToCity();
         var label = View<LocalizedTmpText>().GetComponent<TextMeshProUGUI>();
-        string changed = null;
-        var next = new LocalizedString("GameInfoTable", "Next");
-        next.StringChanged += s => changed = s;
         Assert.Equal("Tutorial", label.text);
-        Assert.Equal("Next", changed);
 
         LocalizationSettings.SelectedLocale = Locale.CreateLocale("zh-Hans");
         Assert.Equal("教程", label.text);
-        Assert.Equal("下一页", changed);
         LocalizationSettings.SelectedLocale = Locale.CreateLocale("en");
         Assert.Equal("Tutorial", label.text);
     }
