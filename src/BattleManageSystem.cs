@@ -292,7 +292,7 @@ public partial class BattleManageSystem : AbstractSystem
 		if (_BattleStatsModel.ChallengeType == ChallengeType.SecretRealm)
 		{
 			_BattleStatsModel.WaveDataConfig =
-				GetWaveConfig(WaveDataDB.SecretRealm1 + ((int)_BattleStatsModel.SecretRealmModeInfo.SecretRealmStoneType - (int)SharedCurrencyType.SecretRealmStone1));
+				GetWaveConfig(WaveDataDB.SecretRealm1 + ((int)_BattleStatsModel.SecretRealmModeInfo.SecretRealmStoneType - 14));
 			return;
 		}
 		

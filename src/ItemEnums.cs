@@ -69,7 +69,10 @@ public enum QualityType
     Legend,
 }
 
-/// <summary> Values 1..12 are the crafting dusts (DustMaterialsAmountQuery); the skill-stone and realm-stone runs are consecutive. </summary>
+/// <summary>
+/// Values 1..12 are the crafting dusts (DustMaterialsAmountQuery), SecretRealmStone1 is 14 (the secret realm's waves
+/// count from it); the skill-stone and realm-stone runs are consecutive.
+/// </summary>
 public enum SharedCurrencyType
 {
     None,
@@ -86,15 +89,15 @@ public enum SharedCurrencyType
     Dust11,
     Dust12,
     Gold,
-    Experience,
-    SkltupgMatLocator1,
-    SkltupgMatLocator2,
-    SkltupgMatLocator3,
     SecretRealmStone1,
     SecretRealmStone2,
     SecretRealmStone3,
     SecretRealmStone4,
     SecretRealmStone5,
+    Experience,
+    SkltupgMatLocator1,
+    SkltupgMatLocator2,
+    SkltupgMatLocator3,
     GoblinKingZombieTicket,
     AbyssTicket,
 }
