@@ -52,7 +52,7 @@ public class KillEnemyCalculateCommand : AbstractCommand
 }
 
 /// <summary>
-/// Drops one piece of gear of the given level where the unit stood: always for a boss, 25% for an
+/// Drops one piece of gear or a skill stone of the given level where the unit stood: always for a boss, 25% for an
 /// enhanced enemy and 10% for any other. A gold chest drops gold instead.
 /// </summary>
 public class DropItemCommand : AbstractCommand
@@ -80,7 +80,7 @@ public class DropItemCommand : AbstractCommand
         int chance = _UnitType == BattleUnitType.Boss ? 100 : _UnitType == BattleUnitType.EnhanceEnemy ? 25 : 10;
         if (Random.Range(0, 100) >= chance) return;
         var ids = this.GetModel<GameDBModel>().ItemDB.Items
-            .Where(c => c is EquipmentConfigSO equipment && !(c is PotionConfigSO) && !equipment.IsLegendary && equipment.EquipmentType != EquipmentType.Cloak)
+            .Where(c => c is SkillStoneConfigSO || c is EquipmentConfigSO equipment && !(c is PotionConfigSO) && !equipment.IsLegendary && equipment.EquipmentType != EquipmentType.Cloak)
             .Select(c => c.ItemID).ToList();
         if (ids.Count == 0) return;
         var item = this.GetSystem<ItemManageSystem>().GenerateItem(ids[Random.Range(0, ids.Count)], 1, Mathf.Max(1, _Level));

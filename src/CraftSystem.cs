@@ -23,37 +23,25 @@ public class CraftSystem : AbstractSystem
         return entries;
     }
 
-    private StatsModifierConfig RowOf(StatsEntry entry, int index)
-    {
-        var config = this.GetSystem<TalentTreeSystem>().GetStatsModifierConfig(entry.StatsID);
-        return index < config.statsModifierConfig.Count ? config.statsModifierConfig[index] : null;
-    }
+    /// <summary> Polish and refine roll gear within its item level's ranges; other items count as level 1. </summary>
+    private static int LevelOf(Item item) => (item as Equipment)?.ItemLevel ?? 1;
 
-    /// <summary> Rolls every affix modifier again within StandardValue ± StandardDiffValue of its config. </summary>
+    /// <summary> Rolls every affix again within StandardValue ± StandardDiffValue of its config (ItemManageSystem.RollStatsEntry). </summary>
     public void PolishItem(Item item, ItemConfigSO config, int materialId)
     {
         foreach (var entry in Affixes(item).Where(e => e.StatsID >= 0))
         {
-            for (int i = 0; i < entry.StatsModifiers.Count; i++)
-            {
-                var row = RowOf(entry, i);
-                if (row != null) entry.StatsModifiers[i].Value = row.StandardValue + Random.Range(-row.StandardDiffValue, row.StandardDiffValue);
-            }
+            this.GetSystem<ItemManageSystem>().RollStatsEntry(entry, LevelOf(item), null);
         }
     }
 
-    /// <summary> Raises the affix picked by CraftInfo.StatsEntryIndex to StandardValue + StandardDiffValue. </summary>
+    /// <summary> Raises the affix picked by CraftInfo.StatsEntryIndex to its best roll, StandardValue + StandardDiffValue. </summary>
     public void RefineItem(Item item, int materialId)
     {
         var affixes = Affixes(item);
         int index = CraftInfo.StatsEntryIndex;
         if (index < 0 || index >= affixes.Count || affixes[index].StatsID < 0) return;
-        var entry = affixes[index];
-        for (int i = 0; i < entry.StatsModifiers.Count; i++)
-        {
-            var row = RowOf(entry, i);
-            if (row != null) entry.StatsModifiers[i].Value = row.StandardValue + row.StandardDiffValue;
-        }
+        this.GetSystem<ItemManageSystem>().RollStatsEntry(affixes[index], LevelOf(item), 1);
     }
 
     public bool CanCraftItemInMode(Item item, CraftMode craftMode)

@@ -324,6 +324,7 @@ public class HeroSaveData
         SelectedDifficulty = Difficulty.Easy;
         ShopItems = new Inventory(21, InventoryType.Shop);
         AvailableQuests = new Quest[3];
+        CurrentMission = Mission.Of(MissionEnum.StoryStage14);
         UnlockedChallengeTypes = new bool[7];
         UnlockedChallengeTypes[0] = true;
         UnlockedFunctionTypes = new bool[9];

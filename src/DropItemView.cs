@@ -4,7 +4,7 @@ using UnityEngine;
 
 /// <summary>
 /// A dropped item lying on the field. Once its drop arc is over it can be picked up, by a click or
-/// automatically, and the item goes into the inventory.
+/// automatically, and the item goes into the inventory; while the bag has no room it stays on the field.
 /// </summary>
 public class DropItemView : MonoBehaviour, IController
 {
@@ -28,7 +28,7 @@ public class DropItemView : MonoBehaviour, IController
 
     public void AutoPickUpItem()
     {
-        this.GetSystem<ItemManageSystem>().AddItem(ItemInstance, 1, InventoryType.Inventory);
+        if (!this.GetSystem<ItemManageSystem>().AddItem(ItemInstance, 1, InventoryType.Inventory)) return;
         DropSeqence.Kill();
         Destroy(gameObject);
     }

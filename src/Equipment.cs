@@ -8,6 +8,8 @@ public class Equipment : Item, IHasQuality, IHasPrefix, IHasSuffix
     public EquipmentType EquipmentType;
     public QualityType Quality;
     public int Tier = 1;
+    /// <summary> The level the gear was made at; its stat values grow with it. </summary>
+    public int ItemLevel = 1;
     public StatsEntry PrimaryStats;
     public List<StatsEntry> PrefixStats = new List<StatsEntry>();
     public List<StatsEntry> SuffixStats = new List<StatsEntry>();

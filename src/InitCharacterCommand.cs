@@ -64,6 +64,8 @@ public class InitCharacterCommand : AbstractCommand
         // Level-up callbacks are attached again on every load.
         heroSaveData.HeroLevel.OnLevelUp = () =>
         {
+            // Each hero level gives the common talent tree a point.
+            talentTreeSystem.AddTalentPoints(1, TalentTreeType.common);
             this.SendEvent<LevelUpEvent>(new LevelUpEvent(DeployUnitType.Player));
         };
 

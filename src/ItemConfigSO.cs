@@ -22,6 +22,9 @@ public class EquipmentConfigSO : ItemConfigSO
     public int PrimaryStatsID = -1;
     /// <summary> SkillDB id of the skill the gear carries (-1 = none). </summary>
     public int EquipmentSkillID = -1;
+    /// <summary> StatsModifierDB ids the generated gear's prefixes and suffixes are drawn from. </summary>
+    public List<int> PrefixStatsIDs = new List<int>();
+    public List<int> SuffixStatsIDs = new List<int>();
 }
 
 public class PotionConfigSO : EquipmentConfigSO

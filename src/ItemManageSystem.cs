@@ -72,7 +72,11 @@ public class ItemManageSystem : AbstractSystem
         return GetItemConfig(item.ItemID).Icon;
     }
 
-    /// <summary> Builds a new item of the kind its config says; level sets a ticket's enemy level and a skill stone's level. </summary>
+    /// <summary>
+    /// Builds a new item of the kind its config says. level is gear's item level, a ticket's enemy level, and for a
+    /// skill stone the hero level it is found at: the stone's level is the highest one that hero level may use
+    /// (GetSkillStoneLevelRequirement).
+    /// </summary>
     public Item GenerateItem(int itemId, int amount, int level)
     {
         ItemConfigSO config = GetItemConfig(itemId);
@@ -80,18 +84,19 @@ public class ItemManageSystem : AbstractSystem
         switch (config)
         {
             case PotionConfigSO potionConfig:
-                item = Potion.CopyFrom(BuildEquipment(new Equipment(), potionConfig), potionConfig);
+                item = Potion.CopyFrom(BuildEquipment(new Equipment(), potionConfig, level), potionConfig);
                 break;
             case EquipmentConfigSO equipmentConfig:
                 item = equipmentConfig.EquipmentType == EquipmentType.Cloak
-                    ? BuildEquipment(new Cloak(equipmentConfig), equipmentConfig)
-                    : BuildEquipment(new Equipment(), equipmentConfig);
+                    ? BuildEquipment(new Cloak(equipmentConfig), equipmentConfig, level)
+                    : BuildEquipment(new Equipment(), equipmentConfig, level);
                 break;
             case PetConfigSO petConfig:
                 item = new Pet { UnitId = petConfig.UnitId };
                 break;
             case SkillStoneConfigSO stoneConfig:
-                item = new SkillStone { skill = new SkillInstance(stoneConfig.SkillID, Mathf.Max(1, level), stoneConfig.SkillType, false), SkillStoneLevel = Mathf.Max(1, level) };
+                int stoneLevel = Mathf.Max(0, level) / 10 + 1;
+                item = new SkillStone { skill = new SkillInstance(stoneConfig.SkillID, stoneLevel, stoneConfig.SkillType, false), SkillStoneLevel = stoneLevel };
                 break;
             default:
                 switch (config.Type)
@@ -110,16 +115,56 @@ public class ItemManageSystem : AbstractSystem
         return item;
     }
 
-    private Equipment BuildEquipment(Equipment equipment, EquipmentConfigSO config)
+    /// <summary>
+    /// Gear of the level: its primary stats, and (quality + 1) different prefixes and suffixes drawn from its
+    /// config's lists, each rolled within its range (RollStatsEntry).
+    /// </summary>
+    private Equipment BuildEquipment(Equipment equipment, EquipmentConfigSO config, int level)
     {
         equipment.EquipmentType = config.EquipmentType;
         equipment.Tier = config.Tier;
+        equipment.ItemLevel = Mathf.Max(1, level);
         equipment.SetQuality(config.IsLegendary ? QualityType.Legend : QualityType.Normal);
-        equipment.PrimaryStats = config.PrimaryStatsID >= 0
-            ? new StatsEntry(this.GetSystem<TalentTreeSystem>().GetStatsModifierConfig(config.PrimaryStatsID))
-            : null;
+        equipment.PrimaryStats = config.PrimaryStatsID >= 0 ? NewStatsEntry(config.PrimaryStatsID, equipment.ItemLevel, 0) : null;
+        int affixCount = (int)equipment.Quality + 1;
+        equipment.PrefixStats = DrawAffixes(config.PrefixStatsIDs, affixCount, equipment.ItemLevel);
+        equipment.SuffixStats = DrawAffixes(config.SuffixStatsIDs, affixCount, equipment.ItemLevel);
         SyncEquipmentSkill(equipment, config);
         return equipment;
+    }
+
+    private List<StatsEntry> DrawAffixes(List<int> statsIds, int count, int level)
+    {
+        var ids = new List<int>(statsIds);
+        var affixes = new List<StatsEntry>();
+        while (affixes.Count < count && ids.Count > 0)
+        {
+            int id = ids[Random.Range(0, ids.Count)];
+            ids.Remove(id);
+            affixes.Add(NewStatsEntry(id, level, null));
+        }
+        return affixes;
+    }
+
+    private StatsEntry NewStatsEntry(int statsId, int level, float? roll)
+    {
+        var entry = new StatsEntry(this.GetSystem<TalentTreeSystem>().GetStatsModifierConfig(statsId));
+        RollStatsEntry(entry, level, roll);
+        return entry;
+    }
+
+    /// <summary>
+    /// Sets each modifier of the entry from its StatsModifierDB row: StandardValue + roll x StandardDiffValue (roll in
+    /// -1..1, random when null), grown by a tenth per level above 1. Polishing, refining and new gear roll this way.
+    /// </summary>
+    public void RollStatsEntry(StatsEntry entry, int level, float? roll)
+    {
+        var rows = this.GetSystem<TalentTreeSystem>().GetStatsModifierConfig(entry.StatsID).statsModifierConfig;
+        for (int i = 0; i < entry.StatsModifiers.Count && i < rows.Count; i++)
+        {
+            float diff = (roll ?? Random.Range(-1f, 1f)) * rows[i].StandardDiffValue;
+            entry.StatsModifiers[i].Value = (rows[i].StandardValue + diff) * (1 + 0.1f * (Mathf.Max(1, level) - 1));
+        }
     }
 
     /// <summary> Gives the equipment the skill its config names (or none). </summary>
@@ -238,7 +283,8 @@ public class ItemManageSystem : AbstractSystem
 
     /// <summary>
     /// Wears the equipment in the slot. Taken from a bag slot, it swaps with what the slot held; its stats replace
-    /// the slot's old stats.
+    /// the slot's old stats, and the derived stats and special effects are recomputed (CalEffects, which sends
+    /// PlayerStatsModifyEvent).
     /// </summary>
     public void EquipItem(Equipment equipment, EquipmentSlot equipmentSlot)
     {
@@ -257,6 +303,7 @@ public class ItemManageSystem : AbstractSystem
         {
             _PlayerModel.Trinket = equipment;
         }
+        this.GetSystem<BuffSystem>().CalEffects(playerStats);
         this.SendEvent(new InventorySlotModifyEvent(equipmentSlot.InventoryType, equipmentSlot.SlotIdx));
         if (equipmentSlot.InventoryType == InventoryType.Equipment
             && (equipmentSlot.EquipmentSlotType == EquipmentSlotType.Weapon || equipmentSlot.EquipmentSlotType == EquipmentSlotType.Offhand))

@@ -22,6 +22,7 @@ public class Potion : Equipment
             EquipmentType = equipment.EquipmentType,
             Quality = equipment.Quality,
             Tier = equipment.Tier,
+            ItemLevel = equipment.ItemLevel,
             PrimaryStats = equipment.PrimaryStats,
             PrefixStats = equipment.PrefixStats,
             SuffixStats = equipment.SuffixStats,

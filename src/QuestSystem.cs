@@ -70,8 +70,7 @@ public class QuestSystem : AbstractSystem
     /// <summary> Closes the claimed mission and moves on to the next one. </summary>
     public void ConcludeMission()
     {
-        Mission mission = Hero.CurrentMission;
-        Hero.CurrentMission = new Mission { MissionEnum = mission.MissionEnum + 1 };
+        Hero.CurrentMission = Mission.Of(Hero.CurrentMission.MissionEnum + 1);
         this.GetModel<GameCoreModel>().GameSaveData.MissionCompleted = Hero.CurrentMission.MissionEnum == MissionEnum.MaxMission;
     }
 

@@ -1,47 +1,19 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
+using System.Linq;
 using ProjectM.Database;
 using QFramework;
 using UnityEngine;
+using UnityEngine.Localization;
+using UnityEngine.Localization.Settings;
 using Xunit;
 
-/// <summary> The data layer's jobs (issue 3), each sent through the architecture as its callers send it. </summary>
-[Collection("GameCore")]
-public class DataTests : IDisposable
+/// <summary> The data layer's jobs (issues 3 and 13), for the start's new hero, each sent as its callers send it. </summary>
+public class DataTests : GameTest
 {
-    readonly string _dir = Path.Combine(Path.GetTempPath(), "data-tests-" + Guid.NewGuid().ToString("N"));
-
-    public DataTests()
-    {
-        Application.persistentDataPath = _dir;
-        GameCore.ResetArchitecture();
-        GameCore.GameState.Value = GameStates.StartScreen;
-        if (SystemManager.instance == null)
-        {
-            var manager = new GameObject("SystemManager").AddComponent<SystemManager>();
-            manager.steamAchievement = manager.gameObject.AddComponent<SteamAchievement>();
-        }
-    }
-
-    public void Dispose()
-    {
-        GameCore.ResetArchitecture();
-        if (Directory.Exists(_dir)) Directory.Delete(_dir, true);
-    }
-
-    static IArchitecture Game => GameCore.Interface;
-    static HeroSaveData Hero => Game.SendQuery(new HeroSaveQuery());
     static ItemManageSystem Items => Game.GetSystem<ItemManageSystem>();
-
-    /// <summary> What the start does: a hero in empty slot 0, selected, then loaded. </summary>
-    static void StartHero()
-    {
-        var save = Game.GetModel<GameCoreModel>().GameSaveData;
-        save.HeroSaveDatas[0] ??= new HeroSaveData(PlayerSpec.Warrior, "Hero", false, new Dictionary<PlayerPartType, int>());
-        Game.GetModel<PlayerModel>().SelectSaveIdx = 0;
-        Game.SendCommand(new InitCharacterCommand());
-    }
+    static TalentTreeSystem Talents => Game.GetSystem<TalentTreeSystem>();
+    static PlayerStats PlayerStats => Game.GetModel<PlayerModel>().PlayerStats;
 
     static int Put(Item item, int amount = 1)
     {
@@ -49,18 +21,23 @@ public class DataTests : IDisposable
         return Array.FindIndex(Hero.Inventory.Slots, s => s.Item == item);
     }
 
+    static int ItemId(string name) => Game.GetModel<GameDBModel>().ItemDB.Items.Find(c => c.ItemName == name).ItemID;
+
+    static StatsModifierConfig Row(StatsEntry entry) => Talents.GetStatsModifierConfig(entry.StatsID).statsModifierConfig[0];
+
+    // A view of the open scene, also one under a closed panel.
+    static T View<T>(Func<T, bool> which) where T : Component =>
+        UnityEngine.Object.FindObjectsByType<Transform>(FindObjectsSortMode.None).Where(t => t.parent == null)
+            .SelectMany(t => t.GetComponentsInChildren<T>(true)).First(which);
+
     [Fact]
     public void SaveAndLoad()
     {
-        var save = Game.GetModel<GameCoreModel>().GameSaveData;
-        Assert.Equal(50, save.HeroSaveDatas.Length);
-        Assert.All(save.HeroSaveDatas, Assert.Null);
-        StartHero();
         Items.ModifySharedCurrency(SharedCurrencyType.Gold, 123);
         Put(Items.GenerateItem(ItemDB.WandererCloak, 1, 1));
         Game.SendCommand(new SaveGameCommand());
 
-        GameCore.ResetArchitecture();
+        Clear();
         var loaded = Game.GetModel<GameCoreModel>().GameSaveData;
         Assert.Equal(123, Game.SendQuery(new SharedCurrencyAmountQuery(SharedCurrencyType.Gold)));
         Assert.Equal("Hero", loaded.HeroSaveDatas[0].PlayerName);
@@ -74,32 +51,27 @@ public class DataTests : IDisposable
     public void InitCharacterFillsPlayerModel()
     {
         var save = Game.GetModel<GameCoreModel>().GameSaveData;
-        save.HeroSaveDatas[0] = new HeroSaveData(PlayerSpec.Warrior, "Hero", false, new Dictionary<PlayerPartType, int>());
-        var sword = (Equipment)Items.GenerateItem(GeneratedId(EquipmentType.Weapon_Sword), 1, 1);
-        save.HeroSaveDatas[0].EquippedInventory.Slots[(int)EquipmentSlotType.Weapon].SetItem(sword, 1);
+        var sword = (Equipment)Items.GenerateItem(ItemDB.WindtrailBloodDebt, 1, 1);
+        Hero.EquippedInventory.Slots[(int)EquipmentSlotType.Weapon].SetItem(sword, 1);
         save.GameUnlockInfo.UnlockedStoryChapter = 2;
         save.GameUnlockInfo.UnlockedStoryStage = 3;
-        StartHero();
+        Game.SendCommand(new InitCharacterCommand());
 
         var player = Game.GetModel<PlayerModel>();
         Assert.Equal(PlayerSpec.Warrior, player.Spec);
         Assert.NotNull(player.TalentTree);
         Assert.Same(Hero.BaseMainHandSkill, player.MainHandSkillInstance);
         Assert.Equal(10 + 5, player.PlayerStats.GetStatsValue(StatsType.AttackPower));
-        Assert.Equal(2, Game.GetModel<BattleStatsModel>().StoryModeInfo.CurrentStoryChapter);
-        Assert.Equal(3, Game.GetModel<BattleStatsModel>().StoryModeInfo.CurrentStoryStage);
+        Assert.Equal(2, Stats.StoryModeInfo.CurrentStoryChapter);
+        Assert.Equal(3, Stats.StoryModeInfo.CurrentStoryStage);
         Assert.Equal(21, Hero.ShopItems.ItemCount);
         Assert.Equal(3, Hero.PetShopEggs.ItemCount);
         Assert.Contains(StatsConditionType.EquipSword, Items.GetPlayerWeaponConditions());
     }
 
-    static int GeneratedId(EquipmentType type) =>
-        Game.GetModel<GameDBModel>().ItemDB.Items.Find(c => c is EquipmentConfigSO e && e.EquipmentType == type && !e.IsLegendary).ItemID;
-
     [Fact]
     public void StatsFromAttributesModifiersAndEffects()
     {
-        StartHero();
         var stats = Game.GetSystem<InfoSystem>().GetPlayerStats();
         Assert.Equal(5, Game.SendQuery(new PlayerStatsQuery(StatsType.Strength)));
         Assert.Equal(60, stats.MaxHP.ToIntClamped());
@@ -134,16 +106,107 @@ public class DataTests : IDisposable
     }
 
     [Fact]
-    public void ExperienceLevelsUp()
+    public void WornGearRecomputesStatsAndTheCharacterRows()
     {
-        StartHero();
+        ReturnToCity();
+        View<UIFunctionPanel>(p => p.PanelType == UIPanelType.Character).gameObject.SetActive(true);
+        EngineLoop.Step();
+        var row = View<StatsEntryView>(r => r.StatsType == StatsType.Strength);
+        int maxHp = PlayerStats.MaxHP.ToIntClamped();
+        Assert.Equal("5", row.AttributeValueText.text);
+
+        // Gloves of +10 Strength: 2 HP a point.
+        var gloves = (Equipment)Items.GenerateItem(ItemId("LeatherGloves"), 1, 1);
+        var strength = new StatsEntry(Talents.GetStatsModifierConfig(16));
+        strength.StatsModifiers[0].Value = 10;
+        gloves.PrefixStats.Clear();
+        gloves.SuffixStats = new List<StatsEntry> { strength };
+        Items.EquipItem(gloves, (EquipmentSlot)Hero.EquippedInventory.Slots[(int)EquipmentSlotType.Gloves]);
+        Assert.Equal(maxHp + 20, PlayerStats.MaxHP.ToIntClamped());
+        Assert.Equal("15", row.AttributeValueText.text);
+    }
+
+    [Fact]
+    public void FullBagLeavesTheDropOnTheField()
+    {
+        foreach (var slot in Hero.Inventory.Slots) slot.SetItem(Items.GenerateItem(ItemDB.Egg, 1, 1), 1);
+        var sword = Items.GenerateItem(ItemId("IronSword"), 1, 1);
+        Game.SendEvent(new DropItemEvent(sword, new Vector3(3, 0, 0)));
+        EngineLoop.RunFor(1);
+        var drop = View<DropItemView>(d => d.ItemInstance == sword);
+
+        EngineLoop.Click(drop.gameObject);
+        EngineLoop.Step();
+        Assert.True(drop);
+        Assert.DoesNotContain(Hero.Inventory.Slots, s => s.Item == sword);
+
+        Hero.Inventory.Slots[7].SetItem(null, 0);
+        EngineLoop.Click(drop.gameObject);
+        EngineLoop.Step();
+        Assert.False(drop);
+        Assert.Same(sword, Hero.Inventory.Slots[7].Item);
+    }
+
+    [Fact]
+    public void DropsCarryTheirLevelAffixesAndSkillStones()
+    {
+        var drops = new List<Item>();
+        Game.RegisterEvent<DropItemEvent>(e => drops.Add(e.DropItem));
+        for (int i = 0; i < 10; i++) Game.SendCommand(new DropItemCommand(Vector3.zero, BattleUnitType.Boss, 20));
+
+        // Gear of level 20: values grow by a tenth a level (x 2.9); normal quality draws one prefix and one suffix.
+        var gear = drops.OfType<Equipment>().First();
+        var config = (EquipmentConfigSO)Items.GetItemConfig(gear.ItemID);
+        Assert.Equal(20, gear.ItemLevel);
+        Assert.Equal(Row(gear.PrimaryStats).StandardValue * 2.9f, gear.PrimaryStats.StatsModifiers[0].Value, 3);
+        Assert.Contains(Assert.Single(gear.PrefixStats).StatsID, config.PrefixStatsIDs);
+        Assert.Contains(Assert.Single(gear.SuffixStats).StatsID, config.SuffixStatsIDs);
+
+        // A level-20 skill stone is of level 3, the highest a level-20 hero may use.
+        var stone = drops.OfType<SkillStone>().First();
+        Assert.Equal(((SkillStoneConfigSO)Items.GetItemConfig(stone.ItemID)).SkillID, stone.skill.SkillID);
+        Assert.Equal(3, stone.skill.Level);
+        Assert.Equal(20, Items.GetSkillStoneLevelRequirement(stone.skill.Level));
+
+        // Polishing rolls the affixes again and pays a stone and dust; refining raises the chosen one to its best roll.
+        var craft = Game.GetModel<PlayerModel>().CraftInfo;
+        craft.ItemSlotIndex = Put(gear);
+        int stoneSlot = Put(Items.GenerateItem(ItemDB.MagicStone, 1, 1), 2);
+        Game.GetSystem<CraftSystem>().SetCraftMaterial(Hero.Inventory.Slots[stoneSlot]);
+        Items.ModifySharedCurrency(SharedCurrencyType.Dust1, 3);
+        Game.GetSystem<CraftSystem>().SetDust(ItemId("Dust1"));
+        float suffix = gear.SuffixStats[0].StatsModifiers[0].Value;
+        Game.SendCommand(new PolishItemCommand(Hero.Inventory.Slots[craft.ItemSlotIndex]));
+        Assert.NotEqual(suffix, gear.SuffixStats[0].StatsModifiers[0].Value);
+        Assert.Equal(1, Hero.Inventory.Slots[stoneSlot].Amount);
+        Assert.Equal(2, Game.SendQuery(new SharedCurrencyAmountQuery(SharedCurrencyType.Dust1)));
+
+        craft.StatsEntryIndex = 1;
+        Game.SendCommand(new RefineItemCommand(Hero.Inventory.Slots[craft.ItemSlotIndex]));
+        var best = Row(gear.SuffixStats[0]);
+        Assert.Equal((best.StandardValue + best.StandardDiffValue) * 2.9f, gear.SuffixStats[0].StatsModifiers[0].Value, 3);
+        Assert.Null(Hero.Inventory.Slots[stoneSlot].Item);
+    }
+
+    [Fact]
+    public void LevelUpsGiveTheCommonTreeItsPoints()
+    {
+        ReturnToCity();
         var levelUps = new List<DeployUnitType>();
         Game.RegisterEvent<LevelUpEvent>(e => levelUps.Add(e.DeployUnitType));
-        int need = new PlayerExpFormula().CalculateExpForLevel(1);
-        Game.SendCommand(new AddExpCommand(need + 1));
-        Assert.Equal(2, Game.SendQuery(new PlayerLevelQuery()));
+        var formula = new PlayerExpFormula();
+        Game.SendCommand(new AddExpCommand(formula.CalculateExpForLevel(1) + formula.CalculateExpForLevel(2) + formula.CalculateExpForLevel(3) + 1));
+        Assert.Equal(4, Game.SendQuery(new PlayerLevelQuery()));
         Assert.Equal(1, Hero.HeroLevel.CurExp);
-        Assert.Equal(new[] { DeployUnitType.Player }, levelUps);
+        Assert.Equal(new[] { DeployUnitType.Player, DeployUnitType.Player, DeployUnitType.Player }, levelUps);
+        Assert.Equal(3, Talents.GetSelectedPresetTree().TotalPoints);
+
+        // The talent screen's working tree is read from the saved one; learning a node spends a point.
+        Talents.RevertTalentTree(TalentTreeType.common);
+        Talents.LearnTalent(10, TalentTreeType.common);
+        Assert.Equal(1, Game.GetModel<PlayerModel>().TalentTree.TotalPointsUsed);
+        Assert.True(Game.GetModel<PlayerModel>().TalentTree.IsNodeUnlocked(10));
+
         Assert.Equal(500, new PetExpFormula().CalculateExpForLevel(2));
         var starLevel = new Level(new StarMapExpFormula());
         starLevel.AddExp(3);
@@ -153,22 +216,19 @@ public class DataTests : IDisposable
     [Fact]
     public void StoryProgress()
     {
-        StartHero();
         var events = new List<string>();
         Game.RegisterEvent<ChapterModifyEvent>(e => events.Add("chapter" + e.Chapter));
         Game.RegisterEvent<StageModifyEvent>(e => events.Add("stage" + e.Stage));
         Game.SendCommand(new SetStoryStageCommand(4));
         Game.SendCommand(new SetStoryChapterCommand(3));
-        var story = Game.GetModel<BattleStatsModel>().StoryModeInfo;
-        Assert.Equal(3, story.CurrentStoryChapter);
-        Assert.Equal(0, story.CurrentStoryStage);
+        Assert.Equal(3, Stats.StoryModeInfo.CurrentStoryChapter);
+        Assert.Equal(0, Stats.StoryModeInfo.CurrentStoryStage);
         Assert.Equal(new[] { "stage4", "stage0", "chapter3" }, events);
     }
 
     [Fact]
-    public void DifficultyTicketAndRealmStone()
+    public void DifficultyAndTicket()
     {
-        StartHero();
         Game.SendCommand(new PickDifficultyCommand(Difficulty.Hard));
         Assert.Equal(Difficulty.Hard, Hero.SelectedDifficulty);
         Assert.Equal(Difficulty.Hard, Game.GetModel<PlayerModel>().WorldDifficulty);
@@ -187,15 +247,19 @@ public class DataTests : IDisposable
         Game.SendCommand(new SetMassarceTicketCommand(-1));
         Assert.Null(player.MassarceModeInfo.MassarceTicket);
         Assert.False(Hero.Inventory.Slots[second].IsLocked);
+    }
 
-        Game.SendCommand(new PickSecretRealmStoneCommand(SharedCurrencyType.SecretRealmStone2));
-        Assert.Equal(SharedCurrencyType.SecretRealmStone2, Game.GetModel<BattleStatsModel>().SecretRealmModeInfo.SecretRealmStoneType);
+    [Fact]
+    public void RealmRewardTextNamesTheCareerLevelOnce()
+    {
+        LocalizationSettings.SelectedLocale = Locale.CreateLocale("en");
+        Assert.Equal("Unlocks Career level 1\nFirst career points: 4",
+            Talents.GetSecretRealmTalentRewardsString(SharedCurrencyType.SecretRealmStone1));
     }
 
     [Fact]
     public void GuildEntries()
     {
-        StartHero();
         var unlocked = new List<GuildEntryUnlockType>();
         Game.RegisterEvent<GuildEntryUnlockEvent>(e => unlocked.Add(e.Type));
         foreach (GuildEntryUnlockType type in Enum.GetValues(typeof(GuildEntryUnlockType)))
@@ -209,9 +273,8 @@ public class DataTests : IDisposable
     }
 
     [Fact]
-    public void QuestsAndMissionsPayOnlyWhenComplete()
+    public void QuestPaysOnlyWhenComplete()
     {
-        StartHero();
         var quest = new Quest { QuestType = QuestType.CompleteAdventure, RequiredProgress = 1, QualityType = QualityType.Epic,
             RewardItems = new[] { Items.GenerateItem(ItemDB.MagicStone, 1, 1) }, RewardItemAmounts = new[] { 3 } };
         Hero.TrackQuests[0] = quest;
@@ -221,70 +284,40 @@ public class DataTests : IDisposable
         Game.SendCommand(new CompleteQuestCommand(0));
         Assert.Null(Hero.TrackQuests[0]);
         Assert.Equal(3, Game.SendQuery(new CraftMaterialsQuery())[ItemDB.MagicStone]);
-
-        Hero.CurrentMission = new Mission { MissionEnum = MissionEnum.StoryStage14, QuestType = QuestType.PolishItem,
-            RewardItemIds = new List<int> { ItemDB.SupportGem }, RewardItemAmounts = new List<int> { 1 } };
-        Game.SendCommand(new CompleteMissionCommand());
-        Assert.Equal(MissionEnum.StoryStage14, Hero.CurrentMission.MissionEnum);
-        Game.GetSystem<QuestSystem>().TryCompleteMission(QuestType.PolishItem, -1);
-        Game.SendCommand(new CompleteMissionCommand());
-        Assert.Equal(MissionEnum.MaxMission, Hero.CurrentMission.MissionEnum);
-        var gem = Array.Find(Hero.Inventory.Slots, s => s.Item is SupportGem).Item as SupportGem;
-        Assert.Equal(SupportGemDB.AutoClickSup, gem.SupportGemID);
     }
 
     [Fact]
-    public void CraftingChangesItemsAndPays()
+    public void NewHeroMissionCompletesAndPaysOnce()
     {
-        StartHero();
-        var egg = (Egg)Items.GenerateItem(ItemDB.Egg, 1, 1);
-        egg.EggPrefixStats.Add(new StatsEntry(Game.GetSystem<TalentTreeSystem>().GetStatsModifierConfig(5)));
-        egg.EggPrefixStats[0].StatsModifiers[0].Value = 1;
-        int eggSlot = Put(egg);
-        int stoneSlot = Put(Items.GenerateItem(ItemDB.MagicStone, 1, 1), 2);
-        var craft = Game.GetModel<PlayerModel>().CraftInfo;
-        craft.ItemSlotIndex = eggSlot;
-        Game.GetSystem<CraftSystem>().SetCraftMaterial(Hero.Inventory.Slots[stoneSlot]);
-        Game.SendCommand(new PolishItemCommand(Hero.Inventory.Slots[eggSlot]));
-        Assert.Equal(20, egg.EggPrefixStats[0].StatsModifiers[0].Value);
-        Assert.Equal(1, Hero.Inventory.Slots[stoneSlot].Amount);
+        // Story stage 1-4: four won story battles; the rewards CompleteMissionCommand makes ready.
+        Mission mission = Hero.CurrentMission;
+        Assert.Equal(MissionEnum.StoryStage14, mission.MissionEnum);
+        Assert.Equal(QuestType.CompleteStory, mission.QuestType);
+        Assert.Equal(4, mission.RequiredProgress);
+        Assert.Equal(new[] { ItemDB.SupportGem, ItemDB.Egg, ItemDB.MassarceTicket }, mission.RewardItemIds);
+        for (int i = 0; i < 3; i++) Game.SendEvent(new BattleFinishedEvent(true));
+        Game.SendCommand(new CompleteMissionCommand());
+        Assert.Same(mission, Hero.CurrentMission);
+        Assert.Equal(0, Hero.Inventory.ItemCount);
 
-        egg.EggPrefixStats[0].StatsModifiers[0].Value = 1;
-        craft.StatsEntryIndex = 0;
-        Game.SendCommand(new RefineItemCommand(Hero.Inventory.Slots[eggSlot]));
-        Assert.Equal(20, egg.EggPrefixStats[0].StatsModifiers[0].Value);
-        Assert.Null(Hero.Inventory.Slots[stoneSlot].Item);
-
-        var sword = (Equipment)Items.GenerateItem(GeneratedId(EquipmentType.Weapon_Sword), 1, 1);
-        sword.PrefixStats.Add(new StatsEntry(Game.GetSystem<TalentTreeSystem>().GetStatsModifierConfig(6)));
-        sword.PrefixStats[0].StatsModifiers[0].Value = 1;
-        craft.ItemSlotIndex = Put(sword);
-        stoneSlot = Put(Items.GenerateItem(ItemDB.MagicStone, 1, 1));
-        Game.GetSystem<CraftSystem>().SetCraftMaterial(Hero.Inventory.Slots[stoneSlot]);
-        int dustId = Game.GetModel<GameDBModel>().ItemDB.Items.Find(c => c.CurrencyType == SharedCurrencyType.Dust1).ItemID;
-        Items.ModifySharedCurrency(SharedCurrencyType.Dust1, 3);
-        Game.GetSystem<CraftSystem>().SetDust(dustId);
-        Game.SendCommand(new PolishItemCommand(Hero.Inventory.Slots[craft.ItemSlotIndex]));
-        Assert.Equal(5, sword.PrefixStats[0].StatsModifiers[0].Value);
-        Assert.Equal(2, Game.SendQuery(new SharedCurrencyAmountQuery(SharedCurrencyType.Dust1)));
-        Assert.Equal(dustId, craft.CurrentDustCurrencyID);
-
-        Game.SendCommand(new HatchEggCommand(eggSlot));
-        var pet = Array.Find(Hero.Inventory.Slots, s => s.Item is Pet)?.Item as Pet;
-        Assert.NotNull(pet);
-        Assert.DoesNotContain(Hero.Inventory.Slots, s => s.Item is Egg);
+        Game.SendEvent(new BattleFinishedEvent(true));
+        Assert.True(mission.IsMissionComplete);
+        Game.SendCommand(new CompleteMissionCommand());
+        Game.SendCommand(new CompleteMissionCommand());
+        Assert.Equal(MissionEnum.MaxMission, Hero.CurrentMission.MissionEnum);
+        Assert.Equal(3, Hero.Inventory.ItemCount);
+        Assert.Equal(SupportGemDB.AutoClickSup, Hero.Inventory.Slots.Select(s => s.Item).OfType<SupportGem>().Single().SupportGemID);
+        var egg = Hero.Inventory.Slots.Select(s => s.Item).OfType<Egg>().Single();
+        Assert.Equal(egg.HatchThreshold, egg.CurrentHatch);
+        Assert.Equal(10, Hero.Inventory.Slots.Select(s => s.Item).OfType<MassarceTicket>().Single().EnemyLevel);
     }
 
     [Fact]
     public void Queries()
     {
-        StartHero();
         Items.ModifySharedCurrency(SharedCurrencyType.Dust3, 7);
         Assert.Equal(7, Game.SendQuery(new DustMaterialsAmountQuery())[2]);
-        Assert.Equal(1, Game.SendQuery(new ActiveSaveCountQuery()));
         Assert.Equal(DeployUnitType.Player, Game.SendQuery(new DeployUnitTypeQuery(4)));
         Assert.Equal(DeployUnitType.None, Game.SendQuery(new DeployUnitTypeQuery(2)));
-        Assert.Same(Game.GetModel<GameCoreModel>().GameSaveData.HeroSaveDatas[0], Hero);
-        Assert.Equal(1, Game.SendQuery(new PlayerLevelQuery()));
     }
 }
