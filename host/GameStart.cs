@@ -72,7 +72,7 @@ public static class GameStart
         SceneFill.FillReferences(go);
         // What BattleManager shows when its moment comes starts hidden, as the scene holds it.
         BattleManager m = BattleManager;
-        var shownLater = new Component[] { m.NextStageButton, m.RepeatStageButton, m.EnemySpawnTimerBar, m.BattleProgress, m.AbyssModeCountDownSlider, m.CountDownText, m.AdventureTimer }
+        var shownLater = new Component[] { m.NextStageButton, m.RepeatStageButton, m.BattleProgress, m.AbyssModeCountDownSlider, m.CountDownText, m.AdventureTimer }
             .Concat(m.SecretRealmSelectionViews).Concat(m.AbyssEffectSlots).Select(c => c.gameObject);
         foreach (var shown in shownLater.Concat(new[] { m.BattleEndObject, m.ReturnHint, m.BossAlert, m.LimitTimeFinishButton, m.AutoEnterNextStageHint, m.SetAutoRepeatButton, m.SetAutoNextButton, m.IdlePanel, m.StoryModeUI, m.TreasureIconsRoot, m.DemonAbyssEffect }))
             shown.SetActive(false);

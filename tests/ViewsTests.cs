@@ -311,6 +311,7 @@ public class ViewsTests : GameTest
         Assert.Equal(Text("GameInfoTable", Game.GetModel<GameDBModel>().SkillDB.Skills[negative.SecretRealmNagetiveEffectId].SkillName), choice.NegativeEffectText.text);
 
         // The last round's boss falls: the realm is won and its chest shows.
+        ClearWaves();
         realm.Round = 3;
         Manager.GenerateBoss();
         EngineLoop.RunFor(BattleManager.STORYWAVEINTERVAL + 0.5f);
