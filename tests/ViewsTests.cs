@@ -100,7 +100,6 @@ public class ViewsTests : GameTest
         var hint = View<GuidancePanelHint>();
         var guidance = View<GuidanceView>();
         var settings = View<GuidanceSettings>();
-        Hero.CurrentMission = new Mission { MissionEnum = MissionEnum.StoryStage14 };
         var events = new List<GuidanceCompletedEvent>();
         Game.RegisterEvent<GuidanceCompletedEvent>(e => events.Add(e));
         EngineLoop.RunFor(0.5f);
