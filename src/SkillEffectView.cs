@@ -34,9 +34,10 @@ public class SkillEffectView : MonoBehaviour, IController
         // An effect without skill effects (a plain visual) casts nothing.
         if (Effects == null || Effects.Length == 0)
             return;
+        BattleUnit target = targetDisplay != null ? targetDisplay.GetUnitInstance() : null;
         foreach (SkillEffect effect in Effects)
             effect?.CastSkill(caster, targetDisplay, skillInstance, penetrateCnt, bounceCnt);
-        this.GetSystem<CareerTalentSystem>().AfterEffects(caster, targetDisplay != null ? targetDisplay.GetUnitInstance() : null, skillInstance);
+        this.GetSystem<CareerTalentSystem>().AfterEffects(caster, target, skillInstance);
     }
 
     /// <summary>
