@@ -154,7 +154,10 @@ public partial class BattleManageSystem : AbstractSystem
                 }
                 break;
             case TargetCountType.Around:
+            case TargetCountType.FrontFourWay:
                 var temps2 = this.GetUtility<BattleUtils>().GetExplodeIdxs(4, battlePosition.Position, 1);
+                // FrontFourWay keeps the target and the four cells beside it in its row and column.
+                if (targetCountType == TargetCountType.FrontFourWay) temps2 = temps2.Where(i => i / 4 == battlePosition.Position / 4 || i % 4 == battlePosition.Position % 4).Prepend(battlePosition.Position).ToArray();
                 for (var i = 0; i < temps2.Length; i++)
                 {
                     if (allUnits[temps2[i]] != null && allUnits[temps2[i]].IsAlive)
