@@ -339,8 +339,10 @@ namespace UnityEngine
     public class Collider2D : Behaviour
     {
         public Vector2 offset { get; set; }
+        public bool isTrigger { get; set; }
         internal Vector2 center => (Vector2)transform.position + offset;
         internal virtual bool Overlaps(Vector2 p, float r) => (center - p).magnitude <= r;
+        internal bool Overlaps(Collider2D other) => Overlaps(other.center, (other as CircleCollider2D)?.radius ?? 0f);
     }
 
     public class CircleCollider2D : Collider2D
@@ -351,9 +353,9 @@ namespace UnityEngine
 
     public static class Physics2D
     {
-        public static Collider2D[] OverlapCircleAll(Vector2 point, float radius) =>
-            EngineLoop.objects.Where(g => !g.destroyed && g.activeInHierarchy).SelectMany(g => g.components).OfType<Collider2D>()
-                .Where(c => c.enabled && c.Overlaps(point, radius)).ToArray();
+        public static Collider2D[] OverlapCircleAll(Vector2 point, float radius) => Live().Where(c => c.Overlaps(point, radius)).ToArray();
+        internal static Collider2D[] Live() =>
+            EngineLoop.objects.Where(g => !g.destroyed && g.activeInHierarchy).SelectMany(g => g.components).OfType<Collider2D>().Where(c => c.enabled).ToArray();
     }
 
     // No sound in the console.
@@ -427,10 +429,10 @@ namespace UnityEngine
         internal static readonly List<(Object obj, float at)> pendingDestroy = new();
         internal static string pendingScene;
 
-        enum Magic { Awake, OnEnable, Start, Update, LateUpdate, OnDisable, OnDestroy, OnApplicationQuit, OnMouseDown }
+        enum Magic { Awake, OnEnable, Start, Update, LateUpdate, OnDisable, OnDestroy, OnApplicationQuit, OnMouseDown, OnTriggerEnter2D }
         static readonly Dictionary<Type, MethodInfo[]> magic = new();
 
-        static void Call(MonoBehaviour b, Magic m)
+        static void Call(MonoBehaviour b, Magic m, params object[] args)
         {
             if (!magic.TryGetValue(b.GetType(), out var ms))
             {
@@ -438,7 +440,7 @@ namespace UnityEngine
                 {
                     for (var t = b.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
                     {
-                        var mi = t.GetMethod(n, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+                        var mi = t.GetMethod(n, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, n == nameof(Magic.OnTriggerEnter2D) ? new[] { typeof(Collider2D) } : Type.EmptyTypes, null);
                         if (mi != null) return mi;
                     }
                     return null;
@@ -447,7 +449,7 @@ namespace UnityEngine
             }
             var method = ms[(int)m];
             if (method == null) return;
-            try { method.Invoke(b, null); }
+            try { method.Invoke(b, args); }
             catch (TargetInvocationException e) { Debug.LogError(e.InnerException); }
         }
 
@@ -517,6 +519,7 @@ namespace UnityEngine
             var list = behaviours.ToArray();
             foreach (var b in list)
                 if (!b.destroyed && !b.started && b.awoken && b.isActiveAndEnabled) { b.started = true; Call(b, Magic.Start); }
+            Contacts();
             foreach (var b in list)
                 if (!b.destroyed && b.started && b.isActiveAndEnabled) Call(b, Magic.Update);
             foreach (var c in coroutines.ToArray())
@@ -538,6 +541,21 @@ namespace UnityEngine
             behaviours.RemoveAll(b => b.destroyed);
             objects.RemoveAll(g => g.destroyed);
             Input.EndFrame();
+        }
+
+        // Unity's physics step: when two enabled 2D colliders of different objects, one of them a trigger, begin to
+        // overlap, both objects' behaviours get OnTriggerEnter2D with the other's collider.
+        static HashSet<(Collider2D, Collider2D)> touching = new();
+        static void Contacts()
+        {
+            var all = Physics2D.Live();
+            var now = new HashSet<(Collider2D, Collider2D)>();
+            for (int i = 0; i < all.Length; i++)
+                for (int j = i + 1; j < all.Length; j++)
+                    if ((all[i].isTrigger || all[j].isTrigger) && all[i].gameObject != all[j].gameObject && all[i].Overlaps(all[j]) && now.Add((all[i], all[j])) && !touching.Contains((all[i], all[j])))
+                        foreach (var (self, other) in new[] { (all[i], all[j]), (all[j], all[i]) })
+                            foreach (var b in self.gameObject.components.OfType<MonoBehaviour>().ToArray()) Call(b, Magic.OnTriggerEnter2D, other);
+            touching = now;
         }
 
         public static void RunFor(float seconds)
@@ -566,6 +584,7 @@ namespace UnityEngine
             coroutines.Clear();
             pendingDestroy.Clear();
             pendingScene = null;
+            touching.Clear();
             AssetFiles.Clear();
             Time.time = Time.deltaTime = Time.unscaledTime = Time.unscaledDeltaTime = 0f;
             Time.clock = Time.unscaledClock = 0;
