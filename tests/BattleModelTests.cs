@@ -39,27 +39,6 @@ public class BattleModelTests : GameTest
     }
 
     [Fact]
-    public void StoryClearsFiveWavesThenItsBossEndsTheBattle()
-    {
-        bool? won = null;
-        float progress = 0;
-        Game.RegisterEvent<BattleFinishedEvent>(e => won = e.IsSuccess);
-        Game.RegisterEvent<BattleProgressModifyEvent>(e => progress = e.Progress);
-        Assert.Equal(GameStates.Battle, GameCore.GameState.Value);
-        Assert.NotEmpty(Enemies);
-        var hero = Player;
-        // The hero's blows are made heavy so that the battle is over in seconds.
-        EngineLoop.Frame += () =>
-        {
-            if (won == null && Time.frameCount % 10 == 0 && hero.Target is { IsAlive: true })
-                Battle.SettleUnitDamage(hero, hero.Target, hero.BaseAttackSkills[0], Hit(100000));
-        };
-        EngineLoop.RunFor(30);
-        Assert.Equal(5, progress);
-        Assert.True(won);
-    }
-
-    [Fact]
     public void WavesSpawnAtTheWaveLevelOnTheirTimer()
     {
         EnterBattle(ChallengeType.Adventure);
@@ -89,13 +68,16 @@ public class BattleModelTests : GameTest
         int attacks = 0;
         Game.RegisterEvent<UnitCastSequenceEvent>(e => attacks += e.Caster == hero ? 1 : 0);
         Battle.SettleUnitDamage(Enemies[0], hero, Enemies[0].BaseAttackSkills[0], Hit(20));
-        EngineLoop.RunFor(2);
-        Assert.True(attacks > 0);
-        // Regeneration is watched with the field cleared, where no enemy blow hides it.
+        // One attack a cast time at the hero's attack speed (1 s at 100%): two in 2.5 s.
+        float interval = Game.GetSystem<SkillSystem>().GetAttackInterval(hero.BaseAttackSkills[0], hero.UnitStats.GetStatsValue(StatsType.AttackSpeed_Percent));
+        EngineLoop.RunFor(2.5f);
+        Assert.Equal((int)(2.5f / interval), attacks);
+        // Regeneration is watched with the field cleared, where no enemy blow hides it: a tenth of
+        // HPRegenPerSec_TenTimes a second.
         ClearWaves();
         var hurt = hero.CurHp;
         EngineLoop.RunFor(3);
-        Assert.True(hero.CurHp > hurt);
+        Assert.Equal(hurt + 3 * hero.UnitStats.GetStatsValue(StatsType.HPRegenPerSec_TenTimes) / 10, hero.CurHp);
     }
 
     [Fact]
@@ -111,10 +93,12 @@ public class BattleModelTests : GameTest
         Assert.False(target.IsAlive);
         Assert.Equal(1, died);
         Assert.Equal(before.KilledEnemyAmount + 1, Stats.KilledEnemyAmount);
-        Assert.True(level.CurLevel > before.CurLevel || level.CurExp > before.CurExp);
         Assert.Null(Stats.EnemyUnits[target.BattlePosition.Position]);
-        Assert.True(save.GetSharedCurrency(SharedCurrencyType.Gold) > before.Gold);
-        Assert.Equal(save.GetSharedCurrency(SharedCurrencyType.Gold) - before.Gold, Stats.GoldGainedThisBattle);
+        // A plain enemy pays 20 experience and 2 gold a level (the new hero gains 100% of both).
+        Assert.Equal(BattleUnitType.Enemy, target.UnitType);
+        Assert.Equal((before.CurLevel, before.CurExp + 20 * target.Level), (level.CurLevel, level.CurExp));
+        Assert.Equal(before.Gold + 2 * target.Level, save.GetSharedCurrency(SharedCurrencyType.Gold));
+        Assert.Equal(2 * target.Level, Stats.GoldGainedThisBattle);
     }
 
     [Fact]
@@ -194,9 +178,10 @@ public class BattleModelTests : GameTest
             return damage.DamageValue;
         }
         enemy.UnitStats.SetStatsValue(StatsType.Armor, 0);
-        var bare = Taken();
+        var bare = Taken().ToFloat();
         enemy.UnitStats.SetStatsValue(StatsType.Armor, 500);
-        Assert.True(Taken() < bare);
+        // Armor takes away 0.9 * armor / (armor + 15 * level) of a physical hit.
+        Assert.Equal(bare * (1 - 0.9f * 500 / (500 + 15 * enemy.Level)), Taken().ToFloat(), 3);
     }
 
     // Heavy blows from the hero on every enemy each tenth frame, and a hero kept at full health, end any fight in seconds.

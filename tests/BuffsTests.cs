@@ -89,6 +89,23 @@ public class BuffsTests : GameTest
         Assert.Equal(speed, Player.UnitStats.GetStatsValue(StatsType.AttackSpeed_Percent));
     }
 
+    // The abyss's Strong effect and a secret realm's negative effect put their buffs on each enemy, and the buffs
+    // change the stats they name.
+    [Fact]
+    public void AbyssAndRealmBuffsChangeTheEnemiesStats()
+    {
+        Stats.ActiveAbyssEffectTypes.Add(AbyssEffectType.StrongBuff);   // as if the abyss had rolled it
+        EnterBattle(ChallengeType.Abyss);
+        Assert.NotEmpty(Enemies);
+        Assert.All(Enemies, e => Assert.Equal(100 + 50, e.UnitStats.GetStatsValue(StatsType.AllDamage_Percent)));
+
+        Game.SendCommand(new PickSecretRealmStoneCommand(SharedCurrencyType.SecretRealmStone1));
+        EnterBattle(ChallengeType.SecretRealm);
+        Game.SendCommand(new SelectSecretRealmChallengeCommand(SecretRealmChallengeType.Survive, new SecretRealmNegative(false, SkillDB.SecretRealmSuperDefense)));
+        Assert.NotEmpty(Enemies);
+        Assert.All(Enemies, e => Assert.Equal(2 * e.UnitStats.GetStat(StatsType.Armor).BaseValue, e.UnitStats.GetStatsValue(StatsType.Armor)));
+    }
+
     [Fact]
     public void AurasReachTheOwnersSide()
     {

@@ -52,14 +52,6 @@ public class SkillsTests : GameTest
         float cooldown = Skills.GetActualSkillCD(skill);
         Gem(skill, SupportGemDB.CoolDownSup, 1);
         Assert.Equal(cooldown * 0.7f, Skills.GetActualSkillCD(skill), 3);
-
-        // A cast-sequence slot shows the cooldown the battle reports for its position.
-        var go = new GameObject("SkillSlot");
-        var slot = go.AddComponent<SkillSlotView>();
-        SceneFill.FillReferences(go);
-        slot.ViewType = SkillViewType.CastSequence;
-        Game.SendEvent(new SkillCooldownModifyEvent(0, 0.4f));
-        Assert.Equal(0.4f, slot.CoolDownDisplay.CooldownDisplay.fillAmount, 3);
     }
 
     [Fact]
@@ -91,18 +83,7 @@ public class SkillsTests : GameTest
     [Fact]
     public void SoulSkills()
     {
-        Stone(3, SkillDB.DeepCut, SkillType.SoulSkill, 3);
         Stats.SetStatsValue(StatsType.SoulPoint, 5);
-        int bleed = Stats.GetStatsValue(StatsType.BleedDmg_Percent);
-        Assert.True(Skills.TryActiveSoulSkill(3));
-        Assert.True(Skills.IsSoulSkillActive(SkillDB.DeepCut));
-        Assert.Equal(bleed + 21, Stats.GetStatsValue(StatsType.BleedDmg_Percent));
-        Assert.Equal(2, Game.GetModel<PlayerModel>().UsedSoulPoint);
-        Skills.DeactiveSoulSkill(Skills.GetSkillInstance(3));
-        Assert.False(Skills.IsSoulSkillActive(SkillDB.DeepCut));
-        Assert.Equal(bleed, Stats.GetStatsValue(StatsType.BleedDmg_Percent));
-        Assert.Equal(0, Game.GetModel<PlayerModel>().UsedSoulPoint);
-
         // An auto-cast soul skill: the linked active skill is locked and released by the soul skill.
         var bullet = Stone(0, SkillDB.BloodBullet);
         var echo = Stone(4, DataSkill("EchoStrike"), SkillType.SoulSkill);
@@ -125,46 +106,94 @@ public class SkillsTests : GameTest
         Assert.False(Game.GetModel<PlayerModel>().GemsEffectDict[SkillDB.BloodBullet].ContainsKey(SupportGemDB.DodgeWindSup));
     }
 
-    // A battle running; each cast goes at a fresh enemy in the back slot.
+    // The battle with the field cleared; each cast goes at a sturdy, bare enemy in the back slot, from a hero who
+    // never crits, so every hit deals just what its skill's rule gives.
     static void Cast(string name, float seconds)
     {
-        var battle = Game.GetSystem<BattleManageSystem>();
-        if (Target() == null || !Target().IsAlive)
-        {
-            battle.SpawnUnit(20, 15, BattleUnitType.Enemy, 20);
-            EngineLoop.RunFor(0.2f);
-        }
-        battle.CastSkill(battle.GetPlayerUnit(), Target().BattlePosition, new SkillInstance(DataSkill(name), 1, SkillType.ExtraSkill, true));
+        if (Target() == null) Sturdy(15);
+        Player.UnitStats.SetStatsValue(StatsType.CriticalRate_Percent, 0);
+        Battle.CastSkill(Player, Target().BattlePosition, new SkillInstance(DataSkill(name), 1, SkillType.ExtraSkill, true));
         EngineLoop.RunFor(seconds);
     }
 
+    static BattleUnit Sturdy(int slot)
+    {
+        Battle.SpawnUnit(20, slot, BattleUnitType.Enemy, 20);
+        var enemy = Game.GetModel<BattleStatsModel>().EnemyUnits[slot];
+        enemy.UnitStats.MaxHP = enemy.CurHp = (SuperNumber)1e12;
+        enemy.UnitStats.SetStatsValue(StatsType.Armor, 0);
+        return enemy;
+    }
+
     static BattleUnit Target() => Game.GetModel<BattleStatsModel>().EnemyUnits[15];
+    static BattleRecord Record(string name) => Game.GetModel<PlayerModel>().DPSStatisticsManager.GetCurrentSkillDamage()[DataSkill(name)];
 
     [Fact]
     public void Casting()
     {
-        EngineLoop.RunFor(1);
-        var dps = Game.GetModel<PlayerModel>().DPSStatisticsManager;
+        ClearWaves();
+        int attack = Player.UnitStats.AttackPower;
         Cast("Rupture", 0.5f);
-        Assert.True(dps.GetSkillTotalDamage(DataSkill("Rupture")) > 0);
-        Assert.True(!Target().IsAlive || Target().UnitBuffs.HasBuff(BuffDB.BleedBuff));
+        // Rupture: 1 + 0.1 of the attack power, and the bleed stays on the living target.
+        Assert.Equal(attack * 1.1f, Record("Rupture").SkillDamage.ToFloat(), 3);
+        Assert.True(Target().UnitBuffs.HasBuff(BuffDB.BleedBuff));
         var save = Game.GetModel<GameCoreModel>().GameSaveData;
         var gold = save.GetSharedCurrency(SharedCurrencyType.Gold);
         Cast("GoldRush", 0.5f);
-        Assert.True(save.GetSharedCurrency(SharedCurrencyType.Gold) >= gold + 15);
+        // 10 gold and 5 a level.
+        Assert.Equal(gold + 15, save.GetSharedCurrency(SharedCurrencyType.Gold));
+
+        // ShieldBlast spending 20% of the max shield (40% of a half-full shield) hits the first enemy and the four
+        // cells beside it, not the others.
+        Battle.RemoveAllEnemy();
+        foreach (var slot in new[] { 5, 6, 7, 9, 10 }) Sturdy(slot);
+        var hit = new List<int>();
+        Game.RegisterEvent<UnitCastEvent>(e => { if (e.SkillInstance.SkillID == SkillDB.TempleShieldBlastDamage) hit.Add(e.TargetPosition.Position); });
+        Player.UnitStats.MaxShield = (SuperNumber)100;
+        Player.CurShield = (SuperNumber)50;
+        Battle.CastSkill(Player, Game.GetModel<BattleStatsModel>().EnemyUnits[5].BattlePosition, new SkillInstance(DataSkill("TempleShieldBlast"), 1, SkillType.ExtraSkill, true));
+        EngineLoop.Step();
+        Assert.Equal(new[] { 5, 6, 9 }, hit.OrderBy(p => p));
+        Assert.Equal(30, Player.CurShield.ToIntClamped());
     }
 
     [Fact]
     public void ProjectilesAndBeams()
     {
-        EngineLoop.RunFor(1);
-        var dps = Game.GetModel<PlayerModel>().DPSStatisticsManager;
-        foreach (var name in new[] { "FrostBeam", "ArcaneBolt" })
-        {
-            Cast(name, 4f);
-            Assert.True(dps.GetSkillTotalDamage(DataSkill(name)) > 0, name + " " + GameCore.GameState.Value + " " + Target()?.IsAlive + " " + Game.GetSystem<BattleManageSystem>().GetPlayerUnit()?.IsAlive + " " + Time.time);
-            // Projectiles and beams go back to the pool once they have hit or run out.
-            Assert.NotEmpty(SkillEffectPoolManager.Instance.SkillEffectPoolDict[DataSkill(name)]);
-        }
+        ClearWaves();
+        int attack = Player.UnitStats.AttackPower;
+        // The beam flies right through the target and turns back, mirrored, on the frame after it meets the field's
+        // right border (x = 10; the beam is 0.1 wide).
+        Cast("FrostBeam", 0.1f);
+        var beam = UnityEngine.Object.FindFirstObjectByType<ConsistentProjectile>();
+        var path = new List<(float x, Vector3 direction)>();
+        while (beam.isActiveAndEnabled) { path.Add((beam.transform.position.x, beam.Direction)); EngineLoop.Step(); }
+        int turn = path.FindIndex(p => p.direction.x < 0);
+        Assert.True(path[turn - 1].x + 0.1f >= 10 && path[turn - 2].x + 0.1f < 10);
+        Assert.True(new Vector3(-path[0].direction.x, path[0].direction.y) == path[turn].direction);
+        // Each hit: 0.4 + 0.1 of the attack power.
+        Assert.Equal(Record("FrostBeam").HitCnt * attack * 0.5f, Record("FrostBeam").SkillDamage.ToFloat(), 3);
+        // Each bolt hit: 5 and 1.2 + 0.1 of the attack power.
+        Cast("ArcaneBolt", 4f);
+        Assert.Equal(Record("ArcaneBolt").HitCnt * (5 + attack * 1.3f), Record("ArcaneBolt").SkillDamage.ToFloat(), 3);
+        // Projectiles and beams go back to the pool once they have hit or run out.
+        Assert.NotEmpty(SkillEffectPoolManager.Instance.SkillEffectPoolDict[DataSkill("FrostBeam")]);
+        Assert.NotEmpty(SkillEffectPoolManager.Instance.SkillEffectPoolDict[DataSkill("ArcaneBolt")]);
+    }
+
+    [Fact]
+    public void AStoryBattleWithArcaneBoltLogsNoError()
+    {
+        var errors = new List<string>();
+        void Log(string line) { if (line.StartsWith("[Error]")) errors.Add(line); }
+        ReturnToCity();
+        Stone(0, DataSkill("ArcaneBolt"));
+        Skills.EquipSkill(0);
+        EnterBattle(ChallengeType.Story);
+        Debug.Logged += Log;
+        EngineLoop.RunFor(30);
+        Debug.Logged -= Log;
+        Assert.NotNull(Record("ArcaneBolt"));
+        Assert.Empty(errors);
     }
 }

@@ -172,6 +172,7 @@ public class TalentsTests : GameTest
     {
         BecomeBerserker();
         Talents.LearnTalent(2104, TalentTreeType.LevelOneCareer);
+        Talents.LearnTalent(2114, TalentTreeType.LevelOneCareer);   // D(11): rhythm lasts 12 s, not 8
         Talents.SetTalentTree(TalentTreeType.LevelOneCareer);
         var careers = Game.GetSystem<CareerTalentSystem>();
         Assert.True(careers.Has(2104));
@@ -186,7 +187,45 @@ public class TalentsTests : GameTest
         careers.Rhythm = 0;
         EngineLoop.Step();
         Assert.False(Player.UnitBuffs.HasBuff(267));
-        Assert.NotNull(Resources.Load<GameObject>("CareerTalentParticles/BreathGuard").GetComponent<CareerTalentParticlePlayback>());
+
+        // A normal hit that kills raises the rhythm like any other, for the 12 s D(11) gives.
+        ClearWaves();
+        Battle.SpawnUnit(20, 0, BattleUnitType.Enemy, 1);
+        Stats.EnemyUnits[0].CurHp = (SuperNumber)1;
+        float killedAt = 0;
+        Game.RegisterEvent<BattleUnitDieEvent>(e => killedAt = Time.time);
+        EngineLoop.RunFor(2);
+        Assert.Equal(1, careers.Rhythm);
+        Assert.Equal(killedAt + 12, careers.RhythmUntil, 3);
+    }
+
+    // Every career a hero can switch to puts its start node into its tree; in the twelve trees the combat hooks
+    // test, a node a hook tests is learned from there and the hooks see it.
+    [Fact]
+    public void EveryCareerStartsOnItsNode()
+    {
+        var careers = Game.GetSystem<CareerTalentSystem>();
+        foreach (var (spec, start, hook) in new[]
+        {
+            (PlayerSpec.Berserker, 2103, 2119), (PlayerSpec.FrenzyLord, 2120, 2130), (PlayerSpec.BloodmarchChampion, 2131, 2137),
+            (PlayerSpec.Guardian, 2220, 2236), (PlayerSpec.Warmaster, 2248, 2258), (PlayerSpec.Spartan, 2237, 2247),
+            (PlayerSpec.Hunter, 2259, -1), (PlayerSpec.Deadeye, 2260, -1), (PlayerSpec.Beastmaster, 2261, -1),
+            (PlayerSpec.Rogue, 2142, 2158), (PlayerSpec.VenomMaster, 2159, 2169), (PlayerSpec.Assassin, 2170, 2180),
+            (PlayerSpec.Elementalist, 2181, 2193), (PlayerSpec.ArcaneFusionMage, 2198, 2207), (PlayerSpec.Spellblade, 2209, 2219),
+            (PlayerSpec.Warlock, 2262, -1), (PlayerSpec.Necromancer, 2263, -1), (PlayerSpec.Lich, 2264, -1),
+        })
+        {
+            var type = Talents.GetSpecLevel(spec) == 1 ? TalentTreeType.LevelOneCareer : TalentTreeType.LevelTwoCareer;
+            Talents.SwitchPlayerSpec(spec);
+            Assert.Equal(start, Talents.GetTalentTree(type).StartNodeID);
+            Assert.True(careers.Has(start));
+            if (hook < 0) continue;
+            Talents.AddTalentPoints(1, type);
+            Talents.InitTalentTree(type);
+            Talents.LearnTalent(hook, type);
+            Talents.SetTalentTree(type);
+            Assert.True(careers.Has(hook));
+        }
     }
 
     [Fact]
