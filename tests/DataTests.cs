@@ -117,7 +117,7 @@ public class DataTests : GameTest
 
         // Gloves of +10 Strength: 2 HP a point.
         var gloves = (Equipment)Items.GenerateItem(ItemId("LeatherGloves"), 1, 1);
-        var strength = new StatsEntry(Talents.GetStatsModifierConfig(16));
+        var strength = new StatsEntry(Talents.GetStatsModifierConfig(34));
         strength.StatsModifiers[0].Value = 10;
         gloves.PrefixStats.Clear();
         gloves.SuffixStats = new List<StatsEntry> { strength };
