@@ -58,8 +58,13 @@ public static class GameStart
         BattleManager.PlayerUnitDisplays = Enumerable.Range(0, battle.PlayerUnits.Length).Select(i => Display("Player" + i, -2 - i % 3 * 2, i / 3 * 2)).ToArray();
         BattleManager.EnemyUnitDisplays = Enumerable.Range(0, battle.EnemyUnits.Length).Select(i => Display("Enemy" + i, 2 + i % 4 * 2, i / 4 * 2 - 1)).ToArray();
         BattleManager.DummyUnitDisplays = Display("Dummy", 4, -2);
-        // The field's Border at x = 0 and x = 10, around the enemies: trigger edges of circles too wide to show their bend.
-        foreach (var x in new[] { -1e3f, 10 + 1e3f }) { var edge = new GameObject("Border") { tag = "Border" }.AddComponent<CircleCollider2D>(); (edge.offset, edge.radius, edge.isTrigger) = (new Vector2(x, 2), 1e3f, true); }
+        // The field's Border at x = 0 and x = 10, around the enemies: the trigger edges of two circles too wide to show
+        // their bend.
+        foreach (var x in new[] { -1e3f, 10 + 1e3f })
+        {
+            var edge = new GameObject("Border") { tag = "Border" }.AddComponent<CircleCollider2D>();
+            (edge.offset, edge.radius, edge.isTrigger) = (new Vector2(x, 2), 1e3f, true);
+        }
         BattleManager.PlayerPrefab = AssetFiles.Load<GameObject>("Prefabs/Player");
         BattleManager.DropItemPrefab = AssetFiles.Load<GameObject>("Prefabs/DropItem");
         BattleManager.EnemySpawnEffect = AssetFiles.Load<GameObject>("Prefabs/EnemySpawnEffect");
