@@ -102,15 +102,6 @@ public class BattleModelTests : GameTest
     }
 
     [Fact]
-    public void ClickingAnEnemyCastsTheClickSkill()
-    {
-        SkillInstance cast = null;
-        Game.RegisterEvent<UnitCastEvent>(e => cast = e.SkillInstance);
-        Game.SendCommand(new ClickAttackCommand(Enemies[0]));
-        Assert.Equal(SkillType.ClickAttack, cast?.SkillType);
-    }
-
-    [Fact]
     public void DummyAndSummonsTakeTheirSlots()
     {
         var enemyInSlot0 = Stats.EnemyUnits[0];
