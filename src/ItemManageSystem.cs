@@ -284,7 +284,7 @@ public class ItemManageSystem : AbstractSystem
     /// <summary>
     /// Wears the equipment in the slot. Taken from a bag slot, it swaps with what the slot held; its stats replace
     /// the slot's old stats, and the derived stats and special effects are recomputed (CalEffects, which sends
-    /// PlayerStatsModifyEvent).
+    /// PlayerStatsModifyEvent). A weapon or off-hand change sets the off-hand attack and redraws the hand slots.
     /// </summary>
     public void EquipItem(Equipment equipment, EquipmentSlot equipmentSlot)
     {
@@ -308,7 +308,12 @@ public class ItemManageSystem : AbstractSystem
         if (equipmentSlot.InventoryType == InventoryType.Equipment
             && (equipmentSlot.EquipmentSlotType == EquipmentSlotType.Weapon || equipmentSlot.EquipmentSlotType == EquipmentSlotType.Offhand))
         {
+            // Two one-hand weapons give the off hand a base attack, kept (with its gems) while dual wielding lasts.
+            _PlayerModel.OffHandSkillInstance = GetPlayerWeaponConditions().Contains(StatsConditionType.DualWield)
+                ? _PlayerModel.OffHandSkillInstance ?? new SkillInstance(SkillDB.BaseAttack, 1, SkillType.NormalAttack, false) { IsOffHandAttack = true }
+                : null;
             this.SendEvent(new BaseSkillModifyEvent(equipmentSlot.EquipmentSlotType == EquipmentSlotType.Weapon));
+            if (equipmentSlot.EquipmentSlotType == EquipmentSlotType.Weapon) this.SendEvent(new BaseSkillModifyEvent(false));
         }
     }
 

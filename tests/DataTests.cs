@@ -127,6 +127,39 @@ public class DataTests : GameTest
     }
 
     [Fact]
+    public void TwoSwordsAttackWithBothHandsUntilAShieldAndAgainAfterAStart()
+    {
+        Wear(EquipmentSlotType.Weapon, "IronSword");
+        Wear(EquipmentSlotType.Offhand, "IronSword");
+        var offHandSlot = View<SkillSlotView>(v => v.ViewType == SkillViewType.OffHand).gameObject;
+        Assert.True(offHandSlot.activeSelf);
+        // The hero's base attacks by hand, and its hits: more hits than main-hand attacks.
+        int[] attacks = new int[2];
+        int hits = 0;
+        Game.RegisterEvent<BattleUnitAttackProgressModifyEvent>(e =>
+        {
+            if (e.BattleUnit == Player && e.Progress == 0 && e.SkillInstance?.SkillType == SkillType.NormalAttack) attacks[e.SkillInstance.IsOffHandAttack ? 1 : 0]++;
+        });
+        Game.RegisterEvent<TakeDamageEvent>(e => hits += e.Caster == Player ? 1 : 0);
+        EngineLoop.RunFor(10);
+        Assert.True(attacks[1] > 0 && hits > attacks[0]);
+
+        Wear(EquipmentSlotType.Offhand, "WoodenShield");
+        Assert.False(offHandSlot.activeSelf);
+        Assert.Null(Player.BaseAttackSkills[1]);
+
+        Wear(EquipmentSlotType.Offhand, "IronSword");
+        Game.SendCommand(new SaveGameCommand());
+        Clear();
+        GameStart.Boot(SaveFolder);
+        EngineLoop.Step();
+        Assert.True(Player.BaseAttackSkills[1].IsOffHandAttack);
+    }
+
+    static void Wear(EquipmentSlotType slot, string name) =>
+        Items.EquipItem((Equipment)Items.GenerateItem(ItemId(name), 1, 1), (EquipmentSlot)Hero.EquippedInventory.Slots[(int)slot]);
+
+    [Fact]
     public void FullBagLeavesTheDropOnTheField()
     {
         foreach (var slot in Hero.Inventory.Slots) slot.SetItem(Items.GenerateItem(ItemDB.Egg, 1, 1), 1);
