@@ -103,7 +103,7 @@ public class AsceticSkillEffect : SkillEffect
                 if (target != null && UnityEngine.Random.Range(0, 100) < 15) buffSystem.AddBuff(caster, target, BuffDB.StunBuff, skill, 0, 1, 0, true, false);
                 break;
             case Action.ShadowStrike:
-                Hit(caster, display, skill, 0.95f);
+                Hit(caster, display, skill, 0.95f, ElementDamageType.Dark);
                 Hit(caster, display, skill, 0.25f, ElementDamageType.Dark, StatsType.Accuracy);
                 if (target != null) buffSystem.AddBuff(caster, target, BuffDB.DarkBuff, skill, 0, 1, 0, true, false);
                 if (Has(caster, BuffDB.AsceticInnerEye))
