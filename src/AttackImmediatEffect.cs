@@ -19,7 +19,8 @@ public class AttackImmediatEffect : SkillEffect
 			{
 				return;
 			}
-			skillInstance2 = unitInstance.ActiveSkills[0];
+			skillInstance2 = new SkillInstance(unitInstance.ActiveSkills[0]);
+			skillInstance2.IsAutoRelease = skillInstance.IsAutoRelease;
 			// This picks the active skill with the lowest current cooldown; on a tie the earlier
 			// skill is kept.
 			for (int i = 1; i < unitInstance.ActiveSkills.Length; i++)
