@@ -155,9 +155,10 @@ public partial class BattleManageSystem : AbstractSystem
                 break;
             case TargetCountType.Around:
             case TargetCountType.FrontFourWay:
-                var temps2 = this.GetUtility<BattleUtils>().GetExplodeIdxs(4, battlePosition.Position, 1);
+                var width = battlePosition.DisplayType == BattleUnitDisplayType.Player ? 3 : 4;
+                var temps2 = this.GetUtility<BattleUtils>().GetExplodeIdxs(width, battlePosition.Position, 1);
                 // FrontFourWay keeps the target and the four cells beside it in its row and column.
-                if (targetCountType == TargetCountType.FrontFourWay) temps2 = temps2.Where(i => i / 4 == battlePosition.Position / 4 || i % 4 == battlePosition.Position % 4).Prepend(battlePosition.Position).ToArray();
+                if (targetCountType == TargetCountType.FrontFourWay) temps2 = temps2.Where(i => i / width == battlePosition.Position / width || i % width == battlePosition.Position % width).Prepend(battlePosition.Position).ToArray();
                 for (var i = 0; i < temps2.Length; i++)
                 {
                     if (allUnits[temps2[i]] != null && allUnits[temps2[i]].IsAlive)
@@ -884,9 +885,9 @@ public partial class BattleManageSystem : AbstractSystem
         {
             if (_BattleStatsModel.SecretRealmModeInfo.ChallengeType == SecretRealmChallengeType.Elite)
             {
-                // If a boss is the last unit in Elite mode, both this check and the boss check
-                // below call SecretRealmRoundEnd.
-                if (_BattleStatsModel.CurrentEnemyAmount <= 0)
+                // If a boss is the last unit in Elite mode, only the boss check below calls
+                // SecretRealmRoundEnd.
+                if (_BattleStatsModel.CurrentEnemyAmount <= 0 && enemyUnit.UnitType != BattleUnitType.Boss)
                     SecretRealmRoundEnd();
             }
 

@@ -112,6 +112,9 @@ public class BattleModelTests : GameTest
         Battle.SpawnUnit(UnitDB.SummonBasicTurret, slot, BattleUnitType.PlayerSummon, 1, 2f, Player, 0,
             new SkillInstance(SkillDB.SummonBasicTurret, 1, SkillType.ExtraSkill));
         Assert.True(Stats.PlayerUnits[slot].IsSummon);
+        // Every other cell of the player's 3 by 3 grid lies around the hero in its middle.
+        var around = Battle.GetBattlePositionsByTargetCountType(Player.BattlePosition, Game.GetSystem<SkillSystem>().GetSkillConfig(SkillDB.BaseAttack), Player.BaseAttackSkills[0], 0, TargetCountType.Around);
+        Assert.Equal(Stats.PlayerUnits[slot].BattlePosition, Assert.Single(around));
         EngineLoop.RunFor(3);
         Assert.Null(Stats.PlayerUnits[slot]);
     }
@@ -128,6 +131,15 @@ public class BattleModelTests : GameTest
         Assert.Equal(GameStates.Battle, GameCore.GameState.Value);
         Assert.NotEmpty(Enemies);
         Assert.True(Stats.CountDownTimerDict.ContainsKey(CountDownType.StageCountDown));
+
+        // In an Elite round a boss that falls last ends that one round.
+        Stats.SecretRealmModeInfo.ChallengeType = SecretRealmChallengeType.Elite;
+        ClearWaves();
+        Manager.GenerateBoss();
+        EngineLoop.RunFor(BattleManager.STORYWAVEINTERVAL + 0.5f);
+        var boss = Assert.Single(Enemies);
+        Battle.SettleUnitDamage(Player, boss, Player.BaseAttackSkills[0], new Damage(new HashSet<ElementDamageType>(), new[] { DamageType.Physical }, boss.UnitStats.MaxHP * 10, false));
+        Assert.Equal(1, Stats.SecretRealmModeInfo.Round);
     }
 
     [Fact]
