@@ -1250,7 +1250,7 @@ public class BuffSystem:AbstractSystem
             // fewer instead of expiring. Removal happens only when IsBuffNeedToRemove says so.
             if (buff.CurrentDuration <= 0 && buff.BuffSO.Config.EndType == BuffEndType.ReduceLayer)
                 buffs.RefreshBuff(buff, 
-                    GenerateBuffDuration(0,buff.BuffSO, this.GetSystem<BattleManageSystem>().IsPlayerCharacterUnit(buff.Caster), buffs.Owner.UnitStats, addBuffSkill:buff.AddBuffSkill), -1);
+                    GenerateBuffDuration(0,buff.BuffSO, this.GetSystem<BattleManageSystem>().IsPlayerCharacterUnit(buff.Caster), buff.Caster.UnitStats, buffs.Owner.UnitStats, addBuffSkill:buff.AddBuffSkill), -1);
 
             if (buff.IsBuffNeedToRemove())
                 buffsNeedtoRemove.Add(buff);
