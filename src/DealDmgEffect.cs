@@ -282,7 +282,7 @@ public class DealDmgEffect : SkillEffect
         }
 
         bool isBlockable = false;
-        if (skillInstance.SkillType == SkillType.ActiveSkill)
+        if (skillInstance.SkillType == SkillType.NormalAttack)
             isBlockable = true;
 
         if (battleSys.IsPlayerCharacterUnit(targetUnit))
