@@ -487,11 +487,11 @@ using Array = System.Array;
         public int CalAccuRateForLevel(int casterLevel, int accuracyValue)
         {
             // Zero or negative accuracy takes this branch and uses integer division. Accuracy -20
-            // at level 10 gives 20 * 50 / 10 = 100, and accuracy 0 gives 0.
+            // at level 10 gives -20 * 50 / 10 = -100, and accuracy 0 gives 0.
             if (accuracyValue <= 0)
             {
                 // 命中率为负=闪避率
-                return -accuracyValue * 50 / casterLevel;
+                return accuracyValue * 50 / casterLevel;
             }
             else
             {
