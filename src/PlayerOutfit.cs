@@ -410,7 +410,7 @@ public class PlayerOutfit : MonoBehaviour, IController
                 return false;
             }
 
-            if ((slot.Item as Equipment)!.EquipmentType !=
+            if (equipTransmogInfo.ItemID != -2 && (slot.Item as Equipment)!.EquipmentType !=
                 (_ItemManageSystem.GetItemConfig(equipTransmogInfo.ItemID) as EquipmentConfigSO).EquipmentType)
             {
                 return false;

@@ -393,6 +393,9 @@ public class ViewsTests : GameTest
         hero.EquipTransmogDict[EquipmentSlotType.Chest] = new EquipTransmogInfo { ItemID = Game.GetModel<GameDBModel>().ItemDB.Items.First(c => c.ItemName == "LeatherVest").ItemID };
         Game.SendEvent(new PlayerOutfitSetEvent());
         Assert.Equal("LeatherVest", outfit.ChestResolver.GetLabel());
+        hero.EquipTransmogDict[EquipmentSlotType.Weapon] = new EquipTransmogInfo { ItemID = -2 };
+        Game.SendEvent(new PlayerOutfitSetEvent());
+        Assert.Equal("Normal", outfit.RightHandWeaponResolver.GetLabel());
         hero.PlayerPartDict[PlayerPartType.Hair] = 2;
         hero.PlayerPartDict[PlayerPartType.HairColor] = 1;
         Game.SendEvent(new PlayerAppearanceSetEvent());
