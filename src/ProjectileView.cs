@@ -281,10 +281,10 @@ public class ProjectileView : SkillEffectView
                 else if (_CurPenCnt < PenetrateCnt)
                 {
                     _CurPenCnt += 1;
-                    // The event is sent for _TargetDisplay, not the collider just hit.
+                    // The event is sent for the unit whose collider was just hit.
                     this.GetSystem<BuffSystem>()
                         .TriggerBuffEvent(_Caster,
-                        _TargetDisplay.GetUnitInstance(),
+                        unitAnimController.Parent.GetUnitInstance(),
                         EventBuffTriggerType.ProjectilePenetrate);
                 }
             }
