@@ -40,7 +40,7 @@ public class RegenEffect : SkillEffect
             switch (AddiHealCondition)
             {
                 case AdditionalCondition.TargetInjured:
-                    if (targetUnit.IsInjured())
+                    if (targetUnit != null && targetUnit.IsInjured())
                         regenAmount += GetAddiRegenAmount(skillInstance, resource);
                     break;
                 case AdditionalCondition.CasterInjured:
