@@ -38,10 +38,23 @@ public class TalentTreeSystem : AbstractSystem
     }
     public void ResetAttributePick(int talentID, TalentTreeType type)
     {
-        if (GetTalentTree(type).UnlockedNodeIDs.Contains(talentID))
+        if (GetTalentTree(type).UnlockedNodeIDs.Contains(talentID) && talentID != GetStartNodeID(type))
         {
             GetTalentTree(type).ResetNode(talentID);
             this.SendEvent(new TalentNodeModifyEvent(talentID, type));
+            List<int> cutList = new List<int>();
+            for (int i = 0; i < GetTalentTree(type).UnlockedNodeIDs.Count; i++)
+            {
+                if (CanUnlockTalentWithoutNode(GetTalentNodeConfig(GetTalentTree(type).UnlockedNodeIDs[i]), talentID, type) == false)
+                {
+                    cutList.Add(GetTalentTree(type).UnlockedNodeIDs[i]);
+                }
+            }
+            for (int i = 0; i < cutList.Count; i++)
+            {
+                GetTalentTree(type).ResetNode(cutList[i]);
+                this.SendEvent(new TalentNodeModifyEvent(cutList[i], type));
+            }
         }
     }
     public void ResetTalent(int talentID, TalentTreeType type)
