@@ -114,7 +114,11 @@ public class UnitBuffsManager : MonoBehaviour, IController
                 BuffEffects[e.BuffId] = buffEffect;
             }
 
-            int index = GetInactiveBuffViewIndex();
+            int index = GetActiveBuffViewIndex(e.BuffId);
+            if (index == -1)
+            {
+                index = GetInactiveBuffViewIndex();
+            }
 
             // Buffs flagged IsHideOnDisplay never take a slot.
             if (index != -1 && !this.GetSystem<BuffSystem>().GetBuffSO(e.BuffId).Config.IsHideOnDisplay)
