@@ -4,7 +4,7 @@ using QFramework;
 using UnityEngine;
 using Xunit;
 
-/// <summary> The battle system's jobs (issue 4) in the battles the start runs: the story battle, or another challenge entered from it. </summary>
+/// <summary> The battle system's jobs in the battles the start runs: the story battle, or another challenge entered from it. </summary>
 [Collection("GameCore")]
 public class BattleModelTests : GameTest
 {

@@ -6,7 +6,7 @@ using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
-/// The battle screen (issues 4 and 12): BattleManager and its views in the battle scene the start builds, reached
+/// The battle screen: BattleManager and its views in the battle scene the start builds, reached
 /// through its buttons and clicks.
 /// </summary>
 public class BattleSceneTests : GameTest

@@ -4,7 +4,7 @@ using QFramework;
 using UnityEngine;
 using Xunit;
 
-/// <summary> The buff jobs (issue 6) in the battle the start runs, on the shipped buff data. </summary>
+/// <summary> The buff jobs in the battle the start runs, on the shipped buff data. </summary>
 [Collection("GameCore")]
 public class BuffsTests : GameTest
 {

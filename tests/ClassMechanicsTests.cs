@@ -5,7 +5,7 @@ using QFramework;
 using UnityEngine;
 using Xunit;
 
-/// <summary> Class mechanics (issue 4, job 11): the rules BattleStatsModel keeps act once their special effect is on. </summary>
+/// <summary> Class mechanics: the rules BattleStatsModel keeps act once their special effect is on. </summary>
 [Collection("GameCore")]
 public class ClassMechanicsTests : GameTest
 {

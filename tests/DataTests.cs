@@ -8,7 +8,7 @@ using UnityEngine.Localization;
 using UnityEngine.Localization.Settings;
 using Xunit;
 
-/// <summary> The data layer's jobs (issues 3 and 13), for the start's new hero, each sent as its callers send it. </summary>
+/// <summary> The data layer's jobs, for the start's new hero, each sent as its callers send it. </summary>
 public class DataTests : GameTest
 {
     static ItemManageSystem Items => Game.GetSystem<ItemManageSystem>();

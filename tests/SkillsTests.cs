@@ -5,7 +5,7 @@ using QFramework;
 using UnityEngine;
 using Xunit;
 
-/// <summary> The skill jobs (issue 5), through the skill system and the battle as the game calls them. </summary>
+/// <summary> The skill jobs, through the skill system and the battle as the game calls them. </summary>
 public class SkillsTests : GameTest
 {
     static SkillSystem Skills => Game.GetSystem<SkillSystem>();

@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The start (issue 8): the default story battle from nothing to its end (five waves, then the boss), saved, and a
+/// The start: the default story battle from nothing to its end (five waves, then the boss), saved, and a
 /// second start going on from it, the Steam counters too.
 /// </summary>
 public class StartTests : GameTest

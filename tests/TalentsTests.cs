@@ -3,7 +3,7 @@ using QFramework;
 using UnityEngine;
 using Xunit;
 
-/// <summary> Talent trees, careers and the star map (issue 7) for the start's new Warrior hero, on the shipped talent data. </summary>
+/// <summary> Talent trees, careers and the star map for the start's new Warrior hero, on the shipped talent data. </summary>
 [Collection("GameCore")]
 public class TalentsTests : GameTest
 {

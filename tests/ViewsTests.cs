@@ -11,7 +11,7 @@ using UnityEngine.Localization.Settings;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary> Screens and views (issue 9): each job in the scenes the start builds, reached as the program reaches them. </summary>
+/// <summary> Screens and views: each job in the scenes the start builds, reached as the program reaches them. </summary>
 public class ViewsTests : GameTest
 {
     public ViewsTests()
