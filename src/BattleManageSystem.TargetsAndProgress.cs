@@ -702,7 +702,7 @@ public partial class BattleManageSystem : AbstractSystem
         {
             // The bar runs to 10000. Returning once it is full keeps BattleProgressFullEvent from
             // firing again.
-            if (_BattleStatsModel.BattleProgress >= 10000) return;
+            if (_BattleStatsModel.BattleProgress >= BattleManager.ABYSSMAXPROGRESS) return;
 
             //根据当前击杀的怪物的等级增长进度条
             var max = Mathf.RoundToInt(300 * Mathf.Exp(-0.05f * (battleUnit.Level - 1)) + 20);
@@ -718,7 +718,7 @@ public partial class BattleManageSystem : AbstractSystem
             //广播战斗进度变化事件
             this.SendEvent<BattleProgressModifyEvent>(new BattleProgressModifyEvent(_BattleStatsModel.BattleProgress));
 
-            if (_BattleStatsModel.BattleProgress >= 10000)
+            if (_BattleStatsModel.BattleProgress >= BattleManager.ABYSSMAXPROGRESS)
             {
                 // 广播战斗进度填满事件
                 this.SendEvent<BattleProgressFullEvent>();
@@ -733,12 +733,12 @@ public partial class BattleManageSystem : AbstractSystem
             _BattleStatsModel.SecretRealmModeInfo.ChallengeType == SecretRealmChallengeType.Massacre)
         {
             // Massacre counts one per kill up to 50, and the round ends on the fiftieth.
-            if (_BattleStatsModel.BattleProgress >= 50) return;
+            if (_BattleStatsModel.BattleProgress >= BattleManager.SECRETREALMPROGRESS) return;
 
             _BattleStatsModel.BattleProgress += 1;
             this.SendEvent<BattleProgressModifyEvent>(new BattleProgressModifyEvent(_BattleStatsModel.BattleProgress));
 
-            if (_BattleStatsModel.BattleProgress >= 50)
+            if (_BattleStatsModel.BattleProgress >= BattleManager.SECRETREALMPROGRESS)
             {
                 SecretRealmRoundEnd();
             }

@@ -345,7 +345,7 @@ public partial class BattleManageSystem : AbstractSystem
                 _BattleStatsModel.ChallengeType == ChallengeType.Abyss || _BattleStatsModel.ChallengeType == ChallengeType.DemonicAbyss)
             {
                 // These modes spawn a new wave on each clear until progress reaches 10000.
-                if (_BattleStatsModel.BattleProgress < 10000)
+                if (_BattleStatsModel.BattleProgress < BattleManager.ABYSSMAXPROGRESS)
                 {
                     SpawnEnemyWave();
                 }

@@ -1273,13 +1273,13 @@ public class BattleManager : MonoBehaviour, IController
             CountDownText.gameObject.SetActive(true);
             // Limit-time runs start with 180 seconds shown. The abyss countdown slider also spans
             // 180.
-            CountDownText.text = 180f.ToString();
+            CountDownText.text = BattleManageSystem.MASSARCETIMER.ToString();
             EnemySpawnTimerBar.ProgressSlider.maxValue = STORYWAVEINTERVAL;
         }
         else if (_BattleStatsModel.ChallengeType == ChallengeType.Abyss)
         {
             AbyssModeCountDownSlider.gameObject.SetActive(true);
-            AbyssModeCountDownSlider.maxValue = 180f;
+            AbyssModeCountDownSlider.maxValue = BattleManageSystem.ABYSSTIMER;
             AbyssModeProgressSlider.maxValue = ABYSSMAXPROGRESS;
             EnemySpawnTimerBar.ProgressSlider.maxValue = ABYSSWAVEINTERVAL;
         }
