@@ -474,7 +474,7 @@ public class BattleStatsModel : AbstractModel
         LowShieldHighASStats = null;
         OathkeeperThunderInfusionReady = false;
         OathkeeperShieldAttackBonusPercent = 0f;
-        ResetPaladinSecondJobState();
+        ResetSecondJobState();
     }
     /// <summary>
     /// Builds new arrays and dictionaries instead of clearing the old ones, so references held to
@@ -517,7 +517,7 @@ public class BattleStatsModel : AbstractModel
         LowShieldHighASStats = null;
         OathkeeperThunderInfusionReady = false;
         OathkeeperShieldAttackBonusPercent = 0f;
-        ResetPaladinSecondJobState();
+        ResetSecondJobState();
     }
 
     /// <summary>
@@ -536,7 +536,7 @@ public class BattleStatsModel : AbstractModel
         return value;
     }
 
-    private void ResetPaladinSecondJobState()
+    private void ResetSecondJobState()
     {
         LightbringerConductiveShieldReadyTime = 0f;
         LightbringerShieldBreakManaReadyTime = 0f;
